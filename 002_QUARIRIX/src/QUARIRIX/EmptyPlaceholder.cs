@@ -1,0 +1,7 @@
+namespace QUARIRIX {
+    /// <summary>
+    /// Declares no members.
+    /// </summary>
+    class EmptyPlaceholder {
+    }
+}
