@@ -168,7 +168,7 @@ namespace RalvaLio
         {
             bool ret = false;
             //sincronizza
-            string urlGetAll = frmG.urlMD + "/api/md/get _allenamenti_eseguiti/?id_utente=" + frmG.id_utente.ToString();
+            string urlGetAll = frmG.urlMD + "/api/md/get_allenamenti_eseguiti/?id_utente=" + frmG.id_utente.ToString();
             string allResult = HttpGet(urlGetAll);
             if (allResult.Contains("\"status\":\"ok\""))
             {
@@ -737,7 +737,7 @@ namespace RalvaLio
                                     eradll.cookie_all = (string)joDotNet["cookie"];
                                     eradll.id_utente = uel.user.id;
                                 }
-                                string urlCancMet = "http://www.galderio.com/api/md/cancella_allenamento_eseguito/?id_allenamento=" + dgvRow.Cells["id_allenamento"].Value.ToString() + "&auth_cookie=" + eradll.cookie_all;
+                                string urlCancMet = frmG.urlMD + "/api/md/cancella_allenamento_eseguito/?id_allenamento=" + dgvRow.Cells["id_allenamento"].Value.ToString() + "&auth_cookie=" + eradll.cookie_all;
                                 string resCancMet = HttpGet(urlCancMet);
                             }
                             catch

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using QUARIRIX.Properties;
-using inAntDotNet;
-using Tmds.MDns;
-using QUARIRIX.Class;
 using TestEra;
 using System.Xml.Serialization;
 

@@ -6,14 +6,12 @@ using System.Management;
 using Newtonsoft.Json;
 using InTheHand.Net;
 using InTheHand.Net.Sockets;
-using InTheHand.Net.Bluetooth;
 using System.IO;
 using System.Diagnostics;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Windows.Forms.DataVisualization.Charting;
 using System.Data.SqlServerCe;
-using Tmds.MDns;
 using System.Runtime.Remoting.Messaging;
 using TestEra;
 

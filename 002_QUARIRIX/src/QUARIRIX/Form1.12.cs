@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
-using anT_Library;
 using Newtonsoft.Json;
 using TestEra;
 using System.Net.NetworkInformation;
@@ -328,7 +327,6 @@ namespace QUARIRIX
             }
         }
 
-        float newton_per_l38g = 0;
         void esegui_prog_G(uint t)
         {
             // The step ends once elapsed time t, shifted by offsetT, passes appT plus this step's

@@ -7,7 +7,6 @@ using inANTLibrary;
 using System.Windows.Forms.DataVisualization.Charting;
 using System.Drawing.Printing;
 
-using static QUARIRIX.ANT_Device;
 
 namespace QUARIRIX
 {

@@ -7,7 +7,6 @@ using System.Text;
 using System.Windows.Forms;
 using System.Threading;
 using InTheHand.Net;
-using InTheHand.Net.Bluetooth;
 using InTheHand.Net.Sockets;
 using System.IO;
 using System.IO.Ports;
@@ -18,11 +17,8 @@ using System.Net.Sockets;
 using Microsoft.VisualBasic;
 using System.Data.SqlClient;
 using Newtonsoft.Json;
-using DataSetGaldeRio;
 using Newtonsoft.Json.Linq;
-using AlvoZo;
 using System.Management;
-using QUARIRIX.interlocutor;
 using QUARIRIX;
 
 
@@ -45,17 +41,23 @@ namespace QUARIRIX
         TestEra.eradll.BlockList WhiteList = new TestEra.eradll.BlockList();    //white list    tipo 2
         public struct sprint_hiit
         {
-            public int recupero_tempo;  //in secondi
-            public int recupero_watt;   //in watt
+            public int tempo_recupero;  //in secondi
+            public int watt_recupero;   //in watt
             /// <summary>
             /// The allowed failures must divide ripetizioni_x_serie exactly.
             /// </summary>
-            public int numero_fallimenti_permessi; //(uguale a "Ripetizioni Consentite") deve essere un numero divisore a ripetizioni_x_serie!
+            public int numero_fallimenti; //(uguale a "Ripetizioni Consentite") deve essere un numero divisore a ripetizioni_x_serie!
             public bool esci_dopo_fallimenti; //se false allora continua fino alla fine
-            public int ripetizioni_x_serie; //quante ripetizioni ci sono per ogni serie
+            public int numero_ripetizioni; //quante ripetizioni ci sono per ogni serie
             public int recupero_tra_serie;  //in sec
             public int sprint_time;  //in ms (10ms!), (usato per sapere quale, che tipo di sprint va fatto in quella fase)
             public int sub_index; //l'index della curva del relativo sprint
+            public int tempo, offset_freno, freno_recupero, soglia_riferimento, watt_riferimento, rpm_riferimento;
+            public int incremento_soglia, incremento_watt, watt_da_fare, override_watt_riferimento, override_rpm_riferimento;
+            public float soglia_fallimento, perce_watt_recupero;
+            public bool controllo_fallimenti, usa_media;
+            public string tipo_recupero, descrizione;
+            public List<int> offset_freno_ripetizione;
         }
         public sprint_hiit HIITSprint = new sprint_hiit();
         public power_peak_test PPTest = new power_peak_test();
@@ -192,9 +194,9 @@ namespace QUARIRIX
 
         //##################################################################################################################
         //VARIABILI PEAK TEST
-        public int w_rif = 0;       //opzioni:    900         1600
-        public int r_rif = 0;
-        public float n_rif = 0;
+        public int WattReference = 0;       //opzioni:    900         1600
+        public int RpmReference2 = 0;
+        public float TorqueReference = 0;
         //##################################################################################################################
 
         public string APP_OS_VERSION = "";
@@ -278,9 +280,9 @@ namespace QUARIRIX
         bool last_tasto = false;
         bool tasti_premuti = false;   //solo se è true va effettuata qualche pressione
 
-        short conta_1 = 0;
-        short conta_2 = 0;
-        short conta_3 = 0;
+        short counter1 = 0;
+        short counter2 = 0;
+        short counter3 = 0;
 
         public string Server_IP=String.Empty;
 
@@ -336,12 +338,12 @@ namespace QUARIRIX
         /// <summary>
         /// Both averaging buffers hold 20 samples.
         /// </summary>
-        private UInt32[] avgPot = new uint[20];
-        private UInt32[] avgCad = new uint[20];
-        private short ccP = 0;
-        private bool fccP = true;
-        private short ccC = 0;
-        private bool fccC = true;
+        private UInt32[] averagePower = new uint[20];
+        private UInt32[] averageCadence = new uint[20];
+        private short powerSampleCount = 0;
+        private bool powerBufferFull = true;
+        private short cadenceSampleCount = 0;
+        private bool cadenceBufferFull = true;
         /// <summary>
         /// The value -1 means no ring has been selected, or an error occurred.
         /// </summary>
@@ -412,7 +414,7 @@ namespace QUARIRIX
         private int cBlink = 0;
         public short fCampiona = 0;
         public bool fAutoBPM = false;
-        Stopwatch db = new Stopwatch();
+        Stopwatch debugStopwatch = new Stopwatch();
         private bool stopSend = false;
         private bool esci = false;
 
@@ -475,9 +477,10 @@ namespace QUARIRIX
         {
             public uint step;
             public int timestamp;
-            public int watt;
+            public uint Potenza;
             public int nm;
-            public int rpm;
+            public uint Rpm;
+            public int Bpm;
         }
 
 
@@ -527,11 +530,6 @@ namespace QUARIRIX
         bool lfTimer1 = true;
 
 
-        float TstepNm = 0;      //sostituito a intTstepNM
-        int TstepNm_inc = 0;    //sostituito a intTstepNM_inc
-
-        int TstepRPM = 0;       //sostituita a int TstepRPM
-        int TstepRPM_inc = 0;   //sostituita a int TstepRPM_inc
         #region "Componenti ereditati (*generated*)"
         private System.ComponentModel.IContainer components = null;
 

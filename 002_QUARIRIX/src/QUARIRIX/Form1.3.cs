@@ -11,17 +11,13 @@ using System.Runtime.InteropServices;
 using System.Timers;
 using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
-using InTheHand;
 using InTheHand.Net;
-using InTheHand.Net.Bluetooth;
 using InTheHand.Net.Sockets;
-using InTheHand.Net.Ports;
 
 using Newtonsoft.Json;
 using System.Net.Sockets;
 
 
-using Tmds.MDns;
 
 namespace QUARIRIX
 {

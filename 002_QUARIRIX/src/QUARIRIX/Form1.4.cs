@@ -3,7 +3,6 @@ using System;
 using System.IO.Ports;
 using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
-using QUARIRIX.Classi;
 #endregion
 
 namespace QUARIRIX

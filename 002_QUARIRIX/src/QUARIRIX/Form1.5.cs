@@ -18,11 +18,8 @@ using TestEra;
 using InTheHand.Net;
 using InTheHand.Net.Sockets;
 using Utility;             //library to manage keyboard inputs
-using Computrainer;
 
-using LibreriaUSB;
 using System.Net;
-using Tmds.MDns;
 using System.Net.Sockets;
 using System.Diagnostics.Contracts;
 

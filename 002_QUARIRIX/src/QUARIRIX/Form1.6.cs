@@ -12,7 +12,6 @@ using System.Linq;
 using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
-using Tmds.MDns;
 using System.Management;
 using System.Data.OleDb;
 using System.Runtime;

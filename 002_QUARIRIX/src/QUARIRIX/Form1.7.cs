@@ -12,8 +12,6 @@ using System.Media;
 using System.Windows.Forms.DataVisualization.Charting;
 using System.Net.Sockets;
 using InTheHand.Net;
-using InTheHand.Net.Bluetooth;
-using InTheHand.Net.Bluetooth.AttributeIds;
 using System.IO;
 using System.Windows.Forms.VisualStyles;
 using System.IO.Pipes;
@@ -32,9 +30,7 @@ using System.Linq;
 
 using System.Resources;
 
-using Tmds.MDns;
 
-using InTheHand.Net.Bluetooth.Sdp;
 
 using System.IO.IsolatedStorage;
 

@@ -6,12 +6,10 @@ using System.Net.Sockets;
 using System.ComponentModel.Design.Serialization;
 using InTheHand.Net;
 using InTheHand.Windows.Forms;
-using InTheHand.Net.Bluetooth;
 using InTheHand.Net.Sockets;
 using TestEra;
 using System.IO;
 using System.Net.Configuration;
-using Tmds.MDns;
 using System.Management;
 
 namespace QUARIRIX

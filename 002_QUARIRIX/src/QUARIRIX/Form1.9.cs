@@ -8,49 +8,11 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
 using Newtonsoft.Json;
-using Util.Vars;
 
 namespace QUARIRIX
 {
     public partial class Form1 : Form
     {
-        public float hiit_sprint_watt_soglia_fallimento = 0;
-        public short StatoFreno;
-        public short maxF = 0;
-
-        private DataGridViewTextBoxColumn Tempo;
-        private DataGridViewTextBoxColumn Watt;
-        private DataGridViewTextBoxColumn RpmColumn;
-        private DataGridViewTextBoxColumn BPM;
-        private TextBox textBox1;
-        public sprint_hiit HIITSprint;
-        private int firmware_version_last_number;
-        private int tick_calcola_rapporto;
-        private float old_rapporto = 0;
-
-        public bool pre_time_done = false;
-
-        public int pre_time = 0;
-        public uint pre_time_start = 0;
-        public uint hiit_sprint_start_time = 0;
-        public int hiit_sprint_step_index = 0;
-        public int hiit_sprint_num_fallimenti = 0;
-        public uint hiit_sprint_recupero_start_time = 0;
-        public bool hiit_sprint_is_recupero = false;
-
-        public List<int> hiit_rep_watt_list = new List<int>();
-        public List<int> hiit_rep_rpm_list = new List<int>();
-        public List<int> hiit_rep_bpm_list = new List<int>();
-        
-        private bool first_step_done = false;
-        public int hiit_sprint_soglia_fallimento_calcolata = 0;
-        public int hiit_sprint_freno_da_mettere = 0;
-        public int hiit_sprint_pre_freno_da_mettere = 0;
-
-        private List<ripetizione_sprint> hiit_lista_ripetizioni = new List<ripetizione_sprint>();
-        public bool hiit_sprint_inizializzato = false;
-
-        public uint sprint_start_time = 0;
 
         /// <summary>
         /// Called each tick with time t. It ends after the duration in vett_prog[2], and sets the
@@ -144,7 +106,6 @@ namespace QUARIRIX
             }
         }
 
-        public short modoFreno2 = 0;
 
         /// <summary>
         /// vett_prog layout: [2] effort time, [3] brake offset, [4] repetitions, [5] failure check,
@@ -628,15 +589,15 @@ namespace QUARIRIX
             }
             sw.WriteLine("Max Wat TOT; Max RPM Tot; Max BPM TOT; Avg Watt TOT; Avg RPM TOT; Avg BPM Tot");
             // The totals cover every recorded dAll sample, not just the repetitions.
-            var prova = this.dAll.ToList().FindAll(x => x != null);
+            var prova = this.dAll.ToList().FindAll(x => x.Tempo > TimeSpan.Zero);
             if (prova != null && prova.Count > 0)
             {
-                uint maxWatt = prova.Max(x => x.Watt);
+                uint maxWatt = prova.Max(x => x.Potenza);
                 uint maxRpm = prova.Max(x => x.Rpm);
-                int maxBpm = prova.Max(x => x.BPM);
-                int avgWatt = (int) prova.Average(x => x.Watt);
+                int maxBpm = prova.Max(x => x.heartrate);
+                int avgWatt = (int) prova.Average(x => x.Potenza);
                 int avgRpm = (int) prova.Average(x => x.Rpm);
-                int avgBpm = (int) prova.Average(x => x.BPM);
+                int avgBpm = (int) prova.Average(x => x.heartrate);
 
                 string toWrite = string.Join(";",
                     maxWatt, maxRpm, maxBpm, avgWatt, avgRpm, avgBpm);
@@ -646,11 +607,6 @@ namespace QUARIRIX
             sw.Close();
         }
 
-        public int indexALL = 0;
-        public dataS[] dAll = new dataS[10000];
-        public tData[] trnData;
-
-        public Atleta player = new Atleta(); //Nuovo Atleta
 
         /// <summary>
         /// If the sprint window is closed while a test is initialised, the results so far are saved

@@ -14,9 +14,10 @@ using System.Management; // needs reference to System.Management.dll
 using System.Drawing;
 using System.Windows.Forms.DataVisualization.Charting;
 using System.Net.NetworkInformation;
-using Tmds.MDns;
 using Newtonsoft.Json;
 using Microsoft.VisualBasic.Devices;
+
+using InvW = QUARIRIX.TrainerProtocol.InvW;
 
 namespace QUARIRIX
 {
@@ -168,7 +169,6 @@ namespace QUARIRIX
 
         public short nMedie = 1;
         public short nMedieG = 0;
-        float NmG = 0;
         int rpmG = 0;
 
         private System.Windows.Forms.Timer timer1;
@@ -868,8 +868,8 @@ namespace QUARIRIX
                 else
                     invw.tmp = StatoFreno;
             }
-            *buff++ = invw.b2;
-            *buff++ = invw.b1;
+            *buff++ = invw.Byte1;
+            *buff++ = invw.Byte0;
         }
 
         /// <summary>

@@ -39,7 +39,7 @@ namespace QUARIRIX
         }
 
         [StructLayout(LayoutKind.Explicit)]
-        private struct InvW
+        internal struct InvW
         {
             [FieldOffset(0)]
             public Int16 tmp;

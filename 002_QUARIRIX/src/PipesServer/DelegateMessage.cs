@@ -1,0 +1,4 @@
+namespace PipesServer
+{
+    public delegate void DelegateMessage(string Reply);
+}
