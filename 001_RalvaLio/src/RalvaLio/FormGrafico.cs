@@ -103,10 +103,10 @@ namespace RalvaLio
         // riga pack(): countA;index;Potenza;Velocita;Rpm;heartrate;medie...;fRESET (18);Spazio;tipo_step
         private void aggiungi_riga(string[] c)
         {
-            if (c[18] == "True") punti.Clear();
+            int x = int.Parse(c[1]);
+            if (x == 0 || c[18] == "True") punti.Clear(); // nuovo allenamento o reset
             float[] punto = { float.Parse(c[2]), float.Parse(c[5]), float.Parse(c[4]), float.Parse(c[3].Replace(',', '.'), CultureInfo.InvariantCulture) };
             // QUARIRIX rimanda l'ultimo campione del blocco precedente: lo sovrascrivo
-            int x = int.Parse(c[1]);
             if (x < punti.Count) punti[x] = punto;
             else punti.Add(punto);
         }

@@ -2,9 +2,6 @@ namespace QUARIRIX
 {
     public partial class Form1
     {
-        // filled by #4
-        void gestALL(uint t) { }
-
         // filled by #5
         void reset_test_PI() { }
         void inizializza_test_PI2() { }

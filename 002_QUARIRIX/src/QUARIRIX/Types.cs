@@ -62,7 +62,8 @@ namespace QUARIRIX
         public int max_watt, avg_watt, max_rpm, avg_rpm, max_bpm, avg_bpm, index_ripetizione, count;
     }
 
-    public class hr_control
+    /// <summary>Heart-rate check of a step; the default is disabled.</summary>
+    public struct hr_control
     {
         public bool Enabled;
         public int Soglia_cuore;
