@@ -385,6 +385,7 @@ namespace QUARIRIX
             this.pictureBox6.Click += new System.EventHandler(this.PictureBox6_Click);
             this.pictureBox6.DoubleClick += new System.EventHandler(this.pictureBox6_DoubleClick);
             this.panel_md_non_connesso.BackColor = System.Drawing.Color.DarkRed;
+            this.panel_md_non_connesso.Visible = false;
             this.panel_md_non_connesso.Controls.Add(this.label63);
             this.panel_md_non_connesso.Location = new System.Drawing.Point(155, 5);
             this.panel_md_non_connesso.Size = new System.Drawing.Size(190, 50);
@@ -981,7 +982,7 @@ namespace QUARIRIX
             this.backgroundWorker1.DoWork += new System.ComponentModel.DoWorkEventHandler(this.backgroundWorker1_DoWork);
             this.backgroundWorker1.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(this.backgroundWorker1_RunWorkerCompleted);
             this.backgroundWorkerPipe.DoWork += new System.ComponentModel.DoWorkEventHandler(this.backgroundWorkerPipe_DoWork);
-            this.openFileDialog1.Filter = "File Allenamento |*.dat|Tutti|*.*";
+            this.openFileDialog1.Filter = "File Allenamento |*.all|Tutti|*.*";
             this.openFileDialog1.FileOk += new System.ComponentModel.CancelEventHandler(this.openFileDialog1_FileOk);
             this.database1DataSet.DataSetName = "Database1DataSet";
             this.allenamentiEseguitiBindingSource.DataMember = "AllenamentiEseguiti";

@@ -8,6 +8,7 @@ namespace QUARIRIX
     {
         public static bool firstAPP = false;
         static Mutex m = null;
+        static System.IO.FileStream lockMono;
         [STAThread]
         static void Main()
         {
@@ -15,6 +16,11 @@ namespace QUARIRIX
             // The mutex name is the product name, so two builds with the same product name block
             // each other.
             m = new Mutex(true, Application.ProductName.ToString(), out firstAPP);
+            // Mono's named mutexes do not reach other processes: there a lock on a file in TEMP keeps
+            // the second start out.
+            if (firstAPP && Type.GetType("Mono.Runtime") != null)
+                try { lockMono = new System.IO.FileStream(System.IO.Path.Combine(System.IO.Path.GetTempPath(), Application.ProductName + ".lock"), System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite); lockMono.Lock(0, 1); }
+                catch (System.IO.IOException) { firstAPP = false; }
             if (firstAPP == true)
             {
                 Application.EnableVisualStyles();
