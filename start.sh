@@ -10,6 +10,7 @@ cd "$(dirname "$0")"
 dotnet build QUARIRIX.slnx -v q -nologo >/dev/null
 out=002_QUARIRIX/bin/Debug/net48
 trainer="$PWD/stubs/trainer/bin/Debug/net48/trainer.exe"
+web="$PWD/stubs/web/bin/Debug/net48/web.exe"
 cd "$out"
 mkdir -p C:/QUARIRIX/QUARIRIX/AlvoZo C:/QUARIRIX/QUARIRIX/MagDays "C:/QUARIRIX/LOG/$(date +%-d_%-m)" data TEMP/TEMP
 export MONO_IOMAP=all
@@ -19,7 +20,9 @@ if [ -z "$DISPLAY" ]; then
   export DISPLAY=:99
   sleep 1
 fi
-mono QUARIRIX.exe &
+mono "$web" --user "${WEB_USER:-demo}" --password "${WEB_PASSWORD:-demo}" --port 8118 --data web-data >web.log 2>&1 &
+web_pid=$!
+http_proxy=http://127.0.0.1:8118 mono QUARIRIX.exe &
 app=$!
 mono "$trainer" --name "${TRAINER_NAME:-MD-TEST01}" --table GDATA30J.txt "$@" || true
-kill $app ${xvfb:-} 2>/dev/null || true
+kill $app $web_pid ${xvfb:-} 2>/dev/null || true

@@ -44,6 +44,7 @@ namespace QUARIRIX.Tests
             { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true });
             Trainer.OutputDataReceived += (s, e) => { if (e.Data != null) lock (log) log.Add(e.Data); };
             Trainer.BeginOutputReadLine();
+            Console.WriteLine("TRAINER " + Trainer.Id);
             Thread.Sleep(1500);
             var ready = new ManualResetEvent(false);
             ui = new Thread(() =>
@@ -68,7 +69,11 @@ namespace QUARIRIX.Tests
             {
                 FormCONN c = f as FormCONN;
                 if (c != null) { c.buttonWiFi.PerformClick(); continue; }
-                if (f.GetType().Name != "MessageBoxForm" || !f.Visible) continue;
+                if (!f.Visible) continue;
+                // File dialogs: the file name is set before they open; the accept button takes it.
+                Button ok = Controls(f).OfType<Button>().FirstOrDefault(x => x.Text.Replace("&", "").Replace("_", "") == "Save" || x.Text.Replace("&", "").Replace("_", "") == "Open");
+                if (f.GetType().Name != "MessageBoxForm" && ok != null) { ok.PerformClick(); continue; }
+                if (f.GetType().Name != "MessageBoxForm") continue;
                 lock (Boxes) Boxes.Add(f.Text);
                 Button b = Controls(f).OfType<Button>().FirstOrDefault(x => x.Text.Replace("&", "") == Answer) ?? Controls(f).OfType<Button>().First();
                 b.PerformClick();

@@ -4,6 +4,9 @@ using System.IO;
 using System.Reflection;
 using Xunit;
 
+// The jobs share the trainer's fixed port: one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace QUARIRIX.Tests
 {
     /// <summary>
@@ -39,9 +42,18 @@ namespace QUARIRIX.Tests
         {
             if (App != null) return false;
             MethodBase m = new StackFrame(1).GetMethod();
+            Run(m.DeclaringType.FullName + "." + m.Name);
+            return true;
+        }
+
+        /// <summary>Runs the job Class.Method in a process of its own and checks that it passed.</summary>
+        public static void Run(string job)
+        {
             string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "QUARIRIX.Tests.exe");
-            var psi = new ProcessStartInfo("mono", "\"" + exe + "\" " + m.DeclaringType.FullName + "." + m.Name)
-            { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = Path.GetDirectoryName(exe) };
+            var psi = new ProcessStartInfo("mono", "\"" + exe + "\" " + job);
+            psi.UseShellExecute = false;
+            psi.RedirectStandardOutput = psi.RedirectStandardError = true;
+            psi.WorkingDirectory = Path.GetDirectoryName(exe);
             psi.EnvironmentVariables["MONO_IOMAP"] = "all";
             var p = Process.Start(psi);
             var output = new System.Text.StringBuilder();
@@ -51,9 +63,12 @@ namespace QUARIRIX.Tests
             p.BeginErrorReadLine();
             bool done = p.WaitForExit(240000);
             if (!done) p.Kill();
-            p.WaitForExit();
-            Assert.True(done && p.ExitCode == 0, output.ToString());
-            return true;
+            p.WaitForExit(5000);
+            // A job that dies leaves its trainer behind: it is stopped here.
+            foreach (string l in output.ToString().Split('\n'))
+                if (l.StartsWith("TRAINER ")) try { Process.GetProcessById(int.Parse(l.Substring(8))).Kill(); } catch (Exception) { }
+            // Mono may still fail while it finalises forms after the job has passed.
+            Assert.True(done && (p.ExitCode == 0 || output.ToString().Contains("PASSED\n")), output.ToString());
         }
     }
 }

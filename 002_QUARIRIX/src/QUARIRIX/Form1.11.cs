@@ -793,7 +793,7 @@ namespace QUARIRIX
             try
             {
                 // avvio RalvaLio.exe
-                if (Process.GetProcessesByName("RalvaLio").Length == 0)
+                if (graficiAttivi() == 0)
                 {
                     process1.StartInfo.FileName = Path.GetDirectoryName(Application.ExecutablePath) + @"\RalvaLio.exe";
                     // Mode 1 passes the threshold unchanged. Modes 0 and 2 turn it into a

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Drawing;
 using System.Windows.Forms;
 using TestEra;
@@ -91,6 +92,18 @@ namespace QUARIRIX
                 label39.Text = trnData[indexALL + 1].bpm;
                 label19.Text = trnData[indexALL + 1].desc;
             }
+        }
+
+        /// <summary>
+        /// How many graph programs run. Under Mono every managed program's process is named after
+        /// the runtime, so there the RalvaLio that process1 started counts while it runs.
+        /// </summary>
+        int graficiAttivi()
+        {
+            int n = Process.GetProcessesByName("RalvaLio").Length;
+            if (n == 0 && Type.GetType("Mono.Runtime") != null)
+                try { if (!process1.HasExited) n = 1; } catch (InvalidOperationException) { }
+            return n;
         }
     }
 }

@@ -457,7 +457,7 @@ namespace QUARIRIX
                 inANTLibrary.HRClass.shutdownDevice(0);
 
                 // ferma bicitramagrafo
-                if (Process.GetProcessesByName("RalvaLio").Length != 0)
+                if (graficiAttivi() != 0)
                     process1.Kill();
 
             }
@@ -479,7 +479,7 @@ namespace QUARIRIX
             inANTLibrary.HRClass.shutdownDevice(0);
 
             // ferma bicitramagrafo
-            if (Process.GetProcessesByName("RalvaLio").Length != 0)
+            if (graficiAttivi() != 0)
                 process1.Kill();
 
             Application.Exit();
@@ -878,7 +878,7 @@ namespace QUARIRIX
             {
                 try
                 {
-                    if (Process.GetProcessesByName("RalvaLio").Length == 0)
+                    if (graficiAttivi() == 0)
                     {
                         index = 0;
 

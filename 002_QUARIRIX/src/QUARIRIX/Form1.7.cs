@@ -952,7 +952,7 @@ namespace QUARIRIX
             while (!stopSend)
             {
                 if (esci) stopSend = true;
-                if (Process.GetProcessesByName("RalvaLio").Length == 0) stopSend = true;
+                if (graficiAttivi() == 0) stopSend = true;
                 initCounter++;
                 try
                 {

@@ -579,6 +579,7 @@ namespace QUARIRIX
             foreach (var r in lista)
             {
                 string toWrite = string.Join(";",
+                    (r.count * timer1.Interval / 1000f).ToString("0.0"),
                     r.max_watt,
                     r.avg_watt,
                     r.max_rpm,

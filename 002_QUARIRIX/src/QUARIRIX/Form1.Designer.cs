@@ -796,6 +796,7 @@ namespace QUARIRIX
             this.data,
             this.nameDataGridViewTextBoxColumn});
             this.resultGrid.ForeColor = System.Drawing.Color.Black;
+            this.resultGrid.AllowUserToAddRows = false;
             this.resultGrid.Location = new System.Drawing.Point(275, 687);
             this.resultGrid.Size = new System.Drawing.Size(260, 88);
             this.dGV_da_eseguire.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
