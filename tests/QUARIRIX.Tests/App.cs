@@ -56,7 +56,7 @@ namespace QUARIRIX.Tests
                 F = new Form1();
                 F.Load += (s, e) => ready.Set();
                 Application.Run(F);
-            });
+            }, 16 << 20); // libgdiplus decodes images deep on the stack
             ui.SetApartmentState(ApartmentState.STA);
             ui.IsBackground = true;
             ui.Start();
@@ -65,18 +65,21 @@ namespace QUARIRIX.Tests
 
         void Watch()
         {
-            foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+            // The last opened window first, one per tick: a question a file dialog asks is answered before the dialog is clicked again.
+            foreach (Form f in Application.OpenForms.Cast<Form>().Reverse().ToList())
             {
                 FormCONN c = f as FormCONN;
-                if (c != null) { c.buttonWiFi.PerformClick(); continue; }
+                if (c != null) { c.buttonWiFi.PerformClick(); return; }
                 if (!f.Visible) continue;
-                // File dialogs: the file name is set before they open; the accept button takes it.
+                // File dialogs: the file name is set before they open; the accept button takes it, after this tick.
                 Button ok = Controls(f).OfType<Button>().FirstOrDefault(x => x.Text.Replace("&", "").Replace("_", "") == "Save" || x.Text.Replace("&", "").Replace("_", "") == "Open");
-                if (f.GetType().Name != "MessageBoxForm" && ok != null) { ok.PerformClick(); continue; }
+                if (f.GetType().Name != "MessageBoxForm" && ok != null) { f.BeginInvoke((Action)ok.PerformClick); return; }
                 if (f.GetType().Name != "MessageBoxForm") continue;
                 lock (Boxes) Boxes.Add(f.Text);
-                Button b = Controls(f).OfType<Button>().FirstOrDefault(x => x.Text.Replace("&", "") == Answer) ?? Controls(f).OfType<Button>().First();
+                // A file dialog's own question (overwrite?) is accepted.
+                Button b = Controls(f).OfType<Button>().FirstOrDefault(x => x.Text.Replace("&", "") == Answer) ?? Controls(f).OfType<Button>().FirstOrDefault(x => x.Text == "OK") ?? Controls(f).OfType<Button>().First();
                 b.PerformClick();
+                return;
             }
         }
 

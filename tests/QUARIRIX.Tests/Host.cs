@@ -64,11 +64,13 @@ namespace QUARIRIX.Tests
             bool done = p.WaitForExit(240000);
             if (!done) p.Kill();
             p.WaitForExit(5000);
+            string text;
+            lock (output) text = output.ToString();
             // A job that dies leaves its trainer behind: it is stopped here.
-            foreach (string l in output.ToString().Split('\n'))
+            foreach (string l in text.Split('\n'))
                 if (l.StartsWith("TRAINER ")) try { Process.GetProcessById(int.Parse(l.Substring(8))).Kill(); } catch (Exception) { }
             // Mono may still fail while it finalises forms after the job has passed.
-            Assert.True(done && (p.ExitCode == 0 || output.ToString().Contains("PASSED\n")), output.ToString());
+            Assert.True(done && (p.ExitCode == 0 || text.Contains("PASSED\n")), text);
         }
     }
 }
