@@ -18,8 +18,8 @@ namespace QUARIRIX.Tests
     /// </summary>
     public class WebTests
     {
-        const int Port = 18118;
-        const string User = "anna", Password = "segreta";
+        internal const int Port = 18118;
+        internal const string User = "anna", Password = "segreta";
         App app { get { return Host.App; } }
 
         public WebTests()
@@ -28,7 +28,7 @@ namespace QUARIRIX.Tests
             if (Host.App == null) Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + Port);
         }
 
-        sealed class Web : IDisposable
+        internal sealed class Web : IDisposable
         {
             public readonly Process P;
             public readonly string Dir = Path.Combine(Path.GetTempPath(), "webstandin-" + Guid.NewGuid().ToString("N"));
@@ -54,7 +54,9 @@ namespace QUARIRIX.Tests
             using (var wc = new WebClient()) return wc.DownloadString(url);
         }
 
-        T FindForm<T>(Func<Form, bool> match = null) where T : Form
+        T FindForm<T>(Func<Form, bool> match = null) where T : Form { return FindForm<T>(app, match); }
+
+        internal static T FindForm<T>(App app, Func<Form, bool> match = null) where T : Form
         {
             T found = null;
             app.WaitUntil(() => (found = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && (match == null || match(f)))) != null, 15000);
@@ -67,10 +69,12 @@ namespace QUARIRIX.Tests
             foreach (Control x in c.Controls) { yield return x; foreach (Control y in All(x)) yield return y; }
         }
 
-        void SignIn(string password)
+        void SignIn(string password) { SignIn(app, password); }
+
+        internal static void SignIn(App app, string password)
         {
             app.F.BeginInvoke(new Action(() => ((Button)app.Get("button8")).PerformClick()));
-            FormCred cred = FindForm<FormCred>();
+            FormCred cred = FindForm<FormCred>(app);
             app.Do(() => { cred.textUser.Text = User; cred.textPassword.Text = password; cred.textNome.Text = "Anna"; cred.textCognome.Text = "Rossi"; cred.buttonOK.PerformClick(); });
         }
 
@@ -92,18 +96,8 @@ namespace QUARIRIX.Tests
                 Assert.Equal("1", App.Era("id_utente"));
                 Assert.Equal("Anna", app.F.nomeA);
 
-                // three samples of a ride, then File > Save
-                app.Do(() =>
-                {
-                    for (int i = 0; i < 3; i++) { app.F.dAll[i].Potenza = (uint)(150 + i); app.F.dAll[i].Rpm = 90; app.F.dAll[i].Velocita = 30; app.F.dAll[i].heartrate = 120; }
-                });
-                app.Set("countA", 3u);
-                // save_data names the file after the athlete; App accepts the save dialog as it opens
+                SaveAndUpload(app, web);
                 string dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data");
-                app.Do(() => ((SaveFileDialog)app.Get("saveFileDialog2")).InitialDirectory = dir);
-                app.F.BeginInvoke(new Action(() => app.Call("save_data")));
-                Assert.True(app.WaitUntil(() => web.Count("post_allenamento_eseguito_json -> 200 {\"status\":\"ok\"") == 1, 20000), string.Join("\n", web.Log));
-                Assert.DoesNotContain("Error Upload File", app.Boxes);
 
                 JObject list = JObject.Parse(Get("http://www.trainer-portal.example/api/md/get_allenamenti_eseguiti/?id_utente=1"));
                 Assert.Equal("ok", (string)list["status"]);
@@ -113,6 +107,21 @@ namespace QUARIRIX.Tests
                 Assert.Equal(new[] { "150", "151", "152" }, one["dati"].Select(d => (string)d["potenza"]).ToArray());
                 foreach (string f in Directory.GetFiles(dir, "Anna____Rossi_*")) File.Delete(f);
             }
+        }
+
+        /// <summary>Three samples of a ride, then File > Save: the workout is uploaded.</summary>
+        internal static void SaveAndUpload(App app, Web web)
+        {
+            app.Do(() =>
+            {
+                for (int i = 0; i < 3; i++) { app.F.dAll[i].Potenza = (uint)(150 + i); app.F.dAll[i].Rpm = 90; app.F.dAll[i].Velocita = 30; app.F.dAll[i].heartrate = 120; }
+            });
+            app.Set("countA", 3u);
+            // save_data names the file after the athlete; App accepts the save dialog as it opens
+            app.Do(() => ((SaveFileDialog)app.Get("saveFileDialog2")).InitialDirectory = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data"));
+            app.F.BeginInvoke(new Action(() => app.Call("save_data")));
+            Assert.True(app.WaitUntil(() => web.Count("post_allenamento_eseguito_json -> 200 {\"status\":\"ok\"") == 1, 20000), string.Join("\n", web.Log));
+            Assert.DoesNotContain("Error Upload File", app.Boxes);
         }
 
         [Fact]

@@ -661,8 +661,8 @@ namespace RalvaLio
             {
                 try
                 {
-                    if (dGV_eseguiti.Rows[dGV_eseguiti.CurrentCell.RowIndex].Cells["nome_file"].Value == frmG.dGV.Rows[i].Cells["nome_file"].Value.ToString()
-                        && dGV_eseguiti.Rows[dGV_eseguiti.CurrentCell.RowIndex].Cells["id_allenamento"].Value == frmG.dGV.Rows[i].Cells["id_allenamento"].Value.ToString())
+                    if (dGV_eseguiti.Rows[dGV_eseguiti.CurrentCell.RowIndex].Cells["nome_file"].Value.ToString() == frmG.dGV.Rows[i].Cells["nome_file"].Value.ToString()
+                        && dGV_eseguiti.Rows[dGV_eseguiti.CurrentCell.RowIndex].Cells["id_allenamento"].Value.ToString() == frmG.dGV.Rows[i].Cells["id_allenamento"].Value.ToString())
                     {
                         frmG.file_selezionato_eseguito = frmG.dGV.Rows[i].Cells["nome1"].Value.ToString();
                         frmG.opensaveLocale = 1;
