@@ -12,7 +12,7 @@ out=002_QUARIRIX/bin/Debug/net48
 trainer="$PWD/stubs/trainer/bin/Debug/net48/trainer.exe"
 web="$PWD/stubs/web/bin/Debug/net48/web.exe"
 cd "$out"
-mkdir -p C:/QUARIRIX/QUARIRIX/AlvoZo C:/QUARIRIX/QUARIRIX/MagDays "C:/QUARIRIX/LOG/$(date +%-d_%-m)" data TEMP/TEMP
+mkdir -p C:/QUARIRIX/QUARIRIX/AlvoZo C:/QUARIRIX/QUARIRIX/MagDays "C:/QUARIRIX/LOG/$(date +%-d_%-m)" data TEMP
 export MONO_IOMAP=all
 if [ -z "$DISPLAY" ]; then
   Xvfb :99 -screen 0 1400x900x24 >/dev/null 2>&1 &

@@ -168,10 +168,11 @@ namespace WebStandIn
                         Console.WriteLine("  failed: " + e);
                     }
                     Console.WriteLine(method + " " + uri.AbsolutePath + uri.Query + " -> " + status + " " + (type.StartsWith("application/json") || type.StartsWith("text") ? Encoding.UTF8.GetString(reply, 0, Math.Min(reply.Length, 160)) : reply.Length + " bytes"));
-                    // The body ends where the connection closes: Mono's HttpWebRequest frees its connection only then,
+                    // A reply's body ends where the connection closes: Mono's HttpWebRequest frees its connection only then,
                     // not when a caller that never closes the response has read Content-Length bytes (two such and it hangs).
+                    // A file carries its length, which a download's progress reads.
                     string head = "HTTP/1.1 " + status + " " + (status == 200 ? "OK" : status == 404 ? "Not Found" : "Error") + "\r\n" +
-                                  "Content-Type: " + type + "\r\nConnection: close\r\n\r\n";
+                                  "Content-Type: " + type + (type == "application/octet-stream" ? "\r\nContent-Length: " + reply.Length : "") + "\r\nConnection: close\r\n\r\n";
                     byte[] h = Encoding.ASCII.GetBytes(head);
                     s.Write(h, 0, h.Length);
                     s.Write(reply, 0, reply.Length);

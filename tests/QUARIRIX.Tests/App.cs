@@ -23,6 +23,8 @@ namespace QUARIRIX.Tests
         /// <summary>What the next message box is answered with (its button text).</summary>
         public volatile string Answer = "No";
         public readonly List<string> Boxes = new List<string>();
+        /// <summary>Typed into a file dialog that the program opens without a file name of its own.</summary>
+        public volatile string FileName;
         /// <summary>Exceptions thrown on the UI thread.</summary>
         public readonly List<string> Errors = new List<string>();
 
@@ -39,7 +41,7 @@ namespace QUARIRIX.Tests
         public App()
         {
             Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
-            foreach (string d in new[] { "C:/QUARIRIX/QUARIRIX/AlvoZo", "C:/QUARIRIX/QUARIRIX/MagDays", "C:/QUARIRIX/LOG/" + DateTime.Now.Day + "_" + DateTime.Now.Month, "data", "TEMP/TEMP" }) Directory.CreateDirectory(d);
+            foreach (string d in new[] { "C:/QUARIRIX/QUARIRIX/AlvoZo", "C:/QUARIRIX/QUARIRIX/MagDays", "C:/QUARIRIX/LOG/" + DateTime.Now.Day + "_" + DateTime.Now.Month, "data", "TEMP" }) Directory.CreateDirectory(d);
             Trainer = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(Root, "stubs/trainer/bin/Debug/net48/trainer.exe") + "\" --name MD-TEST01 --table GDATA30J.txt")
             { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true });
             Trainer.OutputDataReceived += (s, e) => { if (e.Data != null) lock (log) log.Add(e.Data); };
@@ -73,7 +75,13 @@ namespace QUARIRIX.Tests
                 if (!f.Visible) continue;
                 // File dialogs: the file name is set before they open; the accept button takes it, after this tick.
                 Button ok = Controls(f).OfType<Button>().FirstOrDefault(x => x.Text.Replace("&", "").Replace("_", "") == "Save" || x.Text.Replace("&", "").Replace("_", "") == "Open");
-                if (f.GetType().Name != "MessageBoxForm" && ok != null) { f.BeginInvoke((Action)ok.PerformClick); return; }
+                if (f.GetType().Name != "MessageBoxForm" && ok != null)
+                {
+                    ComboBox name = Controls(f).OfType<ComboBox>().FirstOrDefault(x => x.DropDownStyle != ComboBoxStyle.DropDownList);
+                    if (FileName != null && name != null && name.Text == "") name.Text = FileName;
+                    f.BeginInvoke((Action)ok.PerformClick);
+                    return;
+                }
                 if (f.GetType().Name != "MessageBoxForm") continue;
                 lock (Boxes) Boxes.Add(f.Text);
                 // A file dialog's own question (overwrite?) is accepted.

@@ -115,6 +115,50 @@ namespace QUARIRIX.Tests
             }
         }
 
+        [Fact]
+        public void C_OldSite_ListsPlansAndTestsAndDownloadsOne()
+        {
+            if (Host.Remote()) return;
+            using (var web = new WebTests.Web())
+            {
+                File.WriteAllText(Path.Combine(web.Dir, "upload", "rampa.tst"), "Nr.;Tempo;Ripe;Incre;Watt\n1;60;0;10;200\n");
+                File.WriteAllText(Path.Combine(web.Dir, "upload", "salita.all"), "N;Freno;Tempo\n0;6;60\n");
+                File.WriteAllText(Path.Combine(web.Dir, "upload", "giro.dat"), "-");
+                FormGrafico g = app.Do(() => { var f = new FormGrafico(new string[0]); f.oldSite = true; f.login = WebTests.User; f.passw = WebTests.Password; f.Show(); return f; });
+                Form dialog = Open(g);
+                var tests = (DataGridView)dialog.GetType().GetField("dataGridView1", All).GetValue(dialog);
+                var plans = (DataGridView)dialog.GetType().GetField("dataGridView4", All).GetValue(dialog);
+                Assert.Equal(new[] { "rampa.tst" }, app.Do(() => tests.Rows.Cast<DataGridViewRow>().Select(r => r.Cells["NomeFileMyTest"].Value.ToString()).ToArray()));
+                Assert.Equal(new[] { "salita.all" }, app.Do(() => plans.Rows.Cast<DataGridViewRow>().Select(r => r.Cells["NomeFileMyTraining"].Value.ToString()).ToArray()));
+                string temp = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TEMP", "TEMP");
+                File.Delete(temp);
+                app.Do(() => Handler(dialog, "dataGridView4_CellDoubleClick", plans, new DataGridViewCellEventArgs(0, 0)));
+                Assert.True(app.WaitUntil(() => (bool)dialog.GetType().GetField("fDownloadCompleted", All).GetValue(dialog), 20000), "download not completed");
+                Assert.Equal("N;Freno;Tempo\n0;6;60\n", File.ReadAllText(temp));
+                // Mono drops the dialog's own Close while its "Download completed!" box is up: closed as a user would
+                app.Do(() => dialog.Close());
+            }
+        }
+
+        [Fact]
+        public void D_Alone_DrawsAWorkoutQuaririxSaved()
+        {
+            if (Host.Remote()) return;
+            app.Rider("rpm 90");
+            app.Rider("speed 30");
+            Assert.True(app.WaitUntil(() => (uint)app.Get("countA") > 2, 20000), "no samples");
+            string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "giro.dat");
+            var saveDati = typeof(Form1).GetMethod("saveDati", All);
+            float[] power = app.Do(() => { saveDati.Invoke(app.F, new object[] { file }); return app.F.dAll.Take((int)app.F.countA + 1).Select(d => (float)d.Potenza).ToArray(); });
+            // no user: the dialog hands over to the local file dialog
+            FormGrafico g = app.Do(() => { var f = new FormGrafico(new string[0]); f.Show(); return f; });
+            app.FileName = file;
+            g.BeginInvoke(new Action(() => typeof(FormGrafico).GetMethod("buttonApri_Click", All).Invoke(g, new object[] { null, EventArgs.Empty })));
+            Assert.True(app.WaitUntil(() => ((List<float[]>)typeof(FormGrafico).GetField("punti", All).GetValue(g)).Count == power.Length, 20000), "workout not drawn");
+            Assert.Equal(power, ((List<float[]>)typeof(FormGrafico).GetField("punti", All).GetValue(g)).Select(p => p[0]).ToArray());
+            Assert.Contains(power, p => p > 0);
+        }
+
         /// <summary>Clicks RalvaLio's open button and returns its dialog.</summary>
         Form Open(FormGrafico g)
         {
