@@ -61,16 +61,20 @@ namespace QUARIRIX.Tests
             p.ErrorDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
             p.BeginOutputReadLine();
             p.BeginErrorReadLine();
-            bool done = p.WaitForExit(240000);
-            if (!done) p.Kill();
+            // Mono may also hang while it finalises forms after the job has passed: then it gets 15 s.
+            Func<bool> passed = () => { lock (output) return output.ToString().Contains("PASSED\n"); };
+            var sw = Stopwatch.StartNew();
+            while (!p.WaitForExit(500) && sw.ElapsedMilliseconds < 240000)
+                if (passed()) { p.WaitForExit(15000); break; }
+            bool done = p.HasExited || passed();
+            if (!p.HasExited) p.Kill();
             p.WaitForExit(5000);
             string text;
             lock (output) text = output.ToString();
             // A job that dies leaves its trainer behind: it is stopped here.
             foreach (string l in text.Split('\n'))
                 if (l.StartsWith("TRAINER ")) try { Process.GetProcessById(int.Parse(l.Substring(8))).Kill(); } catch (Exception) { }
-            // Mono may still fail while it finalises forms after the job has passed.
-            Assert.True(done && (p.ExitCode == 0 || text.Contains("PASSED\n")), text);
+            Assert.True(done && (text.Contains("PASSED\n") || p.ExitCode == 0), text);
         }
     }
 }

@@ -18,7 +18,7 @@ namespace QUARIRIX.Tests
             var sb = new StringBuilder("N;Freno;Tempo;Watt;Rpm;Bpm;Descrizione;Rapporto;Media\n");
             for (int i = 0; i < Form1.nrig; i++)
                 sb.Append(i < rows.Length ? i + ";" + rows[i] + "\n" : i + ";0;0;0;0;0;;;2\n");
-            string path = Path.Combine(Path.GetTempPath(), "piano_test.all");
+            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "piano_test.all");
             File.WriteAllText(path, sb.ToString());
             return path;
         }

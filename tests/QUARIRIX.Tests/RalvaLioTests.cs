@@ -50,7 +50,8 @@ namespace QUARIRIX.Tests
             Thread.Sleep(4000);
             Assert.True(Streaming, "QUARIRIX stopped streaming while RalvaLio runs");
             // the power curve (blue) in RalvaLio's window
-            string png = Path.Combine(Path.GetTempPath(), "ralvalio.png");
+            // not in a folder that a file dialog shows: Mono's dialog can deadlock making an image's thumbnail
+            string png = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TEMP", "ralvalio.png");
             Run("xdotool", "windowraise " + id.Split('\n')[0]);
             Run("import", "-window " + id.Split('\n')[0] + " " + png);
             int blue = 0;
@@ -58,6 +59,7 @@ namespace QUARIRIX.Tests
                 for (int x = 0; x < shot.Width; x++)
                     for (int y = 0; y < shot.Height; y++)
                         if (shot.GetPixel(x, y).ToArgb() == Color.Blue.ToArgb()) blue++;
+            File.Delete(png);
             Assert.True(blue > 20, "no power curve: " + blue);
             ((Process)app.Get("process1")).Kill();
             Assert.True(app.WaitUntil(() => !Streaming), "QUARIRIX streams on after RalvaLio closed");

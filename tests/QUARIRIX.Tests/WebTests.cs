@@ -132,13 +132,13 @@ namespace QUARIRIX.Tests
             {
                 App.Era("AccountUser", User);
                 App.Era("AccountPassword", Password);
-                string csv = Path.Combine(Path.GetTempPath(), "pianotest.csv");
+                string csv = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "pianotest.csv");
                 File.WriteAllLines(csv, new[] { "Piano prova;;", "riga2", "riga3", "riga4", "Nr.;Tempo;Watt", "1;60;150", "2;60;200" });
                 app.F.BeginInvoke(new Action(() => app.Call("button5_Click", null, EventArgs.Empty)));
                 FormPAll p = FindForm<FormPAll>();
-                // what button12's open dialog does on OK (openfiledialog_upload_FileOk): UploadCSV(file, "Allenamento")
-                var upload = typeof(FormPAll).GetMethod("UploadCSV", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-                app.F.BeginInvoke(new Action(() => upload.Invoke(p, new object[] { csv, "Allenamento" })));
+                // button12's open dialog: App types the file's name and accepts it
+                app.FileName = csv;
+                p.BeginInvoke(new Action(() => p.Controls.OfType<Button>().First(b => b.Text == "Upload piano (.csv)").PerformClick()));
                 Assert.True(app.WaitUntil(() => web.Count("post_allenamento_da_eseguire/ -> 200 {\"status\":\"ok\"") == 1, 20000), string.Join("\n", web.Log));
                 string kept = Directory.GetFiles(Path.Combine(web.Dir, "plans"), "*_pianotest.csv").Single();
                 Assert.Equal(new[] { "1;60;150", "2;60;200" }, File.ReadAllLines(kept));
