@@ -594,7 +594,7 @@ namespace QUARIRIX
             this.label51.Font = new System.Drawing.Font("Microsoft Sans Serif", 9F);
             this.label51.Location = new System.Drawing.Point(3, 488);
             this.label51.Size = new System.Drawing.Size(171, 24);
-            this.label51.Text = "Km:";
+            this.label51.Text = "Nm:";
             this.label51.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
             this.label52.Font = new System.Drawing.Font("Microsoft Sans Serif", 9F);
             this.label52.Location = new System.Drawing.Point(174, 488);
