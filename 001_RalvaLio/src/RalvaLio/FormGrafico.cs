@@ -227,21 +227,9 @@ namespace RalvaLio
             }
         }
 
-        // risposta di getAllenamenti (vecchio sito), come eradll.Trn
-        public class Trn
+        // risposta di getAllenamenti (vecchio sito)
+        internal class Trn : eradll.Trn
         {
-            [Newtonsoft.Json.JsonProperty(PropertyName = "data")]
-            public List<Record> data { get; set; }
-            [Newtonsoft.Json.JsonProperty(PropertyName = "success")]
-            public string success { get; set; }
-        }
-
-        public class Record
-        {
-            [Newtonsoft.Json.JsonProperty(PropertyName = "prg_name")]
-            public string nomeFile { get; set; }
-            [Newtonsoft.Json.JsonProperty(PropertyName = "prg_lastMod")]
-            public string dataFile { get; set; }
         }
     }
 }

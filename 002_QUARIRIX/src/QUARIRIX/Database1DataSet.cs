@@ -56,6 +56,17 @@ namespace QUARIRIX.Database1DataSetTableAdapters
             }
         }
 
+        // The number of rows with this id_allenamento.
+        public int? SearchByID(string id)
+        {
+            using (SqlCeConnection connection = Open())
+            using (SqlCeCommand command = new SqlCeCommand("SELECT COUNT(*) FROM AllenamentiEseguiti WHERE id_allenamento = @id", connection))
+            {
+                command.Parameters.AddWithValue("@id", id);
+                return Convert.ToInt32(command.ExecuteScalar());
+            }
+        }
+
         // Opens the database, creating its table if the file is new (Database1.sql is embedded).
         static SqlCeConnection Open()
         {

@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.Data;
 using System.Windows.Forms;
 using Newtonsoft.Json;
 using TestEra;
@@ -59,21 +57,9 @@ namespace RalvaLio
             frm.backup_datagrid(tabella);
         }
 
-        // reply of getAllenamenti (old site), as eradll.TrainingProgramList
-        public class Trn
+        // reply of getAllenamenti (old site)
+        internal class Trn : eradll.TrainingProgramList
         {
-            [JsonProperty(PropertyName = "data")]
-            public List<Record> data { get; set; }
-            [JsonProperty(PropertyName = "success")]
-            public string success { get; set; }
-        }
-
-        public class Record
-        {
-            [JsonProperty(PropertyName = "prg_name")]
-            public string nomeFile { get; set; }
-            [JsonProperty(PropertyName = "prg_lastMod")]
-            public string dataFile { get; set; }
         }
     }
 
@@ -86,13 +72,6 @@ namespace RalvaLio.Database1DataSetTableAdapters
 {
     public class AllenamentiEseguitiTableAdapter : QUARIRIX.Database1DataSetTableAdapters.AllenamentiEseguitiTableAdapter
     {
-        // The number of rows with this id_allenamento.
-        public int? SearchByID(string id)
-        {
-            DataTable table = new DataTable();
-            Fill(table);
-            return table.Select("id_allenamento = '" + id.Replace("'", "''") + "'").Length;
-        }
     }
 }
 
