@@ -239,8 +239,9 @@ namespace QUARIRIX
 
         /// <summary>
         /// Keeps old_rapporto, the gear ratio the sprints compute their brake from, up to date
-        /// while the rider pedals outside a sprint, with the hysteresis of esegui_sprint: a new
-        /// ratio is taken when it differs by more than 0.09 for more than 60 ticks.
+        /// while the rider pedals outside a sprint, with the band of esegui_sprint: a new ratio is
+        /// taken when it differs by more than 0.09 for more than 60 ticks in a row (unlike
+        /// esegui_sprint, the count restarts when the difference falls back).
         /// </summary>
         void calcola_rapporto_pre_sprint()
         {
