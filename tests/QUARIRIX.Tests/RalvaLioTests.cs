@@ -81,31 +81,30 @@ namespace QUARIRIX.Tests
                 FormGrafico g = app.Do(() => { var f = new FormGrafico(new[] { "IgraphMD" }); f.Show(); return f; });
                 app.Do(() => ((BackgroundWorker)app.Get("backgroundWorkerPipe")).RunWorkerAsync());
                 Assert.True(app.WaitUntil(() => g.id_utente == "1" && g.syncAuto == 1), "pipe header not read");
-                var points = (List<float[]>)typeof(FormGrafico).GetField("punti", All).GetValue(g);
 
                 Form dialog = Open(g);
-                var list = (DataGridView)dialog.GetType().GetField("dGV_eseguiti", All).GetValue(dialog);
+                var list = Field<DataGridView>(dialog, "dGV_eseguiti");
                 Assert.True(app.WaitUntil(() => list.Rows.Count == 1, 20000), "workout not synced");
                 string wid = app.Do(() => g.dGV.Rows[0].Cells["id_allenamento"].Value.ToString());
                 Assert.True(File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "MDE_" + wid + ".dat")));
                 // double click: the synced workout is drawn
                 app.Do(() => { list.CurrentCell = list.Rows[0].Cells["nome_file"]; Handler(dialog, "dGV_eseguiti_CellDoubleClick", list, new DataGridViewCellEventArgs(0, 0)); });
                 Assert.True(app.WaitUntil(() => !dialog.Visible), "dialog stays open");
-                Assert.True(app.WaitUntil(() => ((List<float[]>)typeof(FormGrafico).GetField("punti", All).GetValue(g)).Count == 3), "workout not drawn");
-                points = (List<float[]>)typeof(FormGrafico).GetField("punti", All).GetValue(g);
+                Assert.True(app.WaitUntil(() => Field<List<float[]>>(g, "punti").Count == 3), "workout not drawn");
+                var points = Field<List<float[]>>(g, "punti");
                 Assert.Equal(new[] { 150f, 151f, 152f }, points.Select(p => p[0]).ToArray());
 
                 // cancel leaves the graph as it was
                 dialog = Open(g);
-                list = (DataGridView)dialog.GetType().GetField("dGV_eseguiti", All).GetValue(dialog);
+                list = Field<DataGridView>(dialog, "dGV_eseguiti");
                 Assert.True(app.WaitUntil(() => list.Rows.Count == 1, 20000));
                 app.Do(() => Handler(dialog, "button1_Click", null, EventArgs.Empty));
                 Assert.True(app.WaitUntil(() => !dialog.Visible), "cancel does not close");
-                Assert.Same(points, typeof(FormGrafico).GetField("punti", All).GetValue(g));
+                Assert.Same(points, Field<List<float[]>>(g, "punti"));
 
                 // delete: on the service and in the list
                 dialog = Open(g);
-                list = (DataGridView)dialog.GetType().GetField("dGV_eseguiti", All).GetValue(dialog);
+                list = Field<DataGridView>(dialog, "dGV_eseguiti");
                 Assert.True(app.WaitUntil(() => list.Rows.Count == 1, 20000));
                 app.Do(() => Handler(dialog, "dGV_eseguiti_CellContentClick", list, new DataGridViewCellEventArgs(list.Columns.OfType<DataGridViewButtonColumn>().First().Index, 0)));
                 Assert.True(web.Count("cancella_allenamento_eseguito/?id_allenamento=" + wid) == 1, string.Join("\n", web.Log));
@@ -128,14 +127,14 @@ namespace QUARIRIX.Tests
                 File.WriteAllText(Path.Combine(web.Dir, "upload", "giro.dat"), "-");
                 FormGrafico g = app.Do(() => { var f = new FormGrafico(new string[0]); f.oldSite = true; f.login = WebTests.User; f.passw = WebTests.Password; f.Show(); return f; });
                 Form dialog = Open(g);
-                var tests = (DataGridView)dialog.GetType().GetField("dataGridView1", All).GetValue(dialog);
-                var plans = (DataGridView)dialog.GetType().GetField("dataGridView4", All).GetValue(dialog);
+                var tests = Field<DataGridView>(dialog, "dataGridView1");
+                var plans = Field<DataGridView>(dialog, "dataGridView4");
                 Assert.Equal(new[] { "rampa.tst" }, app.Do(() => tests.Rows.Cast<DataGridViewRow>().Select(r => r.Cells["NomeFileMyTest"].Value.ToString()).ToArray()));
                 Assert.Equal(new[] { "salita.all" }, app.Do(() => plans.Rows.Cast<DataGridViewRow>().Select(r => r.Cells["NomeFileMyTraining"].Value.ToString()).ToArray()));
                 string temp = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TEMP", "TEMP");
                 File.Delete(temp);
                 app.Do(() => Handler(dialog, "dataGridView4_CellDoubleClick", plans, new DataGridViewCellEventArgs(0, 0)));
-                Assert.True(app.WaitUntil(() => (bool)dialog.GetType().GetField("fDownloadCompleted", All).GetValue(dialog), 20000), "download not completed");
+                Assert.True(app.WaitUntil(() => Field<bool>(dialog, "fDownloadCompleted"), 20000), "download not completed");
                 Assert.Equal("N;Freno;Tempo\n0;6;60\n", File.ReadAllText(temp));
                 // Mono drops the dialog's own Close while its "Download completed!" box is up: closed as a user would
                 app.Do(() => dialog.Close());
@@ -156,8 +155,8 @@ namespace QUARIRIX.Tests
             FormGrafico g = app.Do(() => { var f = new FormGrafico(new string[0]); f.Show(); return f; });
             app.FileName = file;
             g.BeginInvoke(new Action(() => typeof(FormGrafico).GetMethod("buttonApri_Click", All).Invoke(g, new object[] { null, EventArgs.Empty })));
-            Assert.True(app.WaitUntil(() => ((List<float[]>)typeof(FormGrafico).GetField("punti", All).GetValue(g)).Count == power.Length, 20000), "workout not drawn");
-            Assert.Equal(power, ((List<float[]>)typeof(FormGrafico).GetField("punti", All).GetValue(g)).Select(p => p[0]).ToArray());
+            Assert.True(app.WaitUntil(() => Field<List<float[]>>(g, "punti").Count == power.Length, 20000), "workout not drawn");
+            Assert.Equal(power, Field<List<float[]>>(g, "punti").Select(p => p[0]).ToArray());
             Assert.Contains(power, p => p > 0);
         }
 
@@ -170,6 +169,8 @@ namespace QUARIRIX.Tests
             Assert.NotNull(d);
             return d;
         }
+
+        static T Field<T>(object o, string name) { return (T)o.GetType().GetField(name, All).GetValue(o); }
 
         static void Handler(Form f, string name, object sender, EventArgs e) { f.GetType().GetMethod(name, All).Invoke(f, new[] { sender, e }); }
     }
