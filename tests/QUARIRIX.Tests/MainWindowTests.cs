@@ -25,6 +25,11 @@ namespace QUARIRIX.Tests
             Assert.True(app.WaitUntil(() => ((ToolStripStatusLabel)app.Get("toolStripStatusLabel3")).Text == "MD-TEST01"), ((ToolStripStatusLabel)app.Get("toolStripStatusLabel3")).Text);
             Assert.Equal((byte)3, app.Get("typeCONN"));
             Assert.Equal("127.0.0.1", App.Era("IP_STAmode"));
+            // first screen, before any resize: the caption Nm stands in the torque row (label28)
+            var nm = app.Ctl<Label>("label55");
+            Assert.True(app.WaitUntil(() => nm.Visible));
+            int row = app.Do(() => app.Ctl<GroupBox>("groupBox3").Top + app.Ctl<Label>("label28").Top);
+            Assert.InRange(app.Do(() => nm.Top), row, row + 90);
         }
 
         [Fact]

@@ -61,6 +61,13 @@ namespace QUARIRIX.Tests
                         if (shot.GetPixel(x, y).ToArgb() == Color.Blue.ToArgb()) blue++;
             File.Delete(png);
             Assert.True(blue > 20, "no power curve: " + blue);
+            // Apri in the same window: its dialog opens and RalvaLio runs on (it finds the files beside it)
+            Run("xdotool", "mousemove --window " + id.Split('\n')[0] + " 500 10 click 1");
+            string open = "";
+            for (int i = 0; i < 50 && open == ""; i++) { Thread.Sleep(200); open = Run("xdotool", "search --name ^Open"); }
+            Assert.NotEqual("", open);
+            Thread.Sleep(1000);
+            Assert.False(((Process)app.Get("process1")).HasExited, "RalvaLio ended on Apri");
             ((Process)app.Get("process1")).Kill();
             Assert.True(app.WaitUntil(() => !Streaming), "QUARIRIX streams on after RalvaLio closed");
         }

@@ -795,7 +795,7 @@ namespace QUARIRIX
                 // avvio RalvaLio.exe
                 if (graficiAttivi() == 0)
                 {
-                    process1.StartInfo.FileName = Path.GetDirectoryName(Application.ExecutablePath) + @"\RalvaLio.exe";
+                    process1.StartInfo.FileName = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "RalvaLio.exe");
                     // Mode 1 passes the threshold unchanged. Modes 0 and 2 turn it into a
                     // percentage of peak heart rate or peak power. For example, a peak of 180 at
                     // 85 gives 153.

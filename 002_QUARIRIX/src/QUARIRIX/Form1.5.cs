@@ -882,7 +882,7 @@ namespace QUARIRIX
                     {
                         index = 0;
 
-                        process1.StartInfo.FileName = Path.GetDirectoryName(Application.ExecutablePath) + "\\RalvaLio.exe";
+                        process1.StartInfo.FileName = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "RalvaLio.exe");
                         process1.StartInfo.Arguments = "IgraphMD";
                         process1.Start();
 

@@ -539,7 +539,7 @@ namespace QUARIRIX
             this.label22.Size = new System.Drawing.Size(85, 15);
             this.label22.Text = "-";
             this.label22.Visible = false;
-            this.pictureBox5.Location = new System.Drawing.Point(8, 468);
+            this.pictureBox5.Location = new System.Drawing.Point(24, 277);
             this.pictureBox5.Size = new System.Drawing.Size(60, 40);
             this.pictureBox5.Visible = false;
             this.pictureBox8.Location = new System.Drawing.Point(28, 468);
@@ -547,7 +547,7 @@ namespace QUARIRIX
             this.label29.Location = new System.Drawing.Point(15, 505);
             this.label29.Size = new System.Drawing.Size(85, 15);
             this.label29.Text = "Km/h";
-            this.label55.Location = new System.Drawing.Point(22, 512);
+            this.label55.Location = new System.Drawing.Point(22, 324);
             this.label55.Size = new System.Drawing.Size(85, 15);
             this.label55.Text = "Nm";
             this.label55.Visible = false;
@@ -1031,10 +1031,10 @@ namespace QUARIRIX
             this.Controls.Add(this.pictureBox4);
             this.Controls.Add(this.label21);
             this.Controls.Add(this.label22);
+            this.Controls.Add(this.label55);
             this.Controls.Add(this.pictureBox5);
             this.Controls.Add(this.pictureBox8);
             this.Controls.Add(this.label29);
-            this.Controls.Add(this.label55);
             this.Controls.Add(this.groupBox3);
             this.Controls.Add(this.groupBox1);
             this.Controls.Add(this.groupBox2);
