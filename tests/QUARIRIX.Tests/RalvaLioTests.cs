@@ -177,7 +177,7 @@ namespace QUARIRIX.Tests
             return d;
         }
 
-        static T Field<T>(object o, string name) { return (T)o.GetType().GetField(name, All).GetValue(o); }
+        internal static T Field<T>(object o, string name) { return (T)o.GetType().GetField(name, All).GetValue(o); }
 
         static void Handler(Form f, string name, object sender, EventArgs e) { f.GetType().GetMethod(name, All).Invoke(f, new[] { sender, e }); }
     }

@@ -117,6 +117,7 @@ namespace QUARIRIX
             this.label24 = new System.Windows.Forms.Label();
             this.label27 = new System.Windows.Forms.Label();
             this.label25 = new System.Windows.Forms.Label();
+            this.buttonZwift = new System.Windows.Forms.Button();
             this.button11 = new System.Windows.Forms.Button();
             this.button5 = new System.Windows.Forms.Button();
             this.button2 = new System.Windows.Forms.Button();
@@ -711,6 +712,7 @@ namespace QUARIRIX
             this.panel3.Controls.Add(this.label24);
             this.panel3.Controls.Add(this.label27);
             this.panel3.Controls.Add(this.label25);
+            this.panel3.Controls.Add(this.buttonZwift);
             this.panel3.Location = new System.Drawing.Point(813, 617);
             this.panel3.Size = new System.Drawing.Size(463, 65);
             this.label23.Location = new System.Drawing.Point(5, 3);
@@ -732,6 +734,10 @@ namespace QUARIRIX
             this.label25.Location = new System.Drawing.Point(90, 41);
             this.label25.Size = new System.Drawing.Size(200, 18);
             this.label25.Text = "-";
+            this.buttonZwift.Location = new System.Drawing.Point(309, 6);
+            this.buttonZwift.Size = new System.Drawing.Size(150, 50);
+            this.buttonZwift.Text = "ZWIFT";
+            this.buttonZwift.Click += (s, e) => new Zwift_Control_2(this).Show();
             this.button11.Location = new System.Drawing.Point(813, 687);
             this.button11.Size = new System.Drawing.Size(150, 50);
             this.button11.Text = "TEST";
@@ -1093,5 +1099,7 @@ namespace QUARIRIX
             this.ResumeLayout(false);
             this.PerformLayout();
         }
+
+        private System.Windows.Forms.Button buttonZwift;
     }
 }

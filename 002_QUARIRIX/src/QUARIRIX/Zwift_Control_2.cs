@@ -69,6 +69,7 @@ namespace QUARIRIX
             
             //provo a caricare i dati salvati
             load_settings();
+            mostra_marce();
 
         }
 
@@ -227,7 +228,18 @@ namespace QUARIRIX
             // window closes.
             fs.ShowDialog();
 
-            
+            mostra_marce();
+
+            //salvo i dati sul disco
+            save_settings();
+
+        }
+
+        /// <summary>
+        /// mostra i bottoni delle marce delle liste, con quella attiva evidenziata
+        /// </summary>
+        private void mostra_marce()
+        {
             //resetto tutto
             reset_all();
 
@@ -268,12 +280,6 @@ namespace QUARIRIX
                 lista_pignoni[index_pignone_attivo].button.BackgroundImage = QUARIRIX.Properties.Resources._211751_128;
 
             }
-
-
-
-            //salvo i dati sul disco
-            save_settings();
-
         }
 
 
@@ -1096,6 +1102,7 @@ namespace QUARIRIX
             // 
             // main_timer
             // 
+            this.main_timer.Enabled = true;
             this.main_timer.Interval = 50;
             this.main_timer.Tick += new EventHandler(this.main_timer_Tick);
             // 
