@@ -790,6 +790,7 @@ namespace QUARIRIX
             this.dataGridView1.ForeColor = System.Drawing.Color.Black;
             this.dataGridView1.Location = new System.Drawing.Point(10, 687);
             this.dataGridView1.Size = new System.Drawing.Size(260, 88);
+            this.dataGridView1.CellDoubleClick += (s, e) => { if (e.RowIndex >= 0) new FormSFR(this, e.RowIndex).ShowDialog(); };
             this.resultGrid.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
             this.resultGrid.ColumnHeadersHeightSizeMode = System.Windows.Forms.DataGridViewColumnHeadersHeightSizeMode.AutoSize;
             this.resultGrid.Columns.AddRange(new System.Windows.Forms.DataGridViewColumn[] {
