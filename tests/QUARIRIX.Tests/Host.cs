@@ -55,6 +55,8 @@ namespace QUARIRIX.Tests
             psi.RedirectStandardOutput = psi.RedirectStandardError = true;
             psi.WorkingDirectory = Path.GetDirectoryName(exe);
             psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+            // the web only through the stand-in's port: where it does not run, the lock check's calls are refused at once
+            psi.EnvironmentVariables["http_proxy"] = "http://127.0.0.1:" + WebTests.Port;
             var p = Process.Start(psi);
             var output = new System.Text.StringBuilder();
             p.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };

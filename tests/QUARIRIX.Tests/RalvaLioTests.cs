@@ -21,11 +21,6 @@ namespace QUARIRIX.Tests
         App app { get { return Host.App; } }
         const BindingFlags All = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
-        public RalvaLioTests()
-        {
-            if (Host.App == null) Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + WebTests.Port);
-        }
-
         static string Run(string file, string args)
         {
             var p = Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardOutput = true });

@@ -13,7 +13,7 @@ namespace QUARIRIX.Tests
 {
     /// <summary>
     /// #7: the web service through its stand-in (stubs/web), reached as the machine's HTTP proxy
-    /// (http_proxy, set here before the job's process starts and inherited by it): sign-in in
+    /// (http_proxy, which Host.Run sets for every job's process): sign-in in
     /// FormCred, workout upload after saving, plan CSV upload (FormPAll), GOBATCALCN, lock check.
     /// </summary>
     public class WebTests
@@ -21,12 +21,6 @@ namespace QUARIRIX.Tests
         internal const int Port = 18118;
         internal const string User = "anna", Password = "segreta";
         App app { get { return Host.App; } }
-
-        public WebTests()
-        {
-            // In the test run: the proxy setting the job's process inherits (Host.Remote copies the environment).
-            if (Host.App == null) Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + Port);
-        }
 
         internal sealed class Web : IDisposable
         {

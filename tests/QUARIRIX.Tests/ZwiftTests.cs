@@ -27,7 +27,7 @@ namespace QUARIRIX.Tests
         // btn_setup's dialog with the given chainrings and sprockets, OK pressed
         Form_Zwift_Setup_2 Setup(Zwift_Control_2 z, string corone, string pignoni)
         {
-            z.BeginInvoke(new Action(() => Field<Button>(z, "btn_setup").PerformClick()));
+            app.F.BeginInvoke(new Action(() => Field<Button>(z, "btn_setup").PerformClick()));
             var s = WebTests.FindForm<Form_Zwift_Setup_2>(app);
             app.Do(() => { s.textCorone.Text = corone; s.textPignoni.Text = pignoni; s.textPesoAtleta.Text = "68"; s.buttonOK.PerformClick(); });
             return s;
@@ -45,7 +45,7 @@ namespace QUARIRIX.Tests
             app.Rider("rpm 90");
             app.Rider("speed 30");
             Zwift_Control_2 z = Open();
-            Assert.True(app.WaitUntil(() => Field<Label>(z, "lb_rpm").Text == "90" && Field<Label>(z, "lb_watt").Text == app.Ctl<Label>("label1").Text), "no live values");
+            Assert.True(app.WaitUntil(() => Field<Label>(z, "lb_rpm").Text == "90" && Field<Label>(z, "lb_watt").Text == app.Ctl<Label>("label1").Text), "no live values " + app.Do(() => Field<Label>(z, "lb_rpm").Text + " " + Field<Label>(z, "lb_watt").Text + " " + app.Ctl<Label>("label1").Text));
             app.Rider("rpm 60");
             Assert.True(app.WaitUntil(() => Field<Label>(z, "lb_rpm").Text == "60"), "cadence not followed");
         }
@@ -58,9 +58,9 @@ namespace QUARIRIX.Tests
             Zwift_Control_2 z = Open();
             Assert.Empty(Gears(z));
             var s = Setup(z, "50 34", "11 12 13 14 15 17 19 21 23 25 28");
-            Assert.True(app.WaitUntil(() => !s.Visible), "setup stays open");
+            // drawn once its dialog has returned
+            Assert.True(app.WaitUntil(() => Gears(z).Length == 13), "gears: " + string.Join(" ", Gears(z)));
             string[] gears = Gears(z);
-            Assert.Equal(13, gears.Length);
             Assert.Equal(68u, z.user_data.peso_at);
             foreach (string f in new[] { "zData.bin", "zCor.bin", "zPi.bin" }) Assert.True(File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, f)), f);
 
