@@ -22,6 +22,7 @@ namespace QUARIRIX.Tests
             if (Host.Remote()) return;
             Assert.True(app.WaitLog("0x20"), "no InfoVer request");
             Assert.True(app.WaitUntil(() => app.F.Text.Contains("Firmware ver.04.00.R31")), app.F.Text);
+            Assert.Contains("Software ver: 6.0.15", app.F.Text);
             Assert.True(app.WaitUntil(() => ((ToolStripStatusLabel)app.Get("toolStripStatusLabel3")).Text == "MD-TEST01"), ((ToolStripStatusLabel)app.Get("toolStripStatusLabel3")).Text);
             Assert.Equal((byte)3, app.Get("typeCONN"));
             Assert.Equal("127.0.0.1", App.Era("IP_STAmode"));

@@ -66,7 +66,13 @@ namespace QUARIRIX.Tests
 
             // +/- move the active gear within the lists
             Action<string, int> click = (b, n) => app.Do(() => { for (int i = 0; i < n; i++) Field<Button>(z, b).PerformClick(); });
-            click("button_PIU_pignone", 15);
+            // speed of the active gear at 90 rpm, wheel 2095 mm: 50x11, then 50x12
+            app.Rider("rpm 90");
+            Func<string> speed = () => app.Do(() => Field<Label>(z, "lb_speed").Text);
+            Assert.True(app.WaitUntil(() => speed() == "51.4"), "speed " + speed());
+            click("button_PIU_pignone", 1);
+            Assert.True(app.WaitUntil(() => speed() == "47.1"), "speed " + speed());
+            click("button_PIU_pignone", 14);
             Assert.Equal(10, app.Do(() => Field<int>(z, "index_pignone_attivo")));
             click("button_MENO_corona", 1);
             Assert.Equal(0, app.Do(() => Field<int>(z, "index_corona_attiva")));

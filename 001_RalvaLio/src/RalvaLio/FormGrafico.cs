@@ -111,7 +111,7 @@ namespace RalvaLio
             else punti.Add(punto);
         }
 
-        // un campione al secondo, asse Y comune a tutte le curve
+        // due campioni al secondo (campionaturaDati di QUARIRIX), asse Y comune a tutte le curve
         private void grafico_Paint(object sender, PaintEventArgs e)
         {
             float max = soglia, h = grafico.Height;
@@ -122,10 +122,10 @@ namespace RalvaLio
                 e.Graphics.DrawLine(Pens.LightGray, 0, h - v * sy, grafico.Width, h - v * sy);
                 e.Graphics.DrawString(v.ToString(), Font, Brushes.Gray, 0, h - v * sy - 14);
             }
-            for (int m = 60; m < punti.Count; m += 60)
+            for (int m = 120; m < punti.Count; m += 120)
             {
                 e.Graphics.DrawLine(Pens.LightGray, m * sx, 0, m * sx, h);
-                e.Graphics.DrawString(m / 60 + "'", Font, Brushes.Gray, m * sx, h - 14);
+                e.Graphics.DrawString(m / 120 + "'", Font, Brushes.Gray, m * sx, h - 14);
             }
             for (int s = 0; s < nomi.Length; s++)
             {

@@ -550,6 +550,7 @@ namespace QUARIRIX
             System.Threading.Thread.CurrentThread.CurrentCulture = customCulture;
 
             InitializeComponent();
+            TestEra.eradll.verSoft = Properties.Settings.Default.AppVersion;
 
             // usertab is indexed in place, so the item arrays must exist before the INI loops
             // write item[j]. Every table holds 100 rows, matching j running 0..99 below.

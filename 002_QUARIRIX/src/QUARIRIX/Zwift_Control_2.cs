@@ -90,6 +90,10 @@ namespace QUARIRIX
             lb_rpm.Text = rpm.ToString("0");
             lb_bpm.Text = hrm.ToString();
             lb_nm.Text = nm.ToString("0.0");
+
+            // the window has no gradient: pendenza 0
+            if (lista_corone.Count > 0 && lista_pignoni.Count > 0)
+                lb_speed.Text = get_speed(lista_corone[index_corona_attiva].value, lista_pignoni[index_pignone_attivo].value, (int)user_data.sviluppo, (int)rpm, 0).ToString("0.0");
         }
 
 
