@@ -56,7 +56,7 @@ namespace QUARIRIX.Tests
                 watch.Tick += (s, e) => Watch();
                 watch.Start();
                 F = new Form1();
-                F.Load += (s, e) => ready.Set();
+                F.Shown += (s, e) => ready.Set(); // by then Invoke reaches this thread (under Mono not yet at Load)
                 Application.Run(F);
             }, 16 << 20); // libgdiplus decodes images deep on the stack
             ui.SetApartmentState(ApartmentState.STA);
