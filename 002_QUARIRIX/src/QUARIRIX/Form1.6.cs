@@ -54,7 +54,7 @@ namespace QUARIRIX
                 {
                     if (loadT)
                     {
-                        watt_test = testData[indexALL].wattini;
+                        watt_test = testData[0].wattini;
                         label32.Text = "Training Time: -";
                     }
                 }
@@ -281,6 +281,8 @@ namespace QUARIRIX
 
                 riga = file.ReadLine();//salto intestazione
 
+                try
+                {
                 for (int i = 0; i < nrig; i++)
                 {
                     // A file with fewer than nrig data lines gives a null riga and Split then
@@ -312,8 +314,11 @@ namespace QUARIRIX
                         trnData[i].mediaV = 2; //default per eventuali errori di lettura
                     }
                 }
-
+                }
+                finally
+                {
                 file.Close();
+                }
             }
         }
 
@@ -865,10 +870,10 @@ namespace QUARIRIX
             var upload_resp = JsonConvert.DeserializeObject<eradll.upload_answer>(resp);
             // Only the literal status "ok" counts as success; any other status, or a missing one,
             // falls through to the error branch.
-            if (upload_resp.status != null && upload_resp.status == "ok")                return true;
+            if (upload_resp != null && upload_resp.status != null && upload_resp.status == "ok")                return true;
             else
             {
-                if (upload_resp.error != null)
+                if (upload_resp != null && upload_resp.error != null)
                     MessageBox.Show(upload_resp.error, "Errore");
                 return false;
             }

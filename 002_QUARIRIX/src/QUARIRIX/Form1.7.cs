@@ -52,7 +52,7 @@ namespace QUARIRIX
 
             string url = eradll.urlMD + "/api/md/post_allenamento_eseguito";
             string url_json = eradll.urlMD + "/api/md/post_allenamento_eseguito_json";
-            string req1 = eradll.urlMD + "/api/user/generate_auth_cookie/?username=" + eradll.AccountUser + "&password=" + eradll.AccountPassword;
+            string req1 = eradll.urlMD + "/api/user/generate_auth_cookie/?username=" + Uri.EscapeDataString(eradll.AccountUser ?? string.Empty) + "&password=" + Uri.EscapeDataString(eradll.AccountPassword ?? string.Empty);
             string answer;
 
             answer = eradll.HttpGet(req1);
@@ -288,13 +288,13 @@ namespace QUARIRIX
 
              eradll.upload_answer ua = JsonConvert.DeserializeObject<eradll.upload_answer>(responseString);
 
-             if (ua.status != null && ua.status == "ok")
+             if (ua != null && ua.status != null && ua.status == "ok")
              {
                  return true;
              }
              else
              {
-                 if (ua.error != null) MessageBox.Show(ua.error, "Errore");
+                 if (ua != null && ua.error != null) MessageBox.Show(ua.error, "Errore");
                  return false;
              }
         }
@@ -401,7 +401,7 @@ namespace QUARIRIX
             newRow["uploaded"] = upload;
 
             database1DataSet.Tables["AllenamentiEseguiti"].Rows.Add(newRow);
-            aggiornaDB_all_eseguiti();
+            if (!aggiornaDB_all_eseguiti()) return false;
 
             iret = true;
 
@@ -453,7 +453,7 @@ namespace QUARIRIX
                 if (fmode == 1) { nomefilett = "T2"; est = ".tst"; }
                 else { nomefilett = "A2"; est = ".all"; }
 
-                req = urlMD + "/v1/?action=upload&file=" + nomefilett + "_" + imagenome + "&u=" + eradll.login + "&p=" + eradll.passw;
+                req = urlMD + "/v1/?action=upload&file=" + nomefilett + "_" + imagenome + "&u=" + Uri.EscapeDataString(eradll.login ?? string.Empty) + "&p=" + Uri.EscapeDataString(eradll.passw ?? string.Empty);
                 answer = HttpGet(req);
                 if (answer.Contains("Accesso Negato"))
                 {
@@ -482,7 +482,7 @@ namespace QUARIRIX
 
 
                 Uri adr = new Uri(urlMD + "/v1/index.php?action=upload&file=" + nomefilett + "_" +
-                         imagenome + "_&u=" + eradll.login + "&p=" + eradll.passw);
+                         imagenome + "_&u=" + Uri.EscapeDataString(eradll.login ?? string.Empty) + "&p=" + Uri.EscapeDataString(eradll.passw ?? string.Empty));
 
                 client.UploadFileAsync(adr, "POST", nomefileWeb);
 
@@ -510,7 +510,10 @@ namespace QUARIRIX
             progressBar1.Value = progressBar1.Maximum;
             if (nomefileWeb.Length > 0)
                 File.Delete(nomefileWeb);
-            MessageBox.Show("Upload completed!");
+            if (e.Error != null)
+                MessageBox.Show(e.Error.Message, "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+            else
+                MessageBox.Show("Upload completed!");
             panel5.Visible = false;
             Application.DoEvents();
 
@@ -726,11 +729,11 @@ namespace QUARIRIX
         private byte CheckTipoTest(string FileName)
         {
             byte fTestNew = 0;
-            if (FileName != "" && FileName != null)
+            if (FileName != "" && FileName != null && File.Exists(FileName))
             {
                 StreamReader sr = new StreamReader(FileName);
                 string riga1 = sr.ReadLine();
-                if (riga1.StartsWith("Tipo Start;"))
+                if (riga1 != null && riga1.StartsWith("Tipo Start;"))
                     fTestNew = 1;
                 sr.Close();
             }

@@ -19,7 +19,7 @@ namespace QUARIRIX
 
             #region autenticazione
 
-            string url = TestEra.eradll.urlMD + "/api/user/generate_auth_cookie/?" + "username=" + TestEra.eradll.AccountUser + "&" + "password=" + TestEra.eradll.AccountPassword;
+            string url = TestEra.eradll.urlMD + "/api/user/generate_auth_cookie/?" + "username=" + Uri.EscapeDataString(TestEra.eradll.AccountUser ?? string.Empty) + "&" + "password=" + Uri.EscapeDataString(TestEra.eradll.AccountPassword ?? string.Empty);
 
             string json;
             JObject jsonObj = null;
@@ -39,6 +39,10 @@ namespace QUARIRIX
                     return;
                 }
 
+            }
+            else
+            {
+                return;
             }
             #endregion
             #region postfile
@@ -106,12 +110,13 @@ namespace QUARIRIX
                     {
                         MessageBox.Show("Errore! \n Questo file non può essere caricato", "Errore Upload", MessageBoxButtons.OK, MessageBoxIcon.Error);
 
-
+                        SR.Close();
                         return;
                     }
                 }
                 catch (Exception)
                 {
+                    SR.Close();
                     return;
 
                 }
@@ -119,7 +124,8 @@ namespace QUARIRIX
             }
             catch
             {
-
+                SR.Close();
+                return;
             }
 
             string dati_cuore = @";;;;;;;;;;;;;;;;;;;;;;";
@@ -152,6 +158,7 @@ namespace QUARIRIX
 
 
             }
+            SR.Close();
             postData.Add("licenza", licenza); 
             postData.Add("dati_cuore", dati_cuore);
             #endregion
@@ -186,6 +193,7 @@ namespace QUARIRIX
                         result = oSR.ReadToEnd();
                     }
                 }
+                MessageBox.Show("Errore! \n " + (result != string.Empty ? result : ex.Message), "Errore Upload", MessageBoxButtons.OK, MessageBoxIcon.Error);
 
             }
 
