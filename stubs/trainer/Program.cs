@@ -20,9 +20,9 @@
 //            earlier bytes; the rest of the block is padding.
 //   reply:   D0 F1, length (big-endian), command, payload from offset 5, last byte the XOR of all
 //            the others; as many bytes as the program's reader waits for. Payload fields are
-//            little-endian, as loadUSER_3G / loadMEM_* read them. Three exceptions follow the
+//            little-endian, as loadUSER_3G / loadMEM_* read them. Two exceptions follow the
 //            reader: 0x20 sends 15 bytes (the reader waits for 10 but takes the version from
-//            bytes 5..13), 0x90 sends just 2 bytes (command, mode), 0x74 sends nothing.
+//            bytes 5..13), 0x90 sends just 2 bytes (command, mode).
 
 using System;
 using System.Collections.Generic;
@@ -639,12 +639,7 @@ namespace TrainerStandIn
                     case 0x71: Store(q, len, T.MemRun, 0); reply = Frame(cmd, null, 0, 6); what = "set MEM_RUN: " + T.DescribeMemRun(); break;
                     case 0x72: Store(q, len, T.MemStp, 0); reply = Frame(cmd, null, 0, 6); what = "set MEM_STP: " + T.DescribeMemStp(); break;
                     case 0x73: Store(q, len, T.UserBu, 0); reply = Frame(cmd, null, 0, 6); what = "set USER_BU part 1: " + T.DescribeUserBu(); break;
-                    case 0x74:
-                        // Wifi_Command_SetUserBU does not reset its byte count before waiting for
-                        // this second ack, so it reads nothing more: an ack here would be left in
-                        // the socket and shift the next reply. None is sent.
-                        Store(q, len, T.UserBu, 194); reply = null; what = "set USER_BU part 2 (no reply: the client waits for none)";
-                        break;
+                    case 0x74: Store(q, len, T.UserBu, 194); reply = Frame(cmd, null, 0, 6); what = "set USER_BU part 2: " + T.DescribeUserBu(); break;
 
                     case 0x80: reply = Frame(cmd, T.MemDat, 0, 200); what = "get MEM_DAT: " + T.DescribeMemDat(); break;
                     case 0x81: reply = Frame(cmd, T.MemRun, 0, 200); what = "get MEM_RUN: " + T.DescribeMemRun(); break;

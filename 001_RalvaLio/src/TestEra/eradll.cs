@@ -874,7 +874,7 @@ namespace TestEra
 
         [DllImport("EraDLL.dll")]
         /// Ritorna info segnale di input su ultimo Status di una trajettoria coordinata
-        public static extern bool TrajGetLastInp(IntPtr handler, char[] inp);
+        public static extern bool TrajGetLastInp(IntPtr handler, [In, Out] char[] inp);
 
         [DllImport("EraDLL.dll")]
         /// Ritorna info segnale di input item su ultimo Status di una trajettoria coordinata
@@ -882,7 +882,7 @@ namespace TestEra
 
         [DllImport("EraDLL.dll")]
         /// Ritorna info segnale di output su ultimo Status di una trajettoria coordinata
-        public static extern bool TrajGetLastOut(IntPtr handler, char[] outp);
+        public static extern bool TrajGetLastOut(IntPtr handler, [In, Out] char[] outp);
 
         [DllImport("EraDLL.dll")]
         /// Ritorna info segnale di output item su ultimo Status di una trajettoria coordinata
@@ -891,7 +891,7 @@ namespace TestEra
 
         [DllImport("EraDLL.dll")]
         /// Aggiorna array delle posizione su ogni step di CONTOUR
-        public static extern bool TrajGetLastInfo(IntPtr handler, double[] pos, char[] inp, char[] outp);
+        public static extern bool TrajGetLastInfo(IntPtr handler, double[] pos, [In, Out] char[] inp, [In, Out] char[] outp);
 
         //---------------------------------------------------------
 
@@ -2064,7 +2064,7 @@ namespace TestEra
                 PutW(ref buff, user.rangeMOT);
                 PutW(ref buff, user.diff);
                 PutW(ref buff, (Int16)user.meta);
-                PutSDW(ref buff, (Int32)user.metaf);
+                PutSDW(ref buff, (Int32)Math.Round(user.metaf * 100d));
                 // csfo ends at byte 100 and is the last field packed. PotenzaDebug, numF and
                 // dummy13..24 are never written.
                 PutW(ref buff, user.csfo);
@@ -2452,10 +2452,11 @@ namespace TestEra
 
         public static void TogleOut(byte n)
         {
-            // Sends the inverse of the mirror state but leaves the mirror as it was. ReadOutput
-            // keeps the previous value until outp or output is refreshed elsewhere, and later
-            // SetOut or ResetOut calls decide from that unchanged mirror.
-            SetOutput(h, (UInt16)(n - 1), !ReadOutput(n));
+            // Sends the inverse of the mirror state and updates the mirror to match, so a second
+            // call toggles back.
+            bool on = !ReadOutput(n);
+            SetOutput(h, (UInt16)(n - 1), on);
+            if (on) SetOutLogic(n); else ResetOutLogic(n);
         }
         //
         public static string HttpGet(string URI)
@@ -2467,7 +2468,8 @@ namespace TestEra
             {
                 // On success the whole body is returned with leading and trailing white space
                 // removed.
-                return (string)((new StreamReader(req.GetResponse().GetResponseStream())).ReadToEnd().Trim());
+                using (StreamReader sr = new StreamReader(req.GetResponse().GetResponseStream()))
+                    return sr.ReadToEnd().Trim();
             }
             catch (WebException ex)
             {

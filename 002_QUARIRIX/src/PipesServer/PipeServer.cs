@@ -42,15 +42,15 @@ namespace PipesServer
                 // End waiting for the connection
                 pipeServer.EndWaitForConnection(iar);
 
-                // A single Read of at most 255 bytes. Longer messages are cut off, and shorter
-                // ones arrive padded with '\0' because the whole buffer is decoded.
+                // A single Read of at most 255 bytes. Longer messages are cut off; only the bytes
+                // read are decoded.
                 byte[] buffer = new byte[255];
                 // Read data from client
-                pipeServer.Read(buffer, 0, 255);
-                string sData = System.Text.Encoding.UTF8.GetString(buffer, 0, buffer.Length);
+                int nBytes = pipeServer.Read(buffer, 0, 255);
+                string sData = System.Text.Encoding.UTF8.GetString(buffer, 0, nBytes);
                 
                 // PipeMessage must be subscribed before the first message. Otherwise the exception
-                // lands in the catch and listening stops.
+                // lands in the catch, which drops the message and listens again.
                 PipeMessage.Invoke(sData);
 
                 // Kill original sever and create new wait server
@@ -63,7 +63,9 @@ namespace PipesServer
             }
             catch
             {
-                // Any error ends the wait loop without notice.
+                // Any error drops this client: its server is closed and a new one waits.
+                ((NamedPipeServerStream)iar.AsyncState).Close();
+                Listen(_pipeName);
                 return;
             }
         }

@@ -835,9 +835,10 @@ namespace QUARIRIX
             invw = new InvW();
 
             // On "04" firmware the type is sent as its own command, and the two bytes written
-            // below come from the InvW as newly constructed.
+            // below are the brake state alone.
             if (TestEra.eradll.ver2[0] == "04")
             {
+                invw.tmp = StatoFreno;
                 if (tipoW == 1)
                 {
                     unsafe

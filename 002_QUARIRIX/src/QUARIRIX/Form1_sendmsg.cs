@@ -207,14 +207,16 @@ namespace QUARIRIX
                     {
                         bool n;
 
-                        // Reads 16 bytes. If the read fails, receiveBuffer keeps its earlier
-                        // contents and those are parsed below.
+                        // Reads 16 bytes. If the read fails, the first 16 chars of receiveBuffer
+                        // are cleared, so the name below is empty.
                         n = eradll.RecvDataUser(eradll.BoardHandle, (void*)erau, 400000, 16);
                         if (n == true)
                         {
                             for (short i = 0; i < 16; i++)
                                 receiveBuffer[i] = Convert.ToChar(eradll.USER_RX_NOMEMD[i]);
                         }
+                        else
+                            Array.Clear(receiveBuffer, 0, 16);
 
                         nome.Length = 0;
 
@@ -225,7 +227,7 @@ namespace QUARIRIX
                         ier = new string(receiveBuffer);
 
                         p = ier.IndexOf(A);
-                        r = ier.IndexOf("\0");
+                        r = ier.IndexOf('\0');
 
                         // A '\0' ends the name before a carriage return does. If neither is
                         // present, the name is empty.

@@ -494,9 +494,9 @@ namespace QUARIRIX
 
                 bufferrx = Wifi_Command_SetModoFreno(tipoFRENO);
 
-                //  Length = received data
+                //  First byte = received data (zeroed when the command failed)
 
-                if (bufferrx.Length != 0)
+                if (bufferrx[0] != 0)
                     result = true;
 
                 return result;
@@ -669,7 +669,7 @@ namespace QUARIRIX
             *buff++ = inv_w.Byte0;
             *buff++ = inv_w.Byte1;
 
-            sinv_dw.tmp = (int)(user2G.metaf);
+            sinv_dw.tmp = (int)Math.Round(user2G.metaf * 100d);
             *buff++ = sinv_dw.Byte0;
             *buff++ = sinv_dw.Byte1;
             *buff++ = sinv_dw.Byte2;
@@ -1168,9 +1168,9 @@ namespace QUARIRIX
 
                 bufferrx = Wifi_Command_SetModoFreno(modoFRENO);
 
-                //  Length = received data
+                //  First byte = received data (zeroed when the command failed)
 
-                if (bufferrx.Length != 0)
+                if (bufferrx[0] != 0)
                     result = true;
 
                 return result;
@@ -1187,8 +1187,8 @@ namespace QUARIRIX
         /// The layout must stay in step with loadUSER_BU. The 17-byte name, 50 brake positions, 10
         /// triples of step tables and 12 serial words make up a fixed 236-byte head. The name and
         /// password widths and the trailing filler depend on AppBuildLevel, with 32/63 and 122
-        /// above 30, and 17/17 and 236 otherwise. The arrays must be allocated to at least those
-        /// sizes.
+        /// above 30, and 17/17 and 183 otherwise, so cfd is byte 509 of the 512 either way. The
+        /// arrays must be allocated to at least those sizes.
         /// </summary>
         unsafe public static void saveUSER_BU(byte* buff)
         {
@@ -1387,7 +1387,7 @@ namespace QUARIRIX
             if (TestEra.eradll.AppBuildLevel > 30)
                 size = 122;
             else
-                size = 236;
+                size = 183;
             for (i = 0; i < size; i++)
                 *buff++ = user_bu.dummy[i];
 
@@ -1589,7 +1589,7 @@ namespace QUARIRIX
             if (TestEra.eradll.AppBuildLevel > 30)
                 size = 122;
             else
-                size = 236;
+                size = 183;
 
             for (i = 0; i < size; i++)
                 user_bu.dummy[i] = *buff++;
@@ -2080,9 +2080,9 @@ namespace QUARIRIX
 
                 bufferrx = Wifi_Command_SetStatoFreno(StatoFreno);
 
-                //  Length = received data
+                //  First byte = received data (zeroed when the command failed)
 
-                if (bufferrx.Length != 0)
+                if (bufferrx[0] != 0)
                     result = true;
 
                 return result;
@@ -2120,9 +2120,9 @@ namespace QUARIRIX
 
                 bufferrx = Wifi_Command_Reset();
 
-                //  Length = received data
+                //  First byte = received data (zeroed when the command failed)
 
-                if (bufferrx.Length != 0)
+                if (bufferrx[0] != 0)
                     result = true;
 
                 return result;
@@ -2145,7 +2145,7 @@ namespace QUARIRIX
             {
                 bool result = false;
                 bufferrx = Wifi_Command_Reset();
-                if (bufferrx.Length != 0)
+                if (bufferrx[0] != 0)
                     result = true;
                 return result;
             }
@@ -2196,7 +2196,7 @@ namespace QUARIRIX
             }
             else
             {
-                TestEra.eradll.RecvDataUser(TestEra.eradll.BoardHandle, p, 600000, 512);
+                checkCRC = TestEra.eradll.RecvDataUser(TestEra.eradll.BoardHandle, p, 600000, 512);
                 loadUSER_BU(p);
 
                 return checkCRC;
@@ -2371,8 +2371,8 @@ namespace QUARIRIX
 
                 bufferrx = Wifi_Command_SetUserBU(p, LENGTH_USERBUTX);
 
-                //  Length = received data
-                if (bufferrx.Length != 0)
+                //  First byte = received data (zeroed when the command failed)
+                if (bufferrx[0] != 0)
                     result = true;
 
                 return result;
@@ -2400,8 +2400,8 @@ namespace QUARIRIX
 
                 bufferrx = Wifi_Command_SetMemStp(p, LENGTH_MEMSTP);
 
-                //  Length = received data
-                if (bufferrx.Length != 0)
+                //  First byte = received data (zeroed when the command failed)
+                if (bufferrx[0] != 0)
                     result = true;
 
                 return result;
@@ -2428,8 +2428,8 @@ namespace QUARIRIX
 
                 bufferrx = Wifi_Command_SetMemDat(p, LENGTH_MEMDAT);
 
-                //  Length = received data
-                if (bufferrx.Length != 0)
+                //  First byte = received data (zeroed when the command failed)
+                if (bufferrx[0] != 0)
                     result = true;
 
                 return result;
@@ -2455,8 +2455,8 @@ namespace QUARIRIX
 
                 bufferrx = Wifi_Command_SetMemRun(p, LENGTH_MEMRUN);
 
-                //  Length = received data
-                if (bufferrx.Length != 0)
+                //  First byte = received data (zeroed when the command failed)
+                if (bufferrx[0] != 0)
                     result = true;
 
                 return result;
@@ -2507,7 +2507,7 @@ namespace QUARIRIX
                 // Receive the Messagge from the Server spawned
 
                 while (tot_len < LENGTH_STATUS)
-                    tot_len += (int)clientStream.Read(bufferrx, tot_len, bufferrx.Length - tot_len);
+                    tot_len += WifiRead(bufferrx, tot_len);
 
                 watch.Stop();
 
@@ -2524,7 +2524,7 @@ namespace QUARIRIX
             catch (System.Exception)
             {
                 // On any exception the first 255 bytes are zeroed. A zero buffer then fails the
-                // checksum in the callers unless its last byte also folds to zero.
+                // checksum in the callers, as it lacks the D0 header.
                 for (ind = 0; ind < LENGTH_STATUS; ind++)
                     bufferrx[ind] = 0;
             }
@@ -2584,7 +2584,7 @@ namespace QUARIRIX
 
                 //  Attendo ACK
                 while (tot_len < LENGTH_SETSTATOFRENO)
-                    tot_len += (int)clientStream.Read(bufferrx, tot_len, bufferrx.Length - tot_len);
+                    tot_len += WifiRead(bufferrx, tot_len);
             }
             catch
             {
@@ -2629,7 +2629,7 @@ namespace QUARIRIX
 
                 //  Attendo ACK
                 while (tot_len < LENGTH_SETMODOFRENO)
-                    tot_len += (int)clientStream.Read(bufferrx, tot_len, bufferrx.Length - tot_len);
+                    tot_len += WifiRead(bufferrx, tot_len);
             }
             catch
             {
@@ -2669,7 +2669,7 @@ namespace QUARIRIX
                 // Receive the Messagge from the Server spawned
 
                 while (tot_len < LENGTH_INFOVER)
-                    tot_len += (int)clientStream.Read(bufferrx, tot_len, bufferrx.Length - tot_len);
+                    tot_len += WifiRead(bufferrx, tot_len);
 
             }
             catch (Exception)
@@ -2708,7 +2708,7 @@ namespace QUARIRIX
                 // Receive
 
                 while (tot_len < LENGTH_RESET)
-                    tot_len += (int)clientStream.Read(bufferrx, tot_len, bufferrx.Length - tot_len);
+                    tot_len += WifiRead(bufferrx, tot_len);
             }
             catch
             {
@@ -2761,7 +2761,7 @@ namespace QUARIRIX
 
                 //  Attendo ACK
                 while (tot_len < LENGTH_RESPONSE)
-                    tot_len += (int)clientStream.Read(bufferrx, tot_len, bufferrx.Length - tot_len);
+                    tot_len += WifiRead(bufferrx, tot_len);
             }
             catch
             {
@@ -2802,7 +2802,7 @@ namespace QUARIRIX
 
                 // Receive the Messagge from the Server spawned
                 while (tot_len < LENGTH_MEMDAT)
-                    tot_len += (int)clientStream.Read(bufferrx, tot_len, bufferrx.Length - tot_len);
+                    tot_len += WifiRead(bufferrx, tot_len);
             }
             catch
             {
@@ -2844,7 +2844,7 @@ namespace QUARIRIX
                 // Receive the Messagge from the Server spawned 
 
                 while (tot_len < LENGTH_MEMRUN)
-                    tot_len += (int)clientStream.Read(bufferrx, tot_len, bufferrx.Length - tot_len);
+                    tot_len += WifiRead(bufferrx, tot_len);
             }
             catch
             {
@@ -2893,7 +2893,7 @@ namespace QUARIRIX
 
                 //  Attendo ACK
                 while (tot_len < LENGTH_RESPONSE)
-                    tot_len += (int)clientStream.Read(bufferrx, tot_len, bufferrx.Length - tot_len);
+                    tot_len += WifiRead(bufferrx, tot_len);
             }
             catch
             {
@@ -2935,7 +2935,7 @@ namespace QUARIRIX
                 // Receive the Messagge from the Server spawned 
 
                 while (tot_len < LENGTH_MEMSTP)
-                    tot_len += (int)clientStream.Read(bufferrx, tot_len, bufferrx.Length - tot_len);
+                    tot_len += WifiRead(bufferrx, tot_len);
             }
             catch
             {
@@ -2984,7 +2984,7 @@ namespace QUARIRIX
 
                 //  Attendo ACK
                 while (tot_len < LENGTH_RESPONSE)
-                    tot_len += (int)clientStream.Read(bufferrx, tot_len, bufferrx.Length - tot_len);
+                    tot_len += WifiRead(bufferrx, tot_len);
             }
             catch
             {
@@ -3026,7 +3026,7 @@ namespace QUARIRIX
                 // Receive the Messagge from the Server spawned 
 
                 while (tot_len < LENGTH_USERBURX)
-                    tot_len += (int)clientStream.Read(bufferrx, tot_len, bufferrx.Length - tot_len);
+                    tot_len += WifiRead(bufferrx, tot_len);
             }
             catch
             {
@@ -3078,7 +3078,7 @@ namespace QUARIRIX
 
                 //  Attendo ACK
                 while (tot_len < LENGTH_RESPONSE)
-                    tot_len += (int)clientStream.Read(bufferrx, tot_len, bufferrx.Length - tot_len);
+                    tot_len += WifiRead(bufferrx, tot_len);
             }
             catch
             {
@@ -3114,8 +3114,9 @@ namespace QUARIRIX
                 clientStream.Write(buffer, 0, buffer.Length);
 
                 //  Attendo ACK
+                tot_len = 0;
                 while (tot_len < LENGTH_RESPONSE)
-                    tot_len += (int)clientStream.Read(bufferrx, tot_len, bufferrx.Length - tot_len);
+                    tot_len += WifiRead(bufferrx, tot_len);
             }
             catch
             {
@@ -3169,8 +3170,8 @@ namespace QUARIRIX
 
                 bufferrx = Wifi_Command_SetWorkMode(modo);
 
-                //  Length = received data
-                if (bufferrx.Length != 0)
+                //  First byte = received data (zeroed when the command failed)
+                if (bufferrx[0] != 0)
                     result = true;
 
                 return result;
@@ -3207,8 +3208,8 @@ namespace QUARIRIX
 
                 bufferrx = Wifi_Command_ResetWorkTime1();
 
-                //  Length = received data
-                if (bufferrx.Length != 0)
+                //  First byte = received data (zeroed when the command failed)
+                if (bufferrx[0] != 0)
                     result = true;
 
                 return result;
@@ -3227,8 +3228,8 @@ namespace QUARIRIX
 
                 bufferrx = Wifi_Command_ResetWorkTime2();
 
-                //  Length = received data
-                if (bufferrx.Length != 0)
+                //  First byte = received data (zeroed when the command failed)
+                if (bufferrx[0] != 0)
                     result = true;
 
                 return result;
@@ -3251,8 +3252,8 @@ namespace QUARIRIX
 
                 bufferrx = Wifi_Command_sendTimerHRPS(TestEra.eradll.timerHRPS[0], TestEra.eradll.timerHRPS[1], TestEra.eradll.timerHRPS[2], TestEra.eradll.timerHRPS[3]);
 
-                //  Length = received data
-                if (bufferrx.Length != 0)
+                //  First byte = received data (zeroed when the command failed)
+                if (bufferrx[0] != 0)
                     result = true;
 
                 return result;
@@ -3292,7 +3293,7 @@ namespace QUARIRIX
                 // Receive the Messagge from the Server spawned
 
                 while (tot_len < LENGTH_RESPONSE)
-                    tot_len += (int)clientStream.Read(bufferrx, tot_len, bufferrx.Length - tot_len);
+                    tot_len += WifiRead(bufferrx, tot_len);
             }
             catch
             {
@@ -3332,7 +3333,7 @@ namespace QUARIRIX
                 // Receive the Messagge from the Server spawned
 
                 while (tot_len < LENGTH_RESPONSE)
-                    tot_len += (int)clientStream.Read(bufferrx, tot_len, bufferrx.Length - tot_len);
+                    tot_len += WifiRead(bufferrx, tot_len);
             }
             catch
             {
@@ -3351,8 +3352,8 @@ namespace QUARIRIX
 
                 bufferrx = Wifi_Command_ResetKeyPressed();
 
-                //  Length = received data
-                if (bufferrx.Length != 0)
+                //  First byte = received data (zeroed when the command failed)
+                if (bufferrx[0] != 0)
                     result = true;
 
                 return result;
@@ -3405,7 +3406,7 @@ namespace QUARIRIX
 
                 //  Attendo ACK
                 while (tot_len < LENGTH_SETMODO)
-                    tot_len += (int)clientStream.Read(bufferrx, tot_len, bufferrx.Length - tot_len);
+                    tot_len += WifiRead(bufferrx, tot_len);
             }
             catch
             {
@@ -3445,7 +3446,7 @@ namespace QUARIRIX
                 // Receive the Messagge from the Server spawned 
 
                 while (tot_len < LENGTH_RESPONSE)
-                    tot_len += (int)clientStream.Read(bufferrx, tot_len, bufferrx.Length - tot_len);
+                    tot_len += WifiRead(bufferrx, tot_len);
             }
             catch
             {
@@ -3456,10 +3457,20 @@ namespace QUARIRIX
             return bufferrx;
         }
 
+        // One read of a reply. A closed connection (Read gives 0) fails like a timeout.
+        static int WifiRead(byte[] bufferrx, int tot_len)
+        {
+            int n = clientStream.Read(bufferrx, tot_len, bufferrx.Length - tot_len);
+            if (n == 0)
+                throw new System.IO.IOException("connection closed");
+            return n;
+        }
+
         /// <summary>
         /// XOR of the first lenCRC-1 bytes, compared with the byte at lenCRC-1. For a status reply
         /// (lenCRC 255), bytes 0..253 are folded and the result must equal byte 254. Example: the
-        /// outgoing status request D0 F1 00 06 30 folds to 0x17.
+        /// outgoing status request D0 F1 00 06 30 folds to 0x17. A reply that does not start with
+        /// D0, such as the zeroed buffer of a failed read, does not pass.
         /// </summary>
         public static bool Wifi_Calcolo_CRC(byte[] bufferCRC, int lenCRC)
         {
@@ -3471,7 +3482,7 @@ namespace QUARIRIX
 
             // CONTROLLO CHECKSUM
 
-            if (CRC == (byte)bufferCRC[lenCRC - 1])
+            if (CRC == (byte)bufferCRC[lenCRC - 1] && bufferCRC[0] == 0xD0)
                 return true;
             else
                 return false;
@@ -3529,9 +3540,9 @@ namespace QUARIRIX
 
                 bufferrx = Wifi_Command_fRunVirtOFF();
 
-                //  Length = received data
+                //  First byte = received data (zeroed when the command failed)
 
-                if (bufferrx.Length != 0)
+                if (bufferrx[0] != 0)
                     result = true;
 
                 return result;
@@ -3571,7 +3582,7 @@ namespace QUARIRIX
                 // Receive the Messagge from the Server spawned
 
                 while (tot_len < LENGTH_RESPONSE)
-                    tot_len += (int)clientStream.Read(bufferrx, tot_len, bufferrx.Length - tot_len);
+                    tot_len += WifiRead(bufferrx, tot_len);
             }
             catch
             {
@@ -3611,7 +3622,7 @@ namespace QUARIRIX
                 // Receive the Messagge from the Server spawned
 
                 while (tot_len < LENGTH_RESPONSE)
-                    tot_len += (int)clientStream.Read(bufferrx, tot_len, bufferrx.Length - tot_len);
+                    tot_len += WifiRead(bufferrx, tot_len);
             }
             catch
             {
@@ -3630,9 +3641,9 @@ namespace QUARIRIX
 
                 bufferrx = Wifi_Command_fRunVirtON();
 
-                //  Length = received data
+                //  First byte = received data (zeroed when the command failed)
 
-                if (bufferrx.Length != 0)
+                if (bufferrx[0] != 0)
                     result = true;
 
                 return result;
@@ -3690,7 +3701,7 @@ namespace QUARIRIX
 
                 //  Attendo ACK
                 while (tot_len < LENGTH_SETTIMER)
-                    tot_len += (int)clientStream.Read(bufferrx, tot_len, bufferrx.Length - tot_len);
+                    tot_len += WifiRead(bufferrx, tot_len);
             }
             catch
             {

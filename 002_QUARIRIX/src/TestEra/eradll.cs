@@ -397,15 +397,15 @@ namespace TestEra
         [System.Runtime.InteropServices.DllImport("EraDLL.dll")]
         public static extern bool TrajGetLastPos(IntPtr handler, double[] pos);
         [System.Runtime.InteropServices.DllImport("EraDLL.dll")]
-        public static extern bool TrajGetLastInp(IntPtr handler, char[] inp);
+        public static extern bool TrajGetLastInp(IntPtr handler, [In, Out] char[] inp);
         [System.Runtime.InteropServices.DllImport("EraDLL.dll")]
         public static extern bool TrajGetLastInpItem(IntPtr handler, UInt16 i);
         [System.Runtime.InteropServices.DllImport("EraDLL.dll")]
-        public static extern bool TrajGetLastOut(IntPtr handler, char[] outp);
+        public static extern bool TrajGetLastOut(IntPtr handler, [In, Out] char[] outp);
         [System.Runtime.InteropServices.DllImport("EraDLL.dll")]
         public static extern bool TrajGetLastOutItem(IntPtr handler, UInt16 i);
         [System.Runtime.InteropServices.DllImport("EraDLL.dll")]
-        public static extern bool TrajGetLastInfo(IntPtr handler, double[] pos, char[] inp, char[] outp);
+        public static extern bool TrajGetLastInfo(IntPtr handler, double[] pos, [In, Out] char[] inp, [In, Out] char[] outp);
         [System.Runtime.InteropServices.DllImport("EraDLL.dll")]
         public static extern void TrajDisableHoldFrame(IntPtr handler, bool op);
         [System.Runtime.InteropServices.DllImport("EraDLL.dll")]
@@ -1306,7 +1306,7 @@ namespace TestEra
                 *buff++ = short_u.b2;
                 *buff++ = short_u.b1;
 
-                s_u.tmp = (int)user.metaf;
+                s_u.tmp = (int)Math.Round(user.metaf * 100d);
                 *buff++ = s_u.b4;
                 *buff++ = s_u.b3;
                 *buff++ = s_u.b2;
@@ -2094,7 +2094,9 @@ namespace TestEra
         }
         public static void TogleOut(byte n)
         {
-            eradll.SetOutput(eradll.BoardHandle, (ushort)(n - 1), !ReadOutput(n));
+            bool on = !ReadOutput(n);
+            eradll.SetOutput(eradll.BoardHandle, (ushort)(n - 1), on);
+            if (on) eradll.SetOutLogic(n); else eradll.ResetOutLogic(n);
         }
         
 
@@ -2106,8 +2108,8 @@ namespace TestEra
                 System.Net.HttpWebRequest request = (System.Net.HttpWebRequest)req;
                 request.UserAgent = "MD_Training (5.1.8) / Windows";
                 System.Net.WebResponse resp = request.GetResponse();
-                System.IO.StreamReader sr = new System.IO.StreamReader(resp.GetResponseStream());
-                return sr.ReadToEnd().Trim();
+                using (System.IO.StreamReader sr = new System.IO.StreamReader(resp.GetResponseStream()))
+                    return sr.ReadToEnd().Trim();
             }
             catch (WebException httpE)
             {
