@@ -322,9 +322,9 @@ namespace QUARIRIX
             if (trnData[indexALL].vett_prog[6] != null) rpm_consigliati = trnData[indexALL].vett_prog[6];
             if (trnData[indexALL].vett_prog[7] != null) descrizione = trnData[indexALL].vett_prog[7];
             if (!int.TryParse(trnData[indexALL].vett_prog[8], out watt_iniziali)) watt_iniziali = 0;
-            // Starting watts, step time and maximum watts must all be positive, or the test is not
-            // built.
-            if (watt_iniziali < 1 || tempo_step < 1 || watt_massimi < 1) return false;
+            // Starting watts, step time, maximum watts and watt increment must all be positive, or
+            // the test is not built.
+            if (watt_iniziali < 1 || tempo_step < 1 || watt_massimi < 1 || incremento_watt < 1) return false;
 
             // il lavoro totale è sempre watt massimi per tempo dello step
             if (totale_lavoro != watt_massimi * tempo_step) totale_lavoro = watt_massimi * tempo_step;
@@ -369,7 +369,7 @@ namespace QUARIRIX
             // Closing the test window advances the program, but this tick still runs to the end.
             if (form_test_joule == null) salta_avanti(TestEra.eradll.user.Tempo);
             sotto_le_40(TestEra.eradll.user.Tempo);
-            if ((float)(TestEra.eradll.user.Tempo - tempo_iniziale_test_joule) >= lista_step_test_joule[index_step_test_joule].tempo)
+            if (index_step_test_joule >= lista_step_test_joule.Count || (float)(TestEra.eradll.user.Tempo - tempo_iniziale_test_joule) >= lista_step_test_joule[index_step_test_joule].tempo)
             {
                 index_step_test_joule++;
                 tempo_iniziale_test_joule = TestEra.eradll.user.Tempo;
@@ -421,9 +421,11 @@ namespace QUARIRIX
             if (!int.TryParse(trnData[indexALL].vett_prog[9], out tempo_rampa_rpm)) tempo_rampa_rpm = 0;
             if (!int.TryParse(trnData[indexALL].vett_prog[10], out rpm_inizio)) rpm_inizio = 0;
             if (!int.TryParse(trnData[indexALL].vett_prog[11], out rpm_fine)) rpm_fine = 0;
-            if (!int.TryParse(trnData[indexALL].vett_prog[14], out incremento_rpm)) incremento_rpm = 0;
+            if (!int.TryParse(trnData[indexALL].vett_prog[12], out incremento_rpm)) incremento_rpm = 0;
             if (trnData[indexALL].vett_prog[14] != null) descrizione = trnData[indexALL].vett_prog[14];
             if (!bool.TryParse(trnData[indexALL].vett_prog[16], out massimale)) massimale = false;
+            // Without a watt increment the steps below would never end: no progression is built.
+            if (incremento_watt < 1) return false;
 
             float tempo = tempo_primo_step;
             int watt = watt_iniziali;
@@ -514,8 +516,8 @@ namespace QUARIRIX
             if ((TestEra.eradll.user.Tempo - tempo_iniziale_progressione_joule_rpm) >= PJ_intervallo_tempo_rpm)
             {
                 tempo_iniziale_progressione_joule_rpm = TestEra.eradll.user.Tempo;
-                if (PJ_rpm_fine > PJ_rpm_inizio) PJ_valore_rpm += PJ_inremento_rpm;
-                else if (PJ_rpm_fine < PJ_rpm_inizio) PJ_valore_rpm -= PJ_inremento_rpm;
+                if (PJ_rpm_fine > PJ_rpm_inizio) PJ_valore_rpm = Math.Min(PJ_valore_rpm + PJ_inremento_rpm, PJ_rpm_fine);
+                else if (PJ_rpm_fine < PJ_rpm_inizio) PJ_valore_rpm = Math.Max(PJ_valore_rpm - PJ_inremento_rpm, PJ_rpm_fine);
                 else PJ_valore_rpm = PJ_rpm_inizio;
             }
             if (index_step_progressione_joule < lista_step_progressione_joule.Count)

@@ -97,7 +97,8 @@ namespace QUARIRIX
                         float.TryParse(app_int_2[1], out pendenza_salita);
 
                         // -100 is the marker for "no cadence given". It is tested just below and
-                        // stored in the rebuilt leg as "libere" with initial rpm 0.
+                        // stored in the rebuilt leg as "libere", with the initial rpm field kept as
+                        // given, so the leg stays free on the next call.
                         if (!int.TryParse(app_int_2[4], out rpm_iniziali))
                             rpm_iniziali = -100;
                         int.TryParse(app_int_2[3], out rpm_finali);
@@ -137,7 +138,7 @@ namespace QUARIRIX
                         // The leg is rebuilt in the same five-field order that was parsed, so the
                         // string can be parsed again on the next call without drift. Only the
                         // climb and rpm fields change.
-                        app_int[indice_app_int] = app_int_2[0] + "#" + pendenza_salita.ToString("0") + "#" + pendenza.ToString("0.0") + "#" + tr_libere + "#" + rpm_iniziali.ToString();
+                        app_int[indice_app_int] = app_int_2[0] + "#" + pendenza_salita.ToString("0") + "#" + pendenza.ToString("0.0") + "#" + tr_libere + "#" + (tr_libere == "libere" ? app_int_2[4] : rpm_iniziali.ToString());
                         strapp = strapp + app_int[indice_app_int] + "@";
                         indice_app_int++;
                     }
@@ -166,8 +167,8 @@ namespace QUARIRIX
                         for (int ks = 0; ks < allstep.Count(); ks++)                      // ciclo per tutti i passaggi di salita
                         {
                             string[] OneStep = allstep[ks].Split('&');                    //divisione di un passaggio in inBASE, inSALITA, inRpm1, inRpm2
-                            // The guard only checks for more than three fields, yet OneStep[4] is
-                            // read below. A passage with exactly four fields throws.
+                            // The guard only checks for more than three fields, so a passage with
+                            // exactly four fields has no final rpm and takes it as missing.
                             if (OneStep.Count() > 3)
                             {
                                 vNumStep = 0;
@@ -191,7 +192,7 @@ namespace QUARIRIX
                                     i_NumRpm = -100;
                                 }
 
-                                if (!int.TryParse(OneStep[4], out i_NumRpmF))    //carica cadenza finale
+                                if (OneStep.Count() < 5 || !int.TryParse(OneStep[4], out i_NumRpmF))    //carica cadenza finale
                                 {
                                     i_NumRpmF = -100;
                                 }
@@ -200,9 +201,9 @@ namespace QUARIRIX
                                     i_NumNm = perce_Nm + i_NumNmF;           // alza o abbassa di ciò eventualmente inserito nei tastini tastieri personali
 
                                 // An initial rpm cell that is blank or "-" takes the user's
-                                // cadence plus the final-rpm offset. A TryParse failure set that
-                                // offset to -100, in which case the result is cadence minus 100.
-                                if (OneStep[3] == null || OneStep[3] == "" || OneStep[3] == " " || OneStep[3] == "-")
+                                // cadence plus the final-rpm offset, when that offset is present;
+                                // otherwise the initial rpm stays missing.
+                                if ((OneStep[3] == null || OneStep[3] == "" || OneStep[3] == " " || OneStep[3] == "-") && i_NumRpmF > -100)
                                     i_NumRpm = cadenceL + i_NumRpmF;  // alza o abbassa di ciò eventualmente inserito nei tastini tastieri personali
 
                                 // The passage is rebuilt in the same field order, writing "-" for
@@ -350,11 +351,11 @@ namespace QUARIRIX
                         }
                         else // volume diverso da zero e da empty ($20)
                         {
-                            int tempovolKM = 0;
+                            float tempovolKM = 0;
                             // If the volume does not parse it is treated as 1. A total time of 0
                             // here gives an infinite float, and the int cast then yields an
                             // undefined value.
-                            if (!int.TryParse(trnData[next_tx].vett_prog[7], out tempovolKM)) tempovolKM = 1;
+                            if (!float.TryParse(trnData[next_tx].vett_prog[7], out tempovolKM)) tempovolKM = 1;
                             temposaliscendi = (int)(Math.Abs(fwattM_Base - fwattM_Finale) / fwattM_tempoTot * tempovolKM);
                             trnData[next_tx].vett_prog[8] = temposaliscendi.ToString(); //imposta tempo di base di ciascun passaggio salita/discesa 
 
@@ -517,7 +518,7 @@ namespace QUARIRIX
                         }
                         // Working rpm is offset + user cadence, written only into a cleared or
                         // zero slot and only when the cadence is nonzero.
-                        if (userWatt_1 != userWatt_2)   //condizione $34 != $35
+                        if (userWatt_1 > -100 || userWatt_2 > -100)   //condizione $35 >-100 or $36 >-100
                         {
                             if (userWatt_1 > -100)             //condizione $35 >-100 RPM in Basso $43
                             {
@@ -545,9 +546,8 @@ namespace QUARIRIX
 
                         // On first use, with both slots 6 and 7 at 0, the step time is derived as
                         // the total time divided by the watt span, and the divisor is set to 1.
-                        // Equal low and high watts make the divisor 0 and throw
-                        // DivideByZeroException.
-                        if (userWatt_tcb > 0 && userWATT_to_Nm_2 == 0 && userWATT_to_Nm_1 == 0) //x caricare per la prima volta $35
+                        // Equal low and high watts give no span, and nothing is derived.
+                        if (userWatt_tcb > 0 && userWATT_to_Nm_2 == 0 && userWATT_to_Nm_1 == 0 && iTemp2 != iTemp) //x caricare per la prima volta $35
                         {
                             trnData[next_tx].vett_prog[7] = (userWatt_tcb / (Math.Abs(iTemp2 - iTemp))).ToString();   //$35
                             trnData[next_tx].vett_prog[6] = "1";
@@ -592,7 +592,7 @@ namespace QUARIRIX
                         }
                         dataGridView1.Rows[next_tx].Cells["Descrizione"].Value = "PROG. W :" + trnData[next_tx].vett_prog[2] + " >" + trnData[next_tx].vett_prog[3] + " " + trnData[next_tx].vett_prog[10];
                     }
-                    else
+                    else if (dataGridView1.Rows[next_tx].Cells["Freno"].Value.ToString() != "PROG. Nm" && dataGridView1.Rows[next_tx].Cells["Freno"].Value.ToString() != "TEST Nm" && dataGridView1.Rows[next_tx].Cells["Freno"].Value.ToString() != "Crono Nm Km")
                     {
                         //steady state
                         if (!int.TryParse(dataGridView1.Rows[next_tx].Cells["Tempo"].Value.ToString(), out N_secondi)) // lettura secondi

@@ -556,7 +556,7 @@ namespace QUARIRIX
 
             // Cadence ramp from vett_prog[11] towards vett_prog[12] by vett_prog[15], which is 1
             // when missing and negated when the arrival is below the start. An unparsable current
-            // rpm restarts from vett_prog[11].
+            // rpm restarts from vett_prog[11]. The ramp holds at the arrival and then stops.
             int _rpm_dest;
             if (!(int.TryParse(trnData[indexALL].vett_prog[11], out _rpm_dest))) _rpm_dest = 0;
             int _rpm_arr;
@@ -571,10 +571,10 @@ namespace QUARIRIX
 
             if (_rpm_arr < _rpm_dest) _msg_rpm *= -1;
 
-            trnData[indexALL].rpm = (_rpm_ist + _msg_rpm).ToString();
+            trnData[indexALL].rpm = (_msg_rpm > 0 ? Math.Min(_rpm_ist + _msg_rpm, _rpm_arr) : Math.Max(_rpm_ist + _msg_rpm, _rpm_arr)).ToString();
 
-            if (_rpm_ist >= _rpm_arr) timer_rpm.Enabled = false;
-            if (_rpm_ist <= _rpm_arr) timer_rpm.Enabled = false;
+            if (_msg_rpm > 0 && _rpm_ist + _msg_rpm >= _rpm_arr) timer_rpm.Enabled = false;
+            if (_msg_rpm < 0 && _rpm_ist + _msg_rpm <= _rpm_arr) timer_rpm.Enabled = false;
         }
 
         private void timer_tab_Tick(object sender, EventArgs e)
@@ -630,13 +630,13 @@ namespace QUARIRIX
                     textBox_new.Text = "AN";
 
                     label_newton.ForeColor = System.Drawing.Color.Red;
-                    label_newton.Font = new Font("Microsoft Sans Serif", label28.Font.Size + 5, FontStyle.Bold);
+                    if (!label_newton.Font.Bold || label_newton.Font.Size != label28.Font.Size + 5) label_newton.Font = new Font("Microsoft Sans Serif", label28.Font.Size + 5, FontStyle.Bold);
                 }
                 else
                 {
                     textBox_new.Visible = false;
                     label_newton.ForeColor = label1.ForeColor;
-                    label_newton.Font = new Font(label28.Font, FontStyle.Regular);
+                    if (label_newton.Font.Bold || label_newton.Font.Size != label28.Font.Size) label_newton.Font = new Font(label28.Font, FontStyle.Regular);
                 }
             }
         }
@@ -645,7 +645,7 @@ namespace QUARIRIX
 
         private void timer_nm_Tick(object sender, EventArgs e)
         {
-            if (trnData[indexALL].vett_prog[1] != "G") timer_nm.Enabled = false;
+            if (trnData[indexALL].vett_prog[1] != "G") { timer_nm.Enabled = false; return; }
 
             // si incrementa con step di t
             // fino a raggiungere newton arrivo
