@@ -321,9 +321,9 @@ public class ManagementAtleta
         //
         try
         {
-            // Image.FromFile keeps the file open while this Image is alive, so saving over the
-            // same picN.jpg may fail, and that failure is swallowed.
-            Foto = Image.FromFile(picPath + "\\pic" + ii.ToString() + ".jpg");
+            // Read through memory: Image.FromFile would keep the file open while this Image is
+            // alive, so saving over the same picN.jpg would fail, and that failure is swallowed.
+            Foto = Image.FromStream(new System.IO.MemoryStream(System.IO.File.ReadAllBytes(picPath + "\\pic" + ii.ToString() + ".jpg")));
         }
         catch
         {

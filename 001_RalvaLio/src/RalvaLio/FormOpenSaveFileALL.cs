@@ -188,7 +188,12 @@ namespace RalvaLio
                         if (insert_allenamento_eseguito_in_dgv(j.data[sinc].ID, j.data[sinc].nome))
                         {
                             //scaricamento file
-                            download_allenamento_eseguito(j.data[sinc].ID, nomefiltrato);
+                            if (!download_allenamento_eseguito(j.data[sinc].ID, nomefiltrato))
+                            {
+                                //non scaricato: tolgo la riga appena aggiunta, lo riscarico alla prossima
+                                frmG.dGV.Rows.RemoveAt(frmG.dGV.Rows.Count - 1);
+                                frmG.backup_datagrid(frmG.dGV);
+                            }
                         }
                         else
                         {
@@ -241,7 +246,7 @@ namespace RalvaLio
             {
                 nomefiltrato = "MDE_" + id.ToString();
                 //inserisco nuovo in datagridview2
-                frmG.dGV.Rows.Add();
+                startr = frmG.dGV.Rows.Add();
                 frmG.dGV.Rows[startr].Cells["nome1"].Value = nomefiltrato;
                 frmG.dGV.Rows[startr].Cells["id_allenamento"].Value = id;
                 frmG.dGV.Rows[startr].Cells["nome_file"].Value = nomefile;
@@ -587,7 +592,13 @@ namespace RalvaLio
             progressBar1.Value = progressBar1.Maximum;
             Application.DoEvents();
             fDownloadCompleted = true;
-            MessageBox.Show("Download completed!");
+            if (e.Error != null || e.Cancelled)
+            {
+                chiudi = false;//non chiudo la dialog: il file non c'e'
+                MessageBox.Show("File Not Found", "Error", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+            }
+            else
+                MessageBox.Show("Download completed!");
             progressBar1.Visible = false;
             Application.DoEvents();
         }

@@ -109,21 +109,21 @@ namespace QUARIRIX
                 for (uint j = 0; j <= CountA; j++)
                 {
                     dAll[j].Potenza = file.ReadUInt32();
-                    // The range checks copy the previous sample's value; on the first row (j = 0)
-                    // that would index -1, so row 0 must already be in range. Potenza is unsigned,
-                    // so only the upper bound can trigger.
-                    if ((dAll[j].Potenza > 3000) || (dAll[j].Potenza < 0)) dAll[j].Potenza = dAll[j - 1].Potenza; //Temp
+                    // The range checks copy the previous sample's value, or 0 on the first row
+                    // (j = 0), which has none. Potenza is unsigned, so only the upper bound can
+                    // trigger.
+                    if ((dAll[j].Potenza > 3000) || (dAll[j].Potenza < 0)) dAll[j].Potenza = j > 0 ? dAll[j - 1].Potenza : 0; //Temp
                     dAll[j].Velocita = file.ReadSingle();
-                    if ((dAll[j].Velocita > 200) || (dAll[j].Velocita < 0)) dAll[j].Velocita = dAll[j - 1].Velocita; //Temp
+                    if ((dAll[j].Velocita > 200) || (dAll[j].Velocita < 0)) dAll[j].Velocita = j > 0 ? dAll[j - 1].Velocita : 0; //Temp
                     dAll[j].Rpm = file.ReadUInt32();
-                    if ((dAll[j].Rpm > 400) || (dAll[j].Rpm < 0)) dAll[j].Rpm = dAll[j - 1].Rpm; //Temp
+                    if ((dAll[j].Rpm > 400) || (dAll[j].Rpm < 0)) dAll[j].Rpm = j > 0 ? dAll[j - 1].Rpm : 0; //Temp
                     dAll[j].heartrate = file.ReadInt32();
                     dAll[j].avgPotenza = file.ReadUInt32();
-                    if ((dAll[j].avgPotenza > 3000) || (dAll[j].avgPotenza < 0)) dAll[j].avgPotenza = dAll[j - 1].avgPotenza; //Temp
+                    if ((dAll[j].avgPotenza > 3000) || (dAll[j].avgPotenza < 0)) dAll[j].avgPotenza = j > 0 ? dAll[j - 1].avgPotenza : 0; //Temp
                     dAll[j].avgVelocita = file.ReadSingle();
-                    if ((dAll[j].avgVelocita > 200) || (dAll[j].avgVelocita < 0)) dAll[j].avgVelocita = dAll[j - 1].avgVelocita; //Temp
+                    if ((dAll[j].avgVelocita > 200) || (dAll[j].avgVelocita < 0)) dAll[j].avgVelocita = j > 0 ? dAll[j - 1].avgVelocita : 0; //Temp
                     dAll[j].AverageRpm = file.ReadUInt32();
-                    if ((dAll[j].AverageRpm > 400) || (dAll[j].AverageRpm < 0)) dAll[j].AverageRpm = dAll[j - 1].AverageRpm; //Temp
+                    if ((dAll[j].AverageRpm > 400) || (dAll[j].AverageRpm < 0)) dAll[j].AverageRpm = j > 0 ? dAll[j - 1].AverageRpm : 0; //Temp
                     dAll[j].avgheartrate = file.ReadInt32();
                     dAll[j].spare1 = file.ReadSingle();
                     dAll[j].spare2 = file.ReadSingle();
@@ -195,16 +195,16 @@ namespace QUARIRIX
                 for (int j = 0; j <= CountA; j++)
                 {
                     // These clamps change dAll in memory as well as in the file, replacing an
-                    // out-of-range value with the previous row's value.
-                    if ((dAll[j].Potenza > 3000) || (dAll[j].Potenza < 0)) dAll[j].Potenza = dAll[j - 1].Potenza; //Temp
+                    // out-of-range value with the previous row's value (0 on the first row).
+                    if ((dAll[j].Potenza > 3000) || (dAll[j].Potenza < 0)) dAll[j].Potenza = j > 0 ? dAll[j - 1].Potenza : 0; //Temp
                     file.Write(dAll[j].Potenza);
-                    if ((dAll[j].Velocita > 200) || (dAll[j].Velocita < 0)) dAll[j].Velocita = dAll[j - 1].Velocita; //Temp
+                    if ((dAll[j].Velocita > 200) || (dAll[j].Velocita < 0)) dAll[j].Velocita = j > 0 ? dAll[j - 1].Velocita : 0; //Temp
                     file.Write(dAll[j].Velocita);
                     file.Write(dAll[j].Rpm);
                     file.Write(dAll[j].heartrate);
-                    if ((dAll[j].avgPotenza > 3000) || (dAll[j].avgPotenza < 0)) dAll[j].avgPotenza = dAll[j - 1].avgPotenza;
+                    if ((dAll[j].avgPotenza > 3000) || (dAll[j].avgPotenza < 0)) dAll[j].avgPotenza = j > 0 ? dAll[j - 1].avgPotenza : 0;
                     file.Write(dAll[j].avgPotenza);
-                    if ((dAll[j].avgVelocita > 200) || (dAll[j].avgVelocita < 0)) dAll[j].avgVelocita = dAll[j - 1].avgVelocita;
+                    if ((dAll[j].avgVelocita > 200) || (dAll[j].avgVelocita < 0)) dAll[j].avgVelocita = j > 0 ? dAll[j - 1].avgVelocita : 0;
                     file.Write(dAll[j].avgVelocita);
                     file.Write(dAll[j].AverageRpm);
                     file.Write(dAll[j].avgheartrate);

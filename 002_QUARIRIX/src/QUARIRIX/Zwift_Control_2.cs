@@ -231,6 +231,7 @@ namespace QUARIRIX
             // ShowDialog blocks, so the reset, redraw and save below run only after the setup
             // window closes.
             fs.ShowDialog();
+            fs.Dispose();
 
             mostra_marce();
 

@@ -242,8 +242,8 @@ namespace Utility
 		/// </summary>
 		public void save(String path)
 		{
-            BinaryWriter f = new BinaryWriter(File.Open(path, FileMode.Create));
-           
+            using (BinaryWriter f = new BinaryWriter(File.Open(path, FileMode.Create)))
+            {
             for (int i = 0; i < 31; i++)
             {
                 f.Write(DatiCommessa[i].fileISO);
@@ -254,13 +254,14 @@ namespace Utility
                 f.Write(DatiCommessa[i].tempo_lavoro);               
             }
             f.Close();
+            }
 		}
 
 		public void load(String path)
 		{
             // The file must hold all 31 records, or reading hits the end of stream.
-            BinaryReader f = new BinaryReader(File.Open(path, FileMode.Open));
-
+            using (BinaryReader f = new BinaryReader(File.Open(path, FileMode.Open)))
+            {
             for (int i = 0; i < 31; i++)
             {
                 DatiCommessa[i].fileISO = f.ReadString();
@@ -271,6 +272,7 @@ namespace Utility
                 DatiCommessa[i].tempo_lavoro = f.ReadInt32();
             }
             f.Close();
+            }
 		}
 	}
 }
