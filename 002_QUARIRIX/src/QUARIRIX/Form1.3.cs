@@ -624,12 +624,13 @@ namespace QUARIRIX
                                             {
                                                 gara_tastini_Nm_WATT = true;
                                                 // With Watt-mode buttons and no field 6, the tick
-                                                // returns early. The timer stays disabled and
-                                                // inTimer1 stays true, so the cycle resumes only
-                                                // when lfTimer1 handling re-enables it elsewhere.
+                                                // returns early, re-arming the timer as the end of
+                                                // the tick does.
                                                 if (trnData[indexALL].vett_prog[6] == null)
                                                 {
                                                     gara_inizializzata = false;
+                                                    timer1.Enabled = lfTimer1;
+                                                    inTimer1 = false;
                                                     return;
                                                 }
                                                 else
@@ -793,12 +794,14 @@ namespace QUARIRIX
                             trnData[indexALL].vett_prog[1] != "D" && trnData[indexALL].vett_prog[1] != "G" && trnData[indexALL].vett_prog[1] != "NM"))
                         {
                             label1.ForeColor = Color.Red;
-                            label1.Font = new Font("Microsoft Sans Serif", label28.Font.Size + 5, FontStyle.Bold);
+                            if (label1.Font.Size != label28.Font.Size + 5 || label1.Font.Style != FontStyle.Bold)
+                                label1.Font = new Font("Microsoft Sans Serif", label28.Font.Size + 5, FontStyle.Bold);
                         }
                         else
                         {
                             label1.ForeColor = Color.Lime;
-                            label1.Font = new Font("Microsoft Sans Serif", label28.Font.Size, FontStyle.Regular);
+                            if (label1.Font.Size != label28.Font.Size || label1.Font.Style != FontStyle.Regular)
+                                label1.Font = new Font("Microsoft Sans Serif", label28.Font.Size, FontStyle.Regular);
                         }
                         
                         if (trnData[indexALL].tipo_tabella == 10)
@@ -929,7 +932,8 @@ namespace QUARIRIX
                         else
                         {
                             textBox1.ReadOnly = false;
-                            textBox1.Font = new Font(textBox1.Font.FontFamily, 36.0F, textBox1.Font.Style);
+                            if (textBox1.Font.Size != 36.0F)
+                                textBox1.Font = new Font(textBox1.Font.FontFamily, 36.0F, textBox1.Font.Style);
 
                             if (TestEra.eradll.user.StatoFreno == 5000)
                                 textBox1.Text = "0";

@@ -71,7 +71,9 @@ namespace QUARIRIX
 
             if (trnData[indexALL].freno == 0)
             {
-                trnData[indexALL].tipo_step = trnData[indexALL].tipo_step + ";;RECOVERY#" + "0" + "#" + trnData[indexALL - 1].picco_hr.ToString() + "#0";
+                // The recovery segment is appended once per step, not on every call.
+                if (!(trnData[indexALL].tipo_step + "").Contains(";;RECOVERY#"))
+                    trnData[indexALL].tipo_step = trnData[indexALL].tipo_step + ";;RECOVERY#" + "0" + "#" + trnData[indexALL - 1].picco_hr.ToString() + "#0";
             }
             else
             {
@@ -80,7 +82,8 @@ namespace QUARIRIX
                     // For example, a 180 bpm peak at 60% gives a target of 108.
                     targ = (int)((trnData[indexALL - 1].picco_hr / 100.0f) * prcrec);
 
-                    trnData[indexALL].tipo_step = trnData[indexALL].tipo_step + ";;RECOVERY#" + prcrec.ToString("0.0") + "#" + trnData[indexALL - 1].picco_hr.ToString() + "#" + targ;
+                    if (!(trnData[indexALL].tipo_step + "").Contains(";;RECOVERY#"))
+                        trnData[indexALL].tipo_step = trnData[indexALL].tipo_step + ";;RECOVERY#" + prcrec.ToString("0.0") + "#" + trnData[indexALL - 1].picco_hr.ToString() + "#" + targ;
 
                     if (player.HR < targ)
                     {

@@ -197,6 +197,8 @@ namespace QUARIRIX
                         // entry.
                         appT = appT + testData[indexALL].tempo;
                         indexALL++;
+                        // The next step counts its own repeats from zero.
+                        ripe = 0;
 
                     }
                     else
@@ -807,14 +809,16 @@ namespace QUARIRIX
         {
             if (!serialPort2.IsOpen) return;
 
-            serialPort2.Read(receiveBytes, 0, serialPort2.BytesToRead);
+            int letti = serialPort2.Read(receiveBytes, 0, serialPort2.BytesToRead);
+            // Bytes left over from earlier, longer reads are not new data.
+            Array.Clear(receiveBytes, letti, receiveBytes.Length - letti);
 
             int offset = 0;
             // Nothing is stored until a 0xFE header byte is seen. Bytes after it are gathered into
             // appBuffer2.
             if (cntBuffer2 == 0)
             {
-                for (int i = 0; i < receiveBytes.Length; i++)
+                for (int i = 0; i < letti; i++)
                 {
                     if (receiveBytes[i] == 0xFE)
                     {
@@ -827,7 +831,7 @@ namespace QUARIRIX
             }
             if (cntBuffer2 > 0)
             {
-                for (int i = offset; i < receiveBytes.Length; i++)
+                for (int i = offset; i < letti; i++)
                 {
                     appBuffer2[cntBuffer2++] = receiveBytes[i];
                     if (cntBuffer2 > 2)
@@ -847,7 +851,7 @@ namespace QUARIRIX
                                     serialPort2.DiscardInBuffer();
 
                                 for (int j = 0; j < 100; j++)
-                                    receiveBuffer[j] = Convert.ToChar(0);
+                                    receiveBytes[j] = 0;
                                 break;
                             }
                         }
@@ -1094,9 +1098,9 @@ namespace QUARIRIX
             try
             {
                 System.Net.WebRequest req = System.Net.WebRequest.Create(URI);
-                System.Net.WebResponse resp = req.GetResponse();
-                System.IO.StreamReader sr = new System.IO.StreamReader(resp.GetResponseStream());
-                return sr.ReadToEnd().Trim();
+                using (System.Net.WebResponse resp = req.GetResponse())
+                using (System.IO.StreamReader sr = new System.IO.StreamReader(resp.GetResponseStream()))
+                    return sr.ReadToEnd().Trim();
             }
             catch
             {
@@ -1157,6 +1161,8 @@ namespace QUARIRIX
             }
             catch (WebException ex)
             {
+                // Without a response (timeout, unreachable host) there is no body to return.
+                if (ex.Response == null) throw;
                 using (var streamReader = new StreamReader(ex.Response.GetResponseStream()))
                 {
                     return streamReader.ReadToEnd();

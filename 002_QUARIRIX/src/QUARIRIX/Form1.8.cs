@@ -290,7 +290,7 @@ namespace QUARIRIX
                             // When the break hits at i, the neighbour i - 1 is chosen if it is
                             // closer. Example: positions 100 and 140 with motor at 115 pick the
                             // lower one.
-                            if (Math.Abs(eradll.user_bu.Freno_Pos[i] - eradll.user.motore) > Math.Abs(eradll.user_bu.Freno_Pos[i - 1] - eradll.user.motore))
+                            if (Math.Abs(eradll.user_bu.Freno_Pos[iVero] - eradll.user.motore) > Math.Abs(eradll.user_bu.Freno_Pos[iVero - 1] - eradll.user.motore))
                             {
                                 iVero -= 1;
                             }
@@ -680,12 +680,12 @@ namespace QUARIRIX
             if (!int.TryParse(trnData[indexALL].vett_prog[15], out tmp_t_s)) tmp_t_s = 1;
 
             // The cadence ramp is timed only when duration, start cadence and end cadence are all
-            // set and differ.
-            if (tmp_dur != 0 && tmp_c0!=0 && tmp_c_f!=0 && tmp_c_f != tmp_c0)
+            // set and differ, and at least one whole t_s step fits in the change.
+            if (tmp_dur != 0 && tmp_c0!=0 && tmp_c_f!=0 && tmp_c_f != tmp_c0 && tmp_t_s != 0 && Math.Abs(tmp_c_f - tmp_c0) / tmp_t_s != 0)
             {
                 // Seconds between 1-rpm ramp ticks. Example: dur 60, c0 80, c_f 100, t_s 5 gives
                 // 60 / (20 / 5) = 15 s. Integer division: if t_s is larger than the cadence
-                // change, or parses to 0, a division by zero is thrown.
+                // change, or parses to 0, the ramp is not timed (see above).
                 tmp_t_f = tmp_dur / ((Math.Abs(tmp_c_f - tmp_c0))/tmp_t_s);
             }
             else

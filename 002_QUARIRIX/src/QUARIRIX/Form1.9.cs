@@ -116,6 +116,7 @@ namespace QUARIRIX
         private void inizializza_sprint_hiit()
         {
             this.pre_time_done = false;
+            this.pre_time_start = 0;
             this.first_step_done = false;
             this.HIITSprint = new sprint_hiit();
             // Starts from the brake that the previous HIIT step prepared; 0 means compute a new
@@ -207,6 +208,7 @@ namespace QUARIRIX
         private void inizializza_power_peak_test()
         {
             this.pre_time_done = false;
+            this.pre_time_start = 0;
             this.first_step_done = false;
             this.HIITSprint = new sprint_hiit();
             hiit_sprint_freno_da_mettere = hiit_sprint_pre_freno_da_mettere;
@@ -315,10 +317,10 @@ namespace QUARIRIX
                 int freno_finale = HIITSprint.override_watt_riferimento > 0 && HIITSprint.override_rpm_riferimento > 0
                                      ? calcola_freno(old_rapporto, (short)HIITSprint.override_rpm_riferimento, (short)HIITSprint.override_watt_riferimento)
                                      : calcola_freno(old_rapporto, (short)HIITSprint.rpm_riferimento, (short)HIITSprint.watt_da_fare);
-                // The brake is latched: once hiit_sprint_freno_da_mettere is 1 or more, new
-                // calcola_freno results are ignored and the first valid value is kept for the
+                // The brake is latched: once hiit_sprint_freno_da_mettere is between 1 and maxF,
+                // new calcola_freno results are ignored and the first valid value is kept for the
                 // whole test.
-                int f = hiit_sprint_freno_da_mettere < 1 ? HIITSprint.offset_freno + freno_finale : hiit_sprint_freno_da_mettere;
+                int f = hiit_sprint_freno_da_mettere < 1 || hiit_sprint_freno_da_mettere > maxF ? HIITSprint.offset_freno + freno_finale : hiit_sprint_freno_da_mettere;
                 hiit_sprint_freno_da_mettere = f;
                 if (freno_finale < 1 || f < 0 || f > maxF)
                 {
@@ -327,9 +329,8 @@ namespace QUARIRIX
                 else
                 {
                     modoFreno2 = 0;
-                    // Requires at least one entry in offset_freno_ripetizione; the first
-                    // repetition's offset is applied during the pre-time.
-                    StatoFreno = (short)(f + HIITSprint.offset_freno_ripetizione[0]);
+                    // The first repetition's offset, if any, is applied during the pre-time.
+                    StatoFreno = (short)(f + (HIITSprint.offset_freno_ripetizione.Count > 0 ? HIITSprint.offset_freno_ripetizione[0] : 0));
                     VirtualRunStart();
                 }
             }
@@ -517,12 +518,12 @@ namespace QUARIRIX
                     int freno_finale = HIITSprint.override_watt_riferimento > 0 && HIITSprint.override_rpm_riferimento > 0
                                      ? calcola_freno(old_rapporto, (short)HIITSprint.override_rpm_riferimento, (short)HIITSprint.override_watt_riferimento)
                                      : calcola_freno(old_rapporto, (short)HIITSprint.rpm_riferimento, (short)HIITSprint.watt_da_fare);
-                    int f = hiit_sprint_freno_da_mettere < 1 ? freno_finale : hiit_sprint_freno_da_mettere;
+                    int f = hiit_sprint_freno_da_mettere < 1 || hiit_sprint_freno_da_mettere > maxF ? freno_finale : hiit_sprint_freno_da_mettere;
                     hiit_sprint_freno_da_mettere = f;
 
                     // Reads the following program entry, so indexALL + 1 must exist. A following
                     // HIIT step with an offset gets its brake prepared here.
-                    if (trnData[indexALL + 1].vett_prog[1].Contains("HIIT") &&
+                    if (trnData[indexALL + 1].vett_prog[1] != null && trnData[indexALL + 1].vett_prog[1].Contains("HIIT") &&
                         trnData[indexALL + 1].vett_prog[3] != null && trnData[indexALL + 1].vett_prog[3].Length > 0)
                     {
                         int next_offset_freno;
