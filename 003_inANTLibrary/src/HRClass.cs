@@ -39,10 +39,10 @@ namespace inANTLibrary
         static readonly byte TOGGLE_MASK = 0x80;
 
         /// <summary>
-        /// Per channel; starts at INIT_PAGE (0) so the first data message only arms page decoding
-        /// and never reads a page.
+        /// Starts at INIT_PAGE so the first data message only arms page decoding and never reads a
+        /// page.
         /// </summary>
-        static byte[] ucState = new byte[N_CH];
+        static byte ucState = INIT_PAGE;
 
         public static UInt16[] usBeatTime=new UInt16[N_CH];
         public static byte[] ucBeatCount = new byte[N_CH];
@@ -73,7 +73,7 @@ namespace inANTLibrary
         /// </summary>
         public static Int16[] countHR0 = new Int16[8];
         public static Int16[] readcountHR0 = new Int16[8];
-        private static byte[] ucOldPage = new byte[N_CH];
+        private static byte ucOldPage;
 
         public static String label_info, label_msg;
 
@@ -303,15 +303,15 @@ namespace inANTLibrary
                     {
                         case 0:// AntChannel 
                             // Interpret message according
-                            if (ucState[response.antChannel] == INIT_PAGE)
+                            if (ucState == INIT_PAGE)
                             {
-                                ucState[response.antChannel] = STD_PAGE;
+                                ucState = STD_PAGE;
                             }
                             else
                             {
                                 // A page is decoded only when the page byte differs from the one
                                 // last seen, so repeated copies of the same page are skipped.
-                                if ((decodech != ucOldPage[response.antChannel]) || (ucState[response.antChannel] == EXT_PAGE))
+                                if ((decodech != ucOldPage) || (ucState == EXT_PAGE))
                                 {
                                     // Masks off the toggle bit so that 0x81 and 0x01 both select
                                     // page 1.
@@ -378,18 +378,18 @@ namespace inANTLibrary
                             }
                             // Stored after decoding so the next message can be compared against
                             // this page byte.
-                            ucOldPage[response.antChannel] = decodech;
+                            ucOldPage = decodech;
                             break;
 
                         case 0x01: //CH1
                             // Interpret message according
-                            if (ucState[response.antChannel] == INIT_PAGE)
+                            if (ucState == INIT_PAGE)
                             {
-                                ucState[response.antChannel] = STD_PAGE;
+                                ucState = STD_PAGE;
                             }
                             else
                             {
-                                if ((decodech != ucOldPage[response.antChannel]) || (ucState[response.antChannel] == EXT_PAGE))
+                                if ((decodech != ucOldPage) || (ucState == EXT_PAGE))
                                 {
                                     switch (decodech & (~TOGGLE_MASK))
                                     {
@@ -438,7 +438,7 @@ namespace inANTLibrary
                                 fPBT[response.antChannel] = false;
                                 DecodeRRInterval(usPreviousBeatTime[response.antChannel],response.antChannel);
                             }
-                            ucOldPage[response.antChannel] = decodech;
+                            ucOldPage = decodech;
                             break;
                     }
                     break;

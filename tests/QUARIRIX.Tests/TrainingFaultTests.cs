@@ -203,9 +203,9 @@ namespace QUARIRIX.Tests
         }
 
         [Fact]
-        public void PostJson_NoResponse_ReportsTheWebError()
+        public void PostJson_NoResponse_GivesAnEmptyReply()
         {
-            // a POST whose server closes without answering fails with its web error, not a null reference
+            // a POST whose server closes without answering gives an empty reply, not a null reference
             var f = (Form1)FormatterServices.GetUninitializedObject(typeof(Form1));
             GC.SuppressFinalize(f);
             var server = new TcpListener(IPAddress.Loopback, 0);
@@ -223,7 +223,7 @@ namespace QUARIRIX.Tests
             WebRequest.DefaultWebProxy = null;
             try
             {
-                Assert.Throws<WebException>(() => f.http_POST_json("http://127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port + "/api", "{}"));
+                Assert.Equal("", f.http_POST_json("http://127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port + "/api", "{}"));
             }
             finally { WebRequest.DefaultWebProxy = proxy; muto.Join(5000); server.Stop(); }
         }

@@ -1161,8 +1161,9 @@ namespace QUARIRIX
             }
             catch (WebException ex)
             {
-                // Without a response (timeout, unreachable host) there is no body to return.
-                if (ex.Response == null) throw;
+                // Without a response (timeout, unreachable host) the reply is empty: the caller
+                // reports the upload as failed.
+                if (ex.Response == null) return "";
                 using (var streamReader = new StreamReader(ex.Response.GetResponseStream()))
                 {
                     return streamReader.ReadToEnd();
