@@ -45,28 +45,26 @@ namespace QUARIRIX.Tests
         {
             byte[] buf = new byte[1024];
 
+            // Saves the user block of t (struct s) with the target v, clears it and loads it back.
+            Func<Type, string, float, float> giro = (t, s, v) =>
+            {
+                Set(t, s, "metaf", v);
+                Call(t, "saveUSER", buf);
+                Set(t, s, "metaf", 0f);
+                Call(t, "loadUSER", buf);
+                return (float)Get(t, s, "metaf");
+            };
+
             // the target goes out in hundredths, as the reader takes it: 123.45 reads back as 123.45, not 1.23
-            Set(Proto, "user2G", "metaf", 123.45f);
-            Call(Proto, "saveUSER", buf);
-            Set(Proto, "user2G", "metaf", 0f);
-            Call(Proto, "loadUSER", buf);
-            Assert.Equal(123.45, (float)Get(Proto, "user2G", "metaf"), 2);
+            Assert.Equal(123.45, giro(Proto, "user2G", 123.45f), 2);
 
             // the same in the main program's user block with feature level 3
             Era.GetField("AppFeatureLevel", All).SetValue(null, 3);
-            Set(Era, "user", "metaf", 12.5f);
-            Call(Era, "saveUSER", buf);
-            Set(Era, "user", "metaf", 0f);
-            Call(Era, "loadUSER", buf);
-            Assert.Equal(12.5, (float)Get(Era, "user", "metaf"), 2);
+            Assert.Equal(12.5, giro(Era, "user", 12.5f), 2);
 
             // and in RalvaLio's with appv1 3: 12.5 does not come back as 0.12
             RalvaEra.GetField("appv1", All).SetValue(null, 3);
-            Set(RalvaEra, "user", "metaf", 12.5f);
-            Call(RalvaEra, "saveUSER", buf);
-            Set(RalvaEra, "user", "metaf", 0f);
-            Call(RalvaEra, "loadUSER", buf);
-            Assert.Equal(12.5, (float)Get(RalvaEra, "user", "metaf"), 2);
+            Assert.Equal(12.5, giro(RalvaEra, "user", 12.5f), 2);
         }
 
         [Fact]

@@ -12,11 +12,13 @@ namespace QUARIRIX.Tests
     {
         App app { get { return Host.App; } }
 
+        void Avvia(params string[] steps) { Avvia(null, steps); }
+
         /// <summary>
         /// Fills trnData with the steps ("tempo|tipo|vett_prog[2]|..."), then a long plain B step,
-        /// and starts the plan with button10 while the rider pedals.
+        /// lets prepara (if any) change them, and starts the plan with button10 while the rider pedals.
         /// </summary>
-        void Avvia(params string[] steps)
+        internal void Avvia(Action<Form1> prepara, string[] steps)
         {
             Assert.True(app.WaitUntil(() => ((ToolStripStatusLabel)app.Get("toolStripStatusLabel3")).Text == "MD-TEST01", 30000), "not connected");
             app.ClearLog();
@@ -38,7 +40,9 @@ namespace QUARIRIX.Tests
                     for (int k = 1; k < p.Length; k++) f.trnData[i].vett_prog[k] = p[k];
                     f.trnData[i].freno = 5; f.trnData[i].watt = "100"; f.trnData[i].rpm = "90"; f.trnData[i].bpm = "";
                     f.trnData[i].desc = p[1]; f.trnData[i].tipo_step = ""; f.trnData[i].mediaV = 0;
+                    f.trnData[i].smart_recover = false;
                 }
+                if (prepara != null) prepara(f);
                 // the step grid of a loaded plan: 200 rows, none recomputed from the master test
                 var griglia = (DataGridView)app.Get("dataGridView1");
                 while (griglia.Rows.Count <= Form1.nrig) griglia.Rows.Add();  // plus the new-row line
@@ -49,9 +53,9 @@ namespace QUARIRIX.Tests
             Assert.True(app.F.fSTART, "plan not started");
         }
 
-        bool Step(int i, int ms = 30000) { return app.WaitUntil(() => app.F.indexALL == i, ms); }
-        bool Aperta(string name) { return app.Do(() => Application.OpenForms[name] != null); }
-        void NessunErrore() { lock (app.Errors) Assert.True(app.Errors.Count == 0, string.Join("\n", app.Errors)); }
+        internal bool Step(int i, int ms = 30000) { return app.WaitUntil(() => app.F.indexALL == i, ms); }
+        internal bool Aperta(string name) { return app.Do(() => Application.OpenForms[name] != null); }
+        internal void NessunErrore() { lock (app.Errors) Assert.True(app.Errors.Count == 0, string.Join("\n", app.Errors)); }
 
         [Fact]
         public void PI_TestAndTI2_RaiseTheWattsRecoverAndMoveOn()

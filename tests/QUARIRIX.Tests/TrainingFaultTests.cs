@@ -18,44 +18,12 @@ namespace QUARIRIX.Tests
 
         const BindingFlags All = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
 
-        /// <summary>Fills trnData with the steps ("tempo|tipo|vett_prog[2]|..."), then a long B step, and starts the plan.</summary>
-        void Avvia(Action<Form1> prepara, params string[] steps)
-        {
-            Assert.True(app.WaitUntil(() => ((ToolStripStatusLabel)app.Get("toolStripStatusLabel3")).Text == "MD-TEST01", 30000), "not connected");
-            app.ClearLog();
-            app.Rider("rpm 90");
-            app.Rider("speed 30");
-            app.Do(() =>
-            {
-                var f = app.F;
-                for (int i = 0; i < Form1.nrig; i++)
-                {
-                    f.trnData[i].tempo = 0;
-                    f.trnData[i].vett_prog = new string[20];
-                }
-                var righe = steps.Concat(new[] { "600|B" }).ToArray();
-                for (int i = 0; i < righe.Length; i++)
-                {
-                    string[] p = righe[i].Split('|');
-                    f.trnData[i].tempo = int.Parse(p[0]);
-                    for (int k = 1; k < p.Length; k++) f.trnData[i].vett_prog[k] = p[k];
-                    f.trnData[i].freno = 5; f.trnData[i].watt = "100"; f.trnData[i].rpm = "90"; f.trnData[i].bpm = "";
-                    f.trnData[i].desc = p[1]; f.trnData[i].tipo_step = ""; f.trnData[i].mediaV = 0;
-                    f.trnData[i].smart_recover = false;
-                }
-                if (prepara != null) prepara(f);
-                var griglia = (DataGridView)app.Get("dataGridView1");
-                while (griglia.Rows.Count <= Form1.nrig) griglia.Rows.Add();
-                for (int i = 0; i < Form1.nrig; i++) griglia.Rows[i].Cells[5].Value = false;
-                f.indexALL = 0;
-                ((Button)app.Get("button10")).PerformClick();
-            });
-            Assert.True(app.F.fSTART, "plan not started");
-        }
-
-        bool Step(int i, int ms = 30000) { return app.WaitUntil(() => app.F.indexALL == i, ms); }
-        bool Aperta(string name) { return app.Do(() => Application.OpenForms[name] != null); }
-        void NessunErrore() { lock (app.Errors) Assert.True(app.Errors.Count == 0, string.Join("\n", app.Errors)); }
+        /// <summary>The plan runner of the step-type tests.</summary>
+        readonly StepTypeTests tipi = new StepTypeTests();
+        void Avvia(Action<Form1> prepara, params string[] steps) { tipi.Avvia(prepara, steps); }
+        bool Step(int i, int ms = 30000) { return tipi.Step(i, ms); }
+        bool Aperta(string name) { return tipi.Aperta(name); }
+        void NessunErrore() { tipi.NessunErrore(); }
 
         [Fact]
         public void Gara_WattButtonsWithoutBrakeField_TimerKeepsRunning()
