@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -22,25 +21,6 @@ namespace QUARIRIX.Tests
         const string Password = "sale&pepe+1";
         App app { get { return Host.App; } }
         static string Data { get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data"); } }
-
-        /// <summary>The web stand-in with the account anna / Password.</summary>
-        sealed class Web : IDisposable
-        {
-            readonly Process p;
-            public readonly string Dir = Path.Combine(Path.GetTempPath(), "webstandin-" + Guid.NewGuid().ToString("N"));
-            readonly List<string> log = new List<string>();
-            public Web()
-            {
-                p = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(App.Root, "stubs/web/bin/Debug/net48/web.exe") + "\" --user " + WebTests.User + " --password \"" + Password + "\" --port " + WebTests.Port + " --data \"" + Dir + "\"")
-                { UseShellExecute = false, RedirectStandardOutput = true });
-                p.OutputDataReceived += (s, e) => { if (e.Data != null) lock (log) log.Add(e.Data); };
-                p.BeginOutputReadLine();
-                Wait();
-            }
-            public int Count(string text) { lock (log) return log.Count(l => l.Contains(text)); }
-            public string Log { get { lock (log) return string.Join("\n", log); } }
-            public void Dispose() { try { p.Kill(); } catch { } try { Directory.Delete(Dir, true); } catch { } }
-        }
 
         /// <summary>A service that answers every request through reply(method, path): status and body.</summary>
         sealed class Fake : IDisposable
@@ -86,15 +66,6 @@ namespace QUARIRIX.Tests
             public void Dispose() { stopped = true; l.Stop(); }
         }
 
-        static void Wait()
-        {
-            for (int i = 0; i < 100; i++)
-            {
-                try { using (new TcpClient("127.0.0.1", WebTests.Port)) return; } catch (SocketException) { Thread.Sleep(100); }
-            }
-            throw new Exception("web stand-in did not start");
-        }
-
         void Ride()
         {
             app.Do(() =>
@@ -124,7 +95,7 @@ namespace QUARIRIX.Tests
         public void A_PasswordWithUrlCharacters_SignsInForEveryUpload()
         {
             if (Host.Remote()) return;
-            using (var web = new Web())
+            using (var web = new WebTests.Web(Password))
             {
                 WebTests.SignIn(app, Password);
                 Assert.True(app.WaitUntil(() => !Application.OpenForms.OfType<FormCred>().Any()), "sign-in refused");
@@ -132,7 +103,7 @@ namespace QUARIRIX.Tests
                 // the workout upload after saving signs in with the password as typed
                 Ride();
                 app.F.BeginInvoke(new Action(() => app.Call("save_data")));
-                Assert.True(app.WaitUntil(() => web.Count("post_allenamento_eseguito_json -> 200 {\"status\":\"ok\"") == 1, 20000), web.Log);
+                Assert.True(app.WaitUntil(() => web.Count("post_allenamento_eseguito_json -> 200 {\"status\":\"ok\"") == 1, 20000), web.Text);
                 Assert.DoesNotContain("ERROR", app.Boxes);
 
                 // the plan CSV upload signs in with the password as typed, not with an older cookie
@@ -140,14 +111,14 @@ namespace QUARIRIX.Tests
                 string csv = Path.Combine(Data, "pianoupload.csv");
                 File.WriteAllLines(csv, new[] { "Piano prova;;", "riga2", "riga3", "riga4", "Nr.;Tempo;Watt", "1;60;150" });
                 UploadPlan(csv);
-                Assert.True(app.WaitUntil(() => web.Count("post_allenamento_da_eseguire/ -> 200 {\"status\":\"ok\"") == 1, 20000), web.Log);
+                Assert.True(app.WaitUntil(() => web.Count("post_allenamento_da_eseguire/ -> 200 {\"status\":\"ok\"") == 1, 20000), web.Text);
                 ClosePlans();
 
                 // a refused sign-in uploads no plan, even with the cookie of an earlier sign-in
                 App.Era("AccountPassword", "sbagliata");
                 int refused = web.Count("generate_auth_cookie/?username=anna&password=sbagliata -> 200 {\"status\":\"error\"");
                 UploadPlan(csv);
-                Assert.True(app.WaitUntil(() => web.Count("generate_auth_cookie/?username=anna&password=sbagliata -> 200 {\"status\":\"error\"") > refused, 20000), web.Log);
+                Assert.True(app.WaitUntil(() => web.Count("generate_auth_cookie/?username=anna&password=sbagliata -> 200 {\"status\":\"error\"") > refused, 20000), web.Text);
                 Thread.Sleep(3000);
                 Assert.Equal(1, web.Count("post_allenamento_da_eseguire"));
                 ClosePlans();
@@ -156,7 +127,7 @@ namespace QUARIRIX.Tests
                 App.Era("oldSite", true);
                 app.Answer = "Yes";
                 app.F.BeginInvoke(new Action(() => app.Call("save_data")));
-                Assert.True(app.WaitUntil(() => Directory.Exists(Path.Combine(web.Dir, "upload")) && Directory.GetFiles(Path.Combine(web.Dir, "upload")).Length == 1, 20000), web.Log);
+                Assert.True(app.WaitUntil(() => Directory.Exists(Path.Combine(web.Dir, "upload")) && Directory.GetFiles(Path.Combine(web.Dir, "upload")).Length == 1, 20000), web.Text);
                 Assert.DoesNotContain("ERROR", app.Boxes);
                 foreach (string f in Directory.GetFiles(Data, "Anna____Rossi_*").Concat(new[] { csv })) File.Delete(f);
             }
@@ -172,7 +143,7 @@ namespace QUARIRIX.Tests
                 : path.StartsWith("/api/") ? Tuple.Create(200, "{\"status\":\"error\",\"error\":\"Servizio non disponibile\"}")
                 : m == "POST" ? Tuple.Create(500, "errore interno") : Tuple.Create(200, "ok")))
             {
-                Wait();
+                WebTests.Web.Wait();
                 App.Era("AccountUser", WebTests.User);
                 App.Era("AccountPassword", "segreta");
                 Ride();

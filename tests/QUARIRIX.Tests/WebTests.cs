@@ -27,12 +27,17 @@ namespace QUARIRIX.Tests
             public readonly Process P;
             public readonly string Dir = Path.Combine(Path.GetTempPath(), "webstandin-" + Guid.NewGuid().ToString("N"));
             public readonly System.Collections.Generic.List<string> Log = new System.Collections.Generic.List<string>();
-            public Web()
+            public Web(string password = Password)
             {
-                P = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(App.Root, "stubs/web/bin/Debug/net48/web.exe") + "\" --user " + User + " --password " + Password + " --port " + Port + " --data \"" + Dir + "\"")
+                P = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(App.Root, "stubs/web/bin/Debug/net48/web.exe") + "\" --user " + User + " --password \"" + password + "\" --port " + Port + " --data \"" + Dir + "\"")
                 { UseShellExecute = false, RedirectStandardOutput = true });
                 P.OutputDataReceived += (s, e) => { if (e.Data != null) lock (Log) Log.Add(e.Data); };
                 P.BeginOutputReadLine();
+                Wait();
+            }
+            /// <summary>Waits until a service listens on Port.</summary>
+            internal static void Wait()
+            {
                 for (int i = 0; i < 100; i++)
                 {
                     try { using (new TcpClient("127.0.0.1", Port)) return; } catch (SocketException) { Thread.Sleep(100); }
@@ -40,6 +45,7 @@ namespace QUARIRIX.Tests
                 throw new Exception("web stand-in did not start");
             }
             public int Count(string text) { lock (Log) return Log.Count(l => l.Contains(text)); }
+            public string Text { get { lock (Log) return string.Join("\n", Log); } }
             public void Dispose() { try { P.Kill(); } catch { } try { Directory.Delete(Dir, true); } catch { } }
         }
 
