@@ -61,18 +61,18 @@ namespace inANTLibrary
         /// <summary>
         /// Raw R-R interval in 1/1024 s ticks, converted into fR_R_Interval_ms.
         /// </summary>
-        private static UInt16[] usR_R_Interval = new UInt16[8];
-        public static float[] fR_R_Interval_ms = new float[8];
+        private static UInt16[] usR_R_Interval = new UInt16[N_CH];
+        public static float[] fR_R_Interval_ms = new float[N_CH];
 
-        private static bool[] fPBT=new bool[8];
-        public static bool[] ChAssigned = new bool[8];
+        private static bool[] fPBT=new bool[N_CH];
+        public static bool[] ChAssigned = new bool[N_CH];
 
         /// <summary>
         /// Per-channel countdown of how many more GetHeartRate reads may return the last heart rate
         /// before they return 0.
         /// </summary>
-        public static Int16[] countHR0 = new Int16[8];
-        public static Int16[] readcountHR0 = new Int16[8];
+        public static Int16[] countHR0 = new Int16[N_CH];
+        public static Int16[] readcountHR0 = new Int16[N_CH];
         private static byte ucOldPage;
 
         public static String label_info, label_msg;
@@ -136,7 +136,6 @@ namespace inANTLibrary
                     throw new System.Exception("Error when instance device ");
                 }
 
-                label_info = "---";
                 label_info = "Connecting to HRM...\r";
                 label_msg = "";
 
@@ -275,7 +274,7 @@ namespace inANTLibrary
         /// </summary>
         public static void HandleHeartRateTest(ANT_Managed_Library.ANT_Response response)
         {
-            byte decodech;
+            byte ucPage;
             String str;
             int i;
 
@@ -287,7 +286,7 @@ namespace inANTLibrary
 
                     // Byte 1 of the message is the data page number. Its top bit flips when the
                     // strap changes page.
-                    decodech = (byte)(response.messageContents[BUFFER_INDEX_MESG_DATA]);
+                    ucPage = response.messageContents[BUFFER_INDEX_MESG_DATA];
 
                     str = "";
                     // Hex dump of the first 9 message bytes for display.
@@ -311,11 +310,11 @@ namespace inANTLibrary
                             {
                                 // A page is decoded only when the page byte differs from the one
                                 // last seen, so repeated copies of the same page are skipped.
-                                if ((decodech != ucOldPage) || (ucState == EXT_PAGE))
+                                if ((ucPage != ucOldPage) || (ucState == EXT_PAGE))
                                 {
                                     // Masks off the toggle bit so that 0x81 and 0x01 both select
                                     // page 1.
-                                    switch (decodech & (~TOGGLE_MASK))
+                                    switch (ucPage & (~TOGGLE_MASK))
                                     {
                                         case 0x01:
                                             // Cumulative operating time
@@ -378,7 +377,7 @@ namespace inANTLibrary
                             }
                             // Stored after decoding so the next message can be compared against
                             // this page byte.
-                            ucOldPage = decodech;
+                            ucOldPage = ucPage;
                             break;
 
                         case 0x01: //CH1
@@ -389,9 +388,9 @@ namespace inANTLibrary
                             }
                             else
                             {
-                                if ((decodech != ucOldPage) || (ucState == EXT_PAGE))
+                                if ((ucPage != ucOldPage) || (ucState == EXT_PAGE))
                                 {
-                                    switch (decodech & (~TOGGLE_MASK))
+                                    switch (ucPage & (~TOGGLE_MASK))
                                     {
                                         case 0x01:
                                             // Cumulative operating time
@@ -438,7 +437,7 @@ namespace inANTLibrary
                                 fPBT[response.antChannel] = false;
                                 DecodeRRInterval(usPreviousBeatTime[response.antChannel],response.antChannel);
                             }
-                            ucOldPage = decodech;
+                            ucOldPage = ucPage;
                             break;
                     }
                     break;
@@ -517,7 +516,7 @@ namespace inANTLibrary
                 if (Delta >= 0)
                 {
                     usR_R_Interval[nCH] = (UInt16)(Delta);
-                    fR_R_Interval_ms[nCH] = (float)usR_R_Interval[nCH];
+                    fR_R_Interval_ms[nCH] = usR_R_Interval[nCH];
                     // Converts 1/1024 s ticks to ms. For example, 1024 ticks become 1000 ms and
                     // 820 ticks become about 800.8 ms.
                     fR_R_Interval_ms[nCH] *= (1000.0f / 1024.0f);

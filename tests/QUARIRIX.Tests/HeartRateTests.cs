@@ -6,7 +6,7 @@ using Xunit;
 
 namespace QUARIRIX.Tests
 {
-    /// <summary>#8: the heart-rate sources (typeHR 0 ANT+ strap on the PC, 1 the trainer, 2 Bluetooth belt) and the sensors dialog.</summary>
+    /// <summary>The heart-rate sources (typeHR 0 ANT+ strap on the PC, 1 the trainer, 2 Bluetooth belt) and the sensors dialog.</summary>
     public class HeartRateTests
     {
         App app { get { return Host.App; } }
