@@ -15,7 +15,7 @@ using FormGrafico = ralva::RalvaLio.FormGrafico;
 
 namespace QUARIRIX.Tests
 {
-    /// <summary>#9: RalvaLio, the graph program: the live graph QUARIRIX streams to it, and its dialog on the web stand-in.</summary>
+    /// <summary>RalvaLio, the graph program: the live graph QUARIRIX streams to it, and its dialog on the web stand-in.</summary>
     public class RalvaLioTests
     {
         App app { get { return Host.App; } }
