@@ -8,7 +8,7 @@ using Xunit;
 
 namespace QUARIRIX.Tests
 {
-    /// <summary>#3: start, live readings, brake by hand, service, against the stand-in trainer.</summary>
+    /// <summary>Start, live readings, brake by hand, service, against the stand-in trainer.</summary>
     public class MainWindowTests
     {
         App app { get { return Host.App; } }

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace QUARIRIX.Tests
 {
-    /// <summary>#4: load a plan, run it on the trainer, save the workout.</summary>
+    /// <summary>Load a plan, run it on the trainer, save the workout.</summary>
     public class PlanTests
     {
         App app { get { return Host.App; } }

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace QUARIRIX.Tests
 {
-    /// <summary>#14: the SFR slope editor of a step of the plan grid.</summary>
+    /// <summary>The SFR slope editor of a step of the plan grid.</summary>
     public class SFRTests
     {
         App app { get { return Host.App; } }

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace QUARIRIX.Tests
 {
-    /// <summary>#5: the self-managed step types of timer1_Tick run against the stand-in trainer.</summary>
+    /// <summary>The self-managed step types of timer1_Tick run against the stand-in trainer.</summary>
     public class StepTypeTests
     {
         App app { get { return Host.App; } }

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace QUARIRIX.Tests
 {
-    /// <summary>#6: the TEST button: open a test file, configure it, run it.</summary>
+    /// <summary>The TEST button: open a test file, configure it, run it.</summary>
     public class TestFileTests
     {
         App app { get { return Host.App; } }

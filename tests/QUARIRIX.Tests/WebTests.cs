@@ -12,7 +12,7 @@ using Xunit;
 namespace QUARIRIX.Tests
 {
     /// <summary>
-    /// #7: the web service through its stand-in (stubs/web), reached as the machine's HTTP proxy
+    /// The web service through its stand-in (stubs/web), reached as the machine's HTTP proxy
     /// (http_proxy, which Host.Run sets for every job's process): sign-in in
     /// FormCred, workout upload after saving, plan CSV upload (FormPAll), GOBATCALCN, lock check.
     /// </summary>

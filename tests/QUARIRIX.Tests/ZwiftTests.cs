@@ -7,7 +7,7 @@ using Xunit;
 
 namespace QUARIRIX.Tests
 {
-    /// <summary>#13: the Zwift control window, opened from the main window: live values and the gear setup.</summary>
+    /// <summary>The Zwift control window, opened from the main window: live values and the gear setup.</summary>
     public class ZwiftTests
     {
         App app { get { return Host.App; } }
