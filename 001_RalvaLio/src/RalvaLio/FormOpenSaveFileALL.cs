@@ -172,7 +172,7 @@ namespace RalvaLio
             string allResult = HttpGet(urlGetAll);
             if (allResult.Contains("\"status\":\"ok\""))
             {
-                Trn2 j = JsonConvert.DeserializeObject<Trn2>(allResult);
+                ExecutedWorkoutListResponse j = JsonConvert.DeserializeObject<ExecutedWorkoutListResponse>(allResult);
                 progressBar1.Maximum = j.data.Count;
                 if (j.success == "ok")
                 {
@@ -339,7 +339,7 @@ namespace RalvaLio
             //devo salvare il file in locale, in una cartella predefinita con nome: nomefiltrato.dat
             bool ret = false;
             //prendo nome e data dal ws
-            Trn3 j = JsonConvert.DeserializeObject<Trn3>(resultGet);
+            ExecutedWorkoutDataResponse j = JsonConvert.DeserializeObject<ExecutedWorkoutDataResponse>(resultGet);
             if (j.data[0].nome != "" && j.data[0].nome != null && j.data[0].deleted != "1" && j.dati != null && j.dati.Count > 0)
             {
                 BinaryWriter writer = new BinaryWriter(System.IO.File.Open(System.IO.Path.GetDirectoryName(Application.ExecutablePath) + "\\data\\" + nomefiltrato + ".dat", FileMode.Create));
@@ -1349,7 +1349,7 @@ namespace RalvaLio
         }
 
         #region siti
-        public class Trn2
+        public class ExecutedWorkoutListResponse
         {
             [JsonProperty(PropertyName = "status")]
             public string success { get; set; }
@@ -1374,7 +1374,7 @@ namespace RalvaLio
             [JsonProperty(PropertyName = "expired")]
             public string expired { get; set; }
         }
-        public class Trn3
+        public class ExecutedWorkoutDataResponse
         {
             [JsonProperty(PropertyName = "status")]
             public string success { get; set; }
