@@ -210,7 +210,6 @@ namespace RalvaLio
         }
         private bool insert_allenamento_eseguito_in_dgv(string id, string nomefile)
         {
-            bool ck = false;
             int startr = 0;
             try
             {
@@ -258,12 +257,10 @@ namespace RalvaLio
             catch { }
             //aggiorno datagridview2
             frmG.backup_datagrid(frmG.dGV);
-            ck = true;
-            return ck;
+            return true;
         }
         private bool insert_allenamento_da_eseguire_in_db(string id, string nomefile)
         {
-            bool ck = false;
             try
             {
                 if (Directory.Exists(Path.GetDirectoryName(Application.ExecutablePath) + "\\data"))
@@ -300,8 +297,7 @@ namespace RalvaLio
                         aggiornaDB_all_eseguito();
                     }
                     catch { }
-            ck = true;
-            return ck;
+            return true;
         }
         private bool aggiornaDB_all_eseguito()
         {
@@ -744,12 +740,11 @@ namespace RalvaLio
                                 if (result1.Contains("\"status\":\"ok\""))
                                 {
                                     eradll.UtenteLogin uel = JsonConvert.DeserializeObject<eradll.UtenteLogin>(result1);
-                                    JObject joDotNet = JObject.Parse(result1);
-                                    eradll.cookie_all = (string)joDotNet["cookie"];
+                                    eradll.cookie_all = (string)JObject.Parse(result1)["cookie"];
                                     eradll.id_utente = uel.user.id;
                                 }
                                 string urlCancMet = frmG.urlMD + "/api/md/cancella_allenamento_eseguito/?id_allenamento=" + dgvRow.Cells["id_allenamento"].Value.ToString() + "&auth_cookie=" + eradll.cookie_all;
-                                string resCancMet = HttpGet(urlCancMet);
+                                HttpGet(urlCancMet);
                             }
                             catch
                             {
