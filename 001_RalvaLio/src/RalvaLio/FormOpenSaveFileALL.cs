@@ -172,7 +172,7 @@ namespace RalvaLio
             string allResult = HttpGet(urlGetAll);
             if (allResult.Contains("\"status\":\"ok\""))
             {
-                Trn2 j = JsonConvert.DeserializeObject<Trn2>(allResult);
+                ExecutedWorkoutListResponse j = JsonConvert.DeserializeObject<ExecutedWorkoutListResponse>(allResult);
                 progressBar1.Maximum = j.data.Count;
                 if (j.success == "ok")
                 {
@@ -210,7 +210,6 @@ namespace RalvaLio
         }
         private bool insert_allenamento_eseguito_in_dgv(string id, string nomefile)
         {
-            bool ck = false;
             int startr = 0;
             try
             {
@@ -258,12 +257,10 @@ namespace RalvaLio
             catch { }
             //aggiorno datagridview2
             frmG.backup_datagrid(frmG.dGV);
-            ck = true;
-            return ck;
+            return true;
         }
         private bool insert_allenamento_da_eseguire_in_db(string id, string nomefile)
         {
-            bool ck = false;
             try
             {
                 if (Directory.Exists(Path.GetDirectoryName(Application.ExecutablePath) + "\\data"))
@@ -300,8 +297,7 @@ namespace RalvaLio
                         aggiornaDB_all_eseguito();
                     }
                     catch { }
-            ck = true;
-            return ck;
+            return true;
         }
         private bool aggiornaDB_all_eseguito()
         {
@@ -339,7 +335,7 @@ namespace RalvaLio
             //devo salvare il file in locale, in una cartella predefinita con nome: nomefiltrato.dat
             bool ret = false;
             //prendo nome e data dal ws
-            Trn3 j = JsonConvert.DeserializeObject<Trn3>(resultGet);
+            ExecutedWorkoutDataResponse j = JsonConvert.DeserializeObject<ExecutedWorkoutDataResponse>(resultGet);
             if (j.data[0].nome != "" && j.data[0].nome != null && j.data[0].deleted != "1" && j.dati != null && j.dati.Count > 0)
             {
                 BinaryWriter writer = new BinaryWriter(System.IO.File.Open(System.IO.Path.GetDirectoryName(Application.ExecutablePath) + "\\data\\" + nomefiltrato + ".dat", FileMode.Create));
@@ -744,12 +740,11 @@ namespace RalvaLio
                                 if (result1.Contains("\"status\":\"ok\""))
                                 {
                                     eradll.UtenteLogin uel = JsonConvert.DeserializeObject<eradll.UtenteLogin>(result1);
-                                    JObject joDotNet = JObject.Parse(result1);
-                                    eradll.cookie_all = (string)joDotNet["cookie"];
+                                    eradll.cookie_all = (string)JObject.Parse(result1)["cookie"];
                                     eradll.id_utente = uel.user.id;
                                 }
                                 string urlCancMet = frmG.urlMD + "/api/md/cancella_allenamento_eseguito/?id_allenamento=" + dgvRow.Cells["id_allenamento"].Value.ToString() + "&auth_cookie=" + eradll.cookie_all;
-                                string resCancMet = HttpGet(urlCancMet);
+                                HttpGet(urlCancMet);
                             }
                             catch
                             {
@@ -1349,7 +1344,7 @@ namespace RalvaLio
         }
 
         #region siti
-        public class Trn2
+        public class ExecutedWorkoutListResponse
         {
             [JsonProperty(PropertyName = "status")]
             public string success { get; set; }
@@ -1374,7 +1369,7 @@ namespace RalvaLio
             [JsonProperty(PropertyName = "expired")]
             public string expired { get; set; }
         }
-        public class Trn3
+        public class ExecutedWorkoutDataResponse
         {
             [JsonProperty(PropertyName = "status")]
             public string success { get; set; }
