@@ -22,8 +22,8 @@ public class ManagementAtleta
 
     public string Indirizzo
     {
-        get { return nRiferimento; }
-        set { nRiferimento = value; }
+        get { return nIndirizzo; }
+        set { nIndirizzo = value; }
     }
 
     public string Citta
@@ -131,7 +131,7 @@ public class ManagementAtleta
 
     private string nNome = "";
     private string nCognome = "";
-    private string nRiferimento = "";
+    private string nIndirizzo = "";
     private string nCitta = "";
     private string nProv = "";
     private string nCAP = "";
@@ -168,7 +168,7 @@ public class ManagementAtleta
         note = aa.note;
         nAltezza = aa.nAltezza;
         nSesso = aa.nSesso;
-        nRiferimento = aa.nRiferimento;
+        nIndirizzo = aa.nIndirizzo;
 
         Bmi = aa.Bmi;
         Foto = aa.Foto;
@@ -209,8 +209,7 @@ public class ManagementAtleta
         Cognome = f.ReadString();
         // The date is stored as a current-culture short date string, so reading it back relies on
         // the same culture used for writing.
-        DateTime d = DateTime.Parse(f.ReadString());
-        Nascita = d;
+        Nascita = DateTime.Parse(f.ReadString());
         Peso = f.ReadString();
         Altezza = f.ReadString();
         Bmi = f.ReadSingle();
@@ -288,7 +287,6 @@ public class ManagementAtleta
     {
         string s = String.Empty;
         string u = String.Empty;
-        string w = String.Empty;
         //
         Nome = ArchINI.ReadKey("Atleta " + (ii + 1).ToString(), "Nome:");
         Cognome = ArchINI.ReadKey("Atleta " + (ii + 1).ToString(), "Cognome:");

@@ -15,7 +15,7 @@ namespace QUARIRIX
             firstAPP = false;
             // The mutex name is the product name, so two builds with the same product name block
             // each other.
-            m = new Mutex(true, Application.ProductName.ToString(), out firstAPP);
+            m = new Mutex(true, Application.ProductName, out firstAPP);
             // Mono's named mutexes do not reach other processes: there a lock on a file in TEMP keeps
             // the second start out.
             if (firstAPP && Type.GetType("Mono.Runtime") != null)

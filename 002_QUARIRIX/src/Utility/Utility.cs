@@ -84,7 +84,6 @@ namespace Utility
 		/// </summary>
 		public static void Numb(System.Windows.Forms.KeyPressEventArgs e, int l, int max)
 		{
-			String s = e.KeyChar.ToString();
 			if (l > (max - 1) && e.KeyChar != (char)8)
 			{
 				e.Handled = true;
@@ -155,7 +154,6 @@ namespace Utility
 		public static void Number(System.Windows.Forms.KeyPressEventArgs e, int num, int maxl, int maxv)
 		{
 			int l = num.ToString().Length;
-			String s = e.KeyChar.ToString();
 			if (l > (maxl - 1) && e.KeyChar != (char)8)
 			{
 				e.Handled = true;
@@ -191,7 +189,6 @@ namespace Utility
 		/// </summary>
 		public static void NoEnter(System.Windows.Forms.KeyPressEventArgs e)
 		{
-			String s = e.KeyChar.ToString();
 			if (e.KeyChar == (char)13)
 			{
 				e.Handled = true;
