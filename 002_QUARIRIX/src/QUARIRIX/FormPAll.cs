@@ -30,7 +30,6 @@ namespace QUARIRIX
                 jsonObj = JObject.Parse(json);
                 // get cookie
                 TestEra.eradll.cookie_all = (string)jsonObj["cookie"];
-                TestEra.eradll.cookie_all = (string)jsonObj["cookie"];
                 // get id
                 TestEra.eradll.id_utente = (string)jsonObj["user"]["id"];
                 if ((string)jsonObj["status"] != "ok")
@@ -166,15 +165,9 @@ namespace QUARIRIX
             {
                 using (WebClient client = new WebClient())
                 {
-                    byte[] responseArray = null; // raw response
-                    responseArray = client.UploadValues(posturl, postData);
+                    byte[] responseArray = client.UploadValues(posturl, postData); // raw response
 
-                    string html = null;
-                    html = Encoding.UTF8.GetString(responseArray); // NOTE: encoding!
-
-
-
-                    result = html; // full response
+                    result = Encoding.UTF8.GetString(responseArray); // full response
 
 
                     if (result.Contains("ok"))

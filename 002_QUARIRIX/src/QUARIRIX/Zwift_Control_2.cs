@@ -152,7 +152,7 @@ namespace QUARIRIX
         /// <param name="filePath"></param>
         /// <param name="objectToWrite"></param>
         /// <param name="append"></param>
-        public static void WriteToBinaryFile<T>(string filePath, T objectToWrite, bool append = false)
+        public static void WriteToJsonFile<T>(string filePath, T objectToWrite, bool append = false)
         {
             // Without append, FileMode.Create truncates any existing file, so each save replaces
             // the whole file. The content is JSON text.
@@ -170,7 +170,7 @@ namespace QUARIRIX
         /// <typeparam name="T"></typeparam>
         /// <param name="filePath"></param>
         /// <returns></returns>
-        public static T ReadFromBinaryFile<T>(string filePath)
+        public static T ReadFromJsonFile<T>(string filePath)
         {
             using (Stream stream = File.Open(filePath, FileMode.Open))
             using (StreamReader reader = new StreamReader(stream))
@@ -185,10 +185,10 @@ namespace QUARIRIX
         /// </summary>
         private void save_settings()
         {
-            WriteToBinaryFile<dati_utente>(file_dati_atleta, user_data, false);
+            WriteToJsonFile<dati_utente>(file_dati_atleta, user_data, false);
 
-            WriteToBinaryFile<List<gear_ser>>(file_dati_corone, get_serializable_gear_list(lista_corone), false);
-            WriteToBinaryFile<List<gear_ser>>(file_dati_pignoni, get_serializable_gear_list(lista_pignoni), false);
+            WriteToJsonFile<List<gear_ser>>(file_dati_corone, get_serializable_gear_list(lista_corone), false);
+            WriteToJsonFile<List<gear_ser>>(file_dati_pignoni, get_serializable_gear_list(lista_pignoni), false);
         }
 
         /// <summary>
@@ -202,7 +202,7 @@ namespace QUARIRIX
                 if (File.Exists(file_dati_atleta))
                 {
                     //leggo il file e inizializzo il testo attuale.
-                    user_data = ReadFromBinaryFile<dati_utente>(file_dati_atleta);
+                    user_data = ReadFromJsonFile<dati_utente>(file_dati_atleta);
                 }
 
                 // A missing file leaves the list empty, so no gear buttons appear until the setup
@@ -210,13 +210,13 @@ namespace QUARIRIX
                 if (File.Exists(file_dati_corone))
                 {
                     //leggo il file e inizializzo il testo attuale.
-                    lista_corone = get_gear_list(ReadFromBinaryFile<List<gear_ser>>(file_dati_corone), lista_bottoni_corone);
+                    lista_corone = get_gear_list(ReadFromJsonFile<List<gear_ser>>(file_dati_corone), lista_bottoni_corone);
                 }
 
                 if (File.Exists(file_dati_pignoni))
                 {
                     //leggo il file e inizializzo il testo attuale.
-                    lista_pignoni = get_gear_list(ReadFromBinaryFile<List<gear_ser>>(file_dati_pignoni), lista_bottoni_pignoni);
+                    lista_pignoni = get_gear_list(ReadFromJsonFile<List<gear_ser>>(file_dati_pignoni), lista_bottoni_pignoni);
                 }
             }
             catch (JsonException)
@@ -493,7 +493,7 @@ namespace QUARIRIX
                 // corona is cast to float, so the ratio is not truncated by integer division. For
                 // example, 90 rpm with a 50/17 gear and a 2095 mm wheel gives 90 × 2.94 × 2095 ×
                 // 60/10^6 ≈ 33.3 km/h.
-                velocita_kmh = (float)rpm * ((float)corona / pignone) * sviluppo_ruota * (60.0f / (float)Math.Pow(10d, 6d));
+                velocita_kmh = rpm * ((float)corona / pignone) * sviluppo_ruota * (60.0f / (float)Math.Pow(10d, 6d));
             }
 
             return velocita_kmh;
