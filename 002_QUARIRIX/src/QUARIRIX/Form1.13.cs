@@ -58,7 +58,6 @@ namespace QUARIRIX
             // WorkMode is written as an 8-digit binary string so its low nibble can be compared as
             // text. For example, 0x23 gives "00100011", so lH is "0011" and the keys are handled.
             string estesa = Convert.ToString(TrainerProtocol.user.WorkMode, 2).PadLeft(8, '0');
-            string fH = estesa.Substring(0, 4);
             string lH = estesa.Substring(4);
             // When the low nibble is not 0011, work mode 3 is requested and no key is read on this
             // call. Keys are processed only once the device reports that mode.
@@ -105,8 +104,7 @@ namespace QUARIRIX
                     button4.PerformClick();
                     fixed (byte* _p = &TestEra.eradll.USER_TX_KEY[0])
                     {
-                        bool ok = false;
-                        ok = TrainerProtocol.sendResetKeyPressed(_p);
+                        TrainerProtocol.sendResetKeyPressed(_p);
                     }
                 }
                 else if (TrainerProtocol.user.KeyPressed == 3 && !tasti_premuti)
@@ -121,24 +119,21 @@ namespace QUARIRIX
                     last_tasto = true;
                     fixed (byte* _p = &TestEra.eradll.USER_TX_KEY[0])
                     {
-                        bool ok = false;
-                        ok = TrainerProtocol.sendResetKeyPressed(_p);
+                        TrainerProtocol.sendResetKeyPressed(_p);
                     }
                 }
                 else if (TrainerProtocol.user.KeyPressed == 1 && tasti_premuti)
                 {
                     fixed (byte* _p = &TestEra.eradll.USER_TX_KEY[0])
                     {
-                        bool ok = false;
-                        ok = TrainerProtocol.sendResetKeyPressed(_p);
+                        TrainerProtocol.sendResetKeyPressed(_p);
                     }
                 }
                 else if (TrainerProtocol.user.KeyPressed == 2 && tasti_premuti)
                 {
                     fixed (byte* _p = &TestEra.eradll.USER_TX_KEY[0])
                     {
-                        bool ok = false;
-                        ok = TrainerProtocol.sendResetKeyPressed(_p);
+                        TrainerProtocol.sendResetKeyPressed(_p);
                     }
                 }
                 else if (TrainerProtocol.user.KeyPressed == 0 && tasti_premuti)
@@ -158,7 +153,6 @@ namespace QUARIRIX
         {
             tssTastini.Text = "WorkMode " + TestEra.eradll.user.WorkMode.ToString() + " KeyPressed " + TestEra.eradll.user.KeyPressed.ToString();
             string estesa = Convert.ToString((int)TestEra.eradll.user.WorkMode, 2).PadLeft(8, '0');
-            string fH = estesa.Substring(0, 4);
             string lH = estesa.Substring(4);
             if (lH != "0011")
             {
@@ -196,8 +190,7 @@ namespace QUARIRIX
                     //Invio del pacchetto di Reset per Key pressed alla MD3G
                     fixed (byte* _p = &TestEra.eradll.USER_TX_KEY[0])
                     {
-                        bool ok = false;
-                        ok = TrainerProtocol.sendResetKeyPressed(_p);
+                        TrainerProtocol.sendResetKeyPressed(_p);
                     }
                 }
                 else if (TestEra.eradll.user.KeyPressed == 3 && !tasti_premuti)
@@ -211,8 +204,7 @@ namespace QUARIRIX
                     //Invio del pacchetto di Reset per Key pressed alla MD3G
                     fixed (byte* _p = &TestEra.eradll.USER_TX_KEY[0])
                     {
-                        bool ok = false;
-                        ok = TrainerProtocol.sendResetKeyPressed(_p);
+                        TrainerProtocol.sendResetKeyPressed(_p);
                     }
                 }
                 else if (TestEra.eradll.user.KeyPressed == 1 && tasti_premuti)
@@ -220,8 +212,7 @@ namespace QUARIRIX
                     //Invio del pacchetto di Reset per Key pressed alla MD3G
                     fixed (byte* _p = &TestEra.eradll.USER_TX_KEY[0])
                     {
-                        bool ok = false;
-                        ok = TrainerProtocol.sendResetKeyPressed(_p);
+                        TrainerProtocol.sendResetKeyPressed(_p);
                     }
                 }
                 else if (TestEra.eradll.user.KeyPressed == 2 && tasti_premuti)
@@ -229,8 +220,7 @@ namespace QUARIRIX
                     //Invio del pacchetto di Reset per Key pressed alla MD3G
                     fixed (byte* _p = &TestEra.eradll.USER_TX_KEY[0])
                     {
-                        bool ok = false;
-                        ok = TrainerProtocol.sendResetKeyPressed(_p);
+                        TrainerProtocol.sendResetKeyPressed(_p);
                     }
                 }
                 else if (TestEra.eradll.user.KeyPressed == 0 && tasti_premuti)
@@ -375,7 +365,7 @@ namespace QUARIRIX
             // The action comes from the controllo_cuore field, while Enabled and the threshold
             // come from the controllo argument. Every Tipo_controllo other than 0 maps to the same
             // action.
-            tipo_azione_controllo_cuore azione = (tipo_azione_controllo_cuore)((controllo_cuore.Tipo_controllo == 0) ? 99 : 100);
+            tipo_azione_controllo_cuore azione = (controllo_cuore.Tipo_controllo == 0) ? tipo_azione_controllo_cuore.STOP : tipo_azione_controllo_cuore.RICALCOLA;
 
             bool stop = false;
 
