@@ -97,18 +97,17 @@ namespace QUARIRIX
         {
             float C = 0.01f, F = 0.021f, g = 9.81f;
             float h = ((float)H) / 100;
-            int position = (int)(potenza / .8f);
+            int goal = (int)(potenza / .8f);
             float velocity = 0;
-            int value = 0; float tmp = 0;
+            int value = 0;
 
-            while (value < position)
+            while (value < goal)
             {
                 velocity += precisione;
                 value = (int)((P * (h + C) + F * velocity * velocity) * velocity * g);
             }
 
-            tmp = velocity * 3.6f;
-            if (Kmh) return tmp; else return velocity;
+            if (Kmh) return velocity * 3.6f; else return velocity;
         }
 
 
@@ -122,7 +121,6 @@ namespace QUARIRIX
             float eta = 0.8f;
             float h = (float)H / 100;
             float velocita = 0;
-            float velocita_kmh = 0;
             int value = (int)(potenza / eta);
             float alfa = (float)Math.Sin(Math.Atan(h));
             float Cr = .020f;
@@ -138,18 +136,17 @@ namespace QUARIRIX
             // Cardano's formula for the real root of Cr·v³ + P_fin·v + Cd = 0 (P_in is 0, so there
             // is no square term): v = cbrt(-q/2 + √Δ) + cbrt(-q/2 - √Δ). Δ must not be negative,
             // or Sqrt returns NaN.
-            double Round = 0.33333333333333333f, x = Math.Pow(-1 * q / 2 + (float)Math.Sqrt(Delta), Round);
+            double oneThird = 0.33333333333333333f, x = Math.Pow(-1 * q / 2 + (float)Math.Sqrt(Delta), oneThird);
             float def = -1 * q / 2, asqrt = (float)Math.Sqrt(Delta);
             // Math.Pow returns NaN for a negative base with a fractional exponent. The second cube
             // root is therefore taken on the absolute value and its sign is put back after. Worked
             // example: P 75, H 0 and potenza 200 give value 250, Cd ≈ -25.5, p 7.5 and q ≈ -1274.
             // The two roots are about 10.84 and -0.23, so v ≈ 10.6 m/s, about 38 km/h.
             float apr = def - asqrt; if (def - asqrt < 0) apr = -1 * (def - asqrt);
-            double valo = Math.Pow(apr, Round); if (def - asqrt < 0) valo = -1 * valo;
+            double valo = Math.Pow(apr, oneThird); if (def - asqrt < 0) valo = -1 * valo;
             velocita = (float)(x + valo);
-            velocita_kmh = velocita * 3.6f;
 
-            if (Kmh) return velocita_kmh; else return velocita;
+            if (Kmh) return velocita * 3.6f; else return velocita;
         }
         /// <summary>
         /// Holds the recovery brake, ends recovery after PI_tempo_recupero units of
@@ -240,7 +237,7 @@ namespace QUARIRIX
                 test.setup.FrenoRecupero = (byte)PS_freno_recupero;
                 test.setup.SogliaRecupero = PS_soglia_recupero;
 
-                FormTPS frm = new FormTPS(this, true); frm.Show();
+                new FormTPS(this, true).Show();
 
                 if (PS_tipo_test == 2)
                 {
@@ -386,8 +383,6 @@ namespace QUARIRIX
 
             }
 
-            int rpm_g = (int)eradll.user.Cadenza;
-
             label_newton.Location = label28.Location;
             label_newton.Size = label28.Size;
             label_newton.TextAlign = label28.TextAlign;
@@ -397,7 +392,7 @@ namespace QUARIRIX
             if (!(float.TryParse(trnData[indexALL].Nm, out newton))) newton = 0;
 
 
-            float scarto_prec, lng;
+            float lng;
             if (!(float.TryParse(label28.Text, out lng))) lng = 0;
 
             if (lng != 0)
@@ -651,7 +646,7 @@ namespace QUARIRIX
             // fino a raggiungere newton arrivo
 
             int rpm_g; if (!(int.TryParse(label2.Text, out rpm_g))) rpm_g = 0;
-            float forza_x;
+            float watt_g;
             float tmpN_p, tmpN_a; if (!(float.TryParse(trnData[indexALL].vett_prog[2], out tmpN_p))) tmpN_p = 0; if (!(float.TryParse(trnData[indexALL].vett_prog[3], out tmpN_a))) tmpN_a = 0;
             float msgN; if (!(float.TryParse(trnData[indexALL].vett_prog[6], out msgN))) msgN = 0;
             float tmpStepNm; if (!(float.TryParse(trnData[indexALL].vett_prog[7], out tmpStepNm))) tmpStepNm = 0; int stepNm = (int)tmpStepNm;
@@ -708,14 +703,14 @@ namespace QUARIRIX
 
             // Power from torque and cadence, W = 2π·rpm·Nm/60, where 6.2831855 is 2π. 60 rpm at 20
             // Nm gives 125.66, sent as 125.
-            forza_x = 6.2831855F * rpm_g * NmG / 60;
+            watt_g = 6.2831855F * rpm_g * NmG / 60;
 
             // The watt value goes to the brake as modoFreno2 = 1 on protocol "04", and as 5000
             // plus the watts on the others, the same form the auto-watt test uses.
             if (eradll.ver2[0] == "04")
             {
                 modoFreno2 = 1;
-                StatoFreno = (short)(forza_x);
+                StatoFreno = (short)(watt_g);
                 newton_per_l38g = NmG;
             }
             else
@@ -723,7 +718,7 @@ namespace QUARIRIX
                 // The brake is rewritten only when the new power differs by more than 3 W from
                 // what was sent. newton_per_l38g changes only with it, so the shown torque matches
                 // the last value sent. From 5125, a new 127 W is skipped and 129 W is sent.
-                if (Math.Abs(forza_x + 5000 - StatoFreno) > 3) { StatoFreno = (short)(5000 + (int)(forza_x)); newton_per_l38g = NmG; }
+                if (Math.Abs(watt_g + 5000 - StatoFreno) > 3) { StatoFreno = (short)(5000 + (int)(watt_g)); newton_per_l38g = NmG; }
             }
 
             // rpm target
@@ -736,7 +731,7 @@ namespace QUARIRIX
                 TstepRPM = 0;
                 if (rpm_a < rpm_d)
                 {
-                    rpmG = (int)(rpmG + rpm_inc);
+                    rpmG = rpmG + rpm_inc;
                     if (rpmG < 10) return;
 
                     // Keeps the step's rpm as it was before the first ramp write; it is set only
@@ -744,14 +739,14 @@ namespace QUARIRIX
                     if (rpmNewtonAppoggio == string.Empty) rpmNewtonAppoggio = trnData[indexALL].rpm;
 
                     trnData[indexALL].rpm = rpmG.ToString();
-                    if (rpmG > (int)rpm_d) if (rpm_d != 0) { rpmG = 0; timer_nm.Enabled = false; }
+                    if (rpmG > rpm_d) if (rpm_d != 0) { rpmG = 0; timer_nm.Enabled = false; }
                 }
                 else if ((rpm_a) > rpm_d)
                 {
-                    rpmG = (int)(rpmG - rpm_inc);
+                    rpmG = rpmG - rpm_inc;
                     if (rpmG < 10) return;
                     trnData[indexALL].rpm = rpmG.ToString();
-                    if (rpmG < (int)rpm_d) if (rpm_d != 0) { rpmG = 0; timer_nm.Enabled = false; }
+                    if (rpmG < rpm_d) if (rpm_d != 0) { rpmG = 0; timer_nm.Enabled = false; }
                 }
             }
         }
@@ -1029,7 +1024,7 @@ namespace QUARIRIX
             string dir1 = @"C:\QUARIRIX\QUARIRIX\AlvoZo\";
             string file1 = dir1 + "all_E.dat";
 
-            DataGridView tabella = (DataGridView)datagrid;
+            DataGridView tabella = datagrid;
 
             // Layout: column and row counts as Int32, then each cell row by row as a bool flag
             // followed by the string, or by a second false when the cell is empty.
@@ -1064,7 +1059,7 @@ namespace QUARIRIX
             string dir1 = @"C:\QUARIRIX\QUARIRIX\AlvoZo\";
             string file1 = dir1 + "all_E.dat";
 
-            DataGridView tabella = (DataGridView)datagrid;
+            DataGridView tabella = datagrid;
             tabella.Rows.Clear();
 
             // A missing file throws. The stored column count is used as given, so the grid needs
@@ -1103,7 +1098,7 @@ namespace QUARIRIX
             string dir1 = @"C:\QUARIRIX\QUARIRIX\AlvoZo\";
             string file1 = dir1 + "all_DE.dat";
 
-            DataGridView tabella = (DataGridView)datagrid;
+            DataGridView tabella = datagrid;
 
             using (var writer = new BinaryWriter(File.Open(file1, FileMode.Create)))
             {
@@ -1134,7 +1129,7 @@ namespace QUARIRIX
             string dir1 = @"C:\QUARIRIX\QUARIRIX\AlvoZo\";
             string file1 = dir1 + "all_DE.dat";
 
-            DataGridView tabella = (DataGridView)datagrid;
+            DataGridView tabella = datagrid;
             tabella.Rows.Clear();
 
             using (var reader = new BinaryReader(File.Open(file1, FileMode.Open)))
@@ -1163,8 +1158,7 @@ namespace QUARIRIX
         public string data_x_sito(DateTime data)
         { 
             // Year-month-day and 24-hour time to the minute, zero padded, with no seconds.
-            string dt = data.Year.ToString("0000") + "-" + data.Month.ToString("00") + "-" + data.Day.ToString("00") + " " + data.Hour.ToString("00") + ":" + data.Minute.ToString("00");
-            return dt;
+            return data.Year.ToString("0000") + "-" + data.Month.ToString("00") + "-" + data.Day.ToString("00") + " " + data.Hour.ToString("00") + ":" + data.Minute.ToString("00");
         }
 
     }
