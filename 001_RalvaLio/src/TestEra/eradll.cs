@@ -37,7 +37,7 @@ namespace TestEra
         // utilizzo seriale COM
         //---------------------------------------------------------
 
-        public static IntPtr h;      // handler di comunicazione con la scheda di controllo
+        public static IntPtr BoardHandle;      // handler di comunicazione con la scheda di controllo
 
         public static UInt16 SviluppoRuota;
         public static string ver;
@@ -46,7 +46,7 @@ namespace TestEra
         /// block.
         /// </summary>
         public static int appv1;
-        public static int appv3;
+        public static int AppBuildLevel;
         public static string login;
         public static string passw;
         public static UInt32 emergencyExt;
@@ -1335,7 +1335,7 @@ namespace TestEra
             public string visto { get; set; }
         }
 
-        public class Trn2
+        public class WorkoutListResponse
         {
             /// <summary>
             /// The JSON key "status" fills the property named success.
@@ -1367,7 +1367,7 @@ namespace TestEra
         /// <summary>
         /// Same rule for "allenamento": it is bound to a list and must be a JSON array.
         /// </summary>
-        public class Trn3
+        public class WorkoutDataResponse
         {
             [Newtonsoft.Json.JsonProperty(PropertyName = "status")]
             public string success { get; set; }
@@ -2429,13 +2429,13 @@ namespace TestEra
         public static void SetOut(byte n)
         {
             // Sends a command only when the mirror shows the output off, so repeated calls cost a
-            // single board write. If the mirror disagrees with the board, the call does nothing. h
+            // single board write. If the mirror disagrees with the board, the call does nothing. BoardHandle
             // must already be a board handle.
             if (!ReadOutput(n))
             {
                 // SetOutput gets n - 1, so logical output 1 is index 0 there. The board is written
                 // first and the mirror updated after.
-                SetOutput(h, (UInt16)(n - 1), true);
+                SetOutput(BoardHandle, (UInt16)(n - 1), true);
                 SetOutLogic(n);
             }
         }
@@ -2445,7 +2445,7 @@ namespace TestEra
             // Mirror of SetOut: it acts only when the mirror shows the output on.
             if (ReadOutput(n))
             {
-                SetOutput(h, (UInt16)(n - 1), false);
+                SetOutput(BoardHandle, (UInt16)(n - 1), false);
                 ResetOutLogic(n);
             }
         }
@@ -2455,7 +2455,7 @@ namespace TestEra
             // Sends the inverse of the mirror state and updates the mirror to match, so a second
             // call toggles back.
             bool on = !ReadOutput(n);
-            SetOutput(h, (UInt16)(n - 1), on);
+            SetOutput(BoardHandle, (UInt16)(n - 1), on);
             if (on) SetOutLogic(n); else ResetOutLogic(n);
         }
         //
