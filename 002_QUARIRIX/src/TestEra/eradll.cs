@@ -1504,7 +1504,6 @@ namespace TestEra
         {
             InvDW u = new InvDW();
             InvW short_u = new InvW();
-            sInvDW s_u = new sInvDW();
             
             int i = 0;
 
@@ -1926,12 +1925,12 @@ namespace TestEra
             short_u.b1 = *buff++;
             user_bu.offsetFEC = short_u.tmp;
 
-            byte d;
+            byte nd;
             if (AppBuildLevel > 30)
-              d = 122;
+              nd = 122;
             else
-              d = 236;
-            for (i = 0; i < d; i++)
+              nd = 236;
+            for (i = 0; i < nd; i++)
             {
                 user_bu.dummy[i] = *buff++;
             }
@@ -2104,8 +2103,7 @@ namespace TestEra
         {
             try
             {
-                System.Net.WebRequest req = System.Net.WebRequest.Create(URI);
-                System.Net.HttpWebRequest request = (System.Net.HttpWebRequest)req;
+                System.Net.HttpWebRequest request = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(URI);
                 request.UserAgent = "MD_Training (5.1.8) / Windows";
                 System.Net.WebResponse resp = request.GetResponse();
                 using (System.IO.StreamReader sr = new System.IO.StreamReader(resp.GetResponseStream()))
