@@ -2490,9 +2490,9 @@ namespace QUARIRIX
                 buffer[3] = LENGTH_RESPONSE;
                 buffer[4] = 0x30;
 
-                buffer[5] = (byte)buffer[0];
+                buffer[5] = buffer[0];
 
-                for (ind = 1; ind < 5; ind++) buffer[5] ^= (byte)buffer[ind];
+                for (ind = 1; ind < 5; ind++) buffer[5] ^= buffer[ind];
 
                 clientStream.Flush();
                 clientStream.ReadTimeout = 5000;
@@ -2573,8 +2573,8 @@ namespace QUARIRIX
                 buffer[6] = invw.Byte0;
 
                 // CHECKSUM
-                buffer[7] = (byte)buffer[0];
-                for (ind = 1; ind < (LENGTH_SETSTATOFRENO - 1); ind++) buffer[7] ^= (byte)buffer[ind];
+                buffer[7] = buffer[0];
+                for (ind = 1; ind < (LENGTH_SETSTATOFRENO - 1); ind++) buffer[7] ^= buffer[ind];
 
                 clientStream.Flush();
                 clientStream.ReadTimeout = 5000;
@@ -2618,8 +2618,8 @@ namespace QUARIRIX
                 buffer[5] = modoFreno;
 
                 // CHECKSUM
-                buffer[6] = (byte)buffer[0];
-                for (ind = 1; ind < (LENGTH_SETMODOFRENO - 1); ind++) buffer[6] ^= (byte)buffer[ind];
+                buffer[6] = buffer[0];
+                for (ind = 1; ind < (LENGTH_SETMODOFRENO - 1); ind++) buffer[6] ^= buffer[ind];
 
                 clientStream.Flush();
                 clientStream.ReadTimeout = 5000;
@@ -2656,9 +2656,9 @@ namespace QUARIRIX
                 buffer[3] = LENGTH_RESPONSE;
                 buffer[4] = 0x20;
 
-                buffer[5] = (byte)buffer[0];
+                buffer[5] = buffer[0];
 
-                for (ind = 1; ind < 5; ind++) buffer[5] ^= (byte)buffer[ind];
+                for (ind = 1; ind < 5; ind++) buffer[5] ^= buffer[ind];
 
                 clientStream.Flush();
                 clientStream.ReadTimeout = 5000;
@@ -2697,8 +2697,8 @@ namespace QUARIRIX
                 buffer[3] = LENGTH_RESPONSE;
                 buffer[4] = 0x60;
 
-                buffer[5] = (byte)buffer[0];
-                for (ind = 1; ind < 5; ind++) buffer[5] ^= (byte)buffer[ind];
+                buffer[5] = buffer[0];
+                for (ind = 1; ind < 5; ind++) buffer[5] ^= buffer[ind];
 
                 clientStream.Flush();
                 clientStream.ReadTimeout = 5000;
@@ -2750,8 +2750,8 @@ namespace QUARIRIX
                     buffer[5 + ind] = *p++;
 
                 // CHECKSUM
-                buffer[ind + 5] = (byte)buffer[0];
-                for (byte i = 1; i < (ind + 5); i++) buffer[ind + 5] ^= (byte)buffer[i];
+                buffer[ind + 5] = buffer[0];
+                for (byte i = 1; i < (ind + 5); i++) buffer[ind + 5] ^= buffer[i];
 
                 clientStream.Flush();
                 clientStream.ReadTimeout = 5000;
@@ -2790,9 +2790,9 @@ namespace QUARIRIX
                 buffer[3] = LENGTH_RESPONSE;
                 buffer[4] = 0x80;
 
-                buffer[5] = (byte)buffer[0];
+                buffer[5] = buffer[0];
 
-                for (ind = 1; ind < 5; ind++) buffer[5] ^= (byte)buffer[ind];
+                for (ind = 1; ind < 5; ind++) buffer[5] ^= buffer[ind];
 
                 clientStream.Flush();
                 clientStream.ReadTimeout = 5000;
@@ -2831,9 +2831,9 @@ namespace QUARIRIX
                 buffer[3] = LENGTH_RESPONSE;
                 buffer[4] = 0x81;
 
-                buffer[5] = (byte)buffer[0];
+                buffer[5] = buffer[0];
 
-                for (ind = 1; ind < 5; ind++) buffer[5] ^= (byte)buffer[ind];
+                for (ind = 1; ind < 5; ind++) buffer[5] ^= buffer[ind];
 
                 clientStream.Flush();
                 clientStream.ReadTimeout = 5000;
@@ -2882,8 +2882,8 @@ namespace QUARIRIX
                     buffer[5 + ind] = *p++;
 
                 // CHECKSUM
-                buffer[ind + 5] = (byte)buffer[0];
-                for (byte i = 1; i < (ind + 5); i++) buffer[ind + 5] ^= (byte)buffer[i];
+                buffer[ind + 5] = buffer[0];
+                for (byte i = 1; i < (ind + 5); i++) buffer[ind + 5] ^= buffer[i];
 
                 clientStream.Flush();
                 clientStream.ReadTimeout = 5000;
@@ -2922,9 +2922,9 @@ namespace QUARIRIX
                 buffer[3] = LENGTH_RESPONSE;
                 buffer[4] = 0x82;
 
-                buffer[5] = (byte)buffer[0];
+                buffer[5] = buffer[0];
 
-                for (ind = 1; ind < 5; ind++) buffer[5] ^= (byte)buffer[ind];
+                for (ind = 1; ind < 5; ind++) buffer[5] ^= buffer[ind];
 
                 clientStream.Flush();
                 clientStream.ReadTimeout = 5000;
@@ -2973,8 +2973,8 @@ namespace QUARIRIX
                     buffer[5 + ind] = *p++;
 
                 // CHECKSUM
-                buffer[ind + 5] = (byte)buffer[0];
-                for (byte i = 1; i < (ind + 5); i++) buffer[ind + 5] ^= (byte)buffer[i];
+                buffer[ind + 5] = buffer[0];
+                for (byte i = 1; i < (ind + 5); i++) buffer[ind + 5] ^= buffer[i];
 
                 clientStream.Flush();
                 clientStream.ReadTimeout = 5000;
@@ -3013,9 +3013,9 @@ namespace QUARIRIX
                 buffer[3] = LENGTH_RESPONSE;
                 buffer[4] = 0x83;
 
-                buffer[5] = (byte)buffer[0];
+                buffer[5] = buffer[0];
 
-                for (ind = 1; ind < 5; ind++) buffer[5] ^= (byte)buffer[ind];
+                for (ind = 1; ind < 5; ind++) buffer[5] ^= buffer[ind];
 
                 clientStream.Flush();
                 clientStream.ReadTimeout = 5000;
@@ -3067,8 +3067,8 @@ namespace QUARIRIX
                     buffer[5 + ind] = *p++;
 
                 // CHECKSUM
-                buffer[ind + 5] = (byte)buffer[0];
-                for (byte i = 1; i < (ind + 5); i++) buffer[ind + 5] ^= (byte)buffer[i];
+                buffer[ind + 5] = buffer[0];
+                for (byte i = 1; i < (ind + 5); i++) buffer[ind + 5] ^= buffer[i];
 
                 clientStream.Flush();
                 clientStream.ReadTimeout = 5000;
@@ -3104,8 +3104,8 @@ namespace QUARIRIX
                     buffer[5 + ind] = *p++;
 
                 // CHECKSUM
-                buffer[ind + 5] = (byte)buffer[0];
-                for (byte i = 1; i < (ind + 5); i++) buffer[ind + 5] ^= (byte)buffer[i];
+                buffer[ind + 5] = buffer[0];
+                for (byte i = 1; i < (ind + 5); i++) buffer[ind + 5] ^= buffer[i];
 
                 clientStream.Flush();
                 clientStream.ReadTimeout = 5000;
@@ -3280,9 +3280,9 @@ namespace QUARIRIX
                 buffer[3] = LENGTH_RESPONSE;
                 buffer[4] = 0x94;
 
-                buffer[5] = (byte)buffer[0];
+                buffer[5] = buffer[0];
 
-                for (ind = 1; ind < 5; ind++) buffer[5] ^= (byte)buffer[ind];
+                for (ind = 1; ind < 5; ind++) buffer[5] ^= buffer[ind];
 
                 clientStream.Flush();
                 clientStream.ReadTimeout = 5000;
@@ -3320,9 +3320,9 @@ namespace QUARIRIX
                 buffer[3] = LENGTH_RESPONSE;
                 buffer[4] = 0x95;
 
-                buffer[5] = (byte)buffer[0];
+                buffer[5] = buffer[0];
 
-                for (ind = 1; ind < 5; ind++) buffer[5] ^= (byte)buffer[ind];
+                for (ind = 1; ind < 5; ind++) buffer[5] ^= buffer[ind];
 
                 clientStream.Flush();
                 clientStream.ReadTimeout = 5000;
@@ -3395,8 +3395,8 @@ namespace QUARIRIX
                 buffer[5] = modo;
 
                 // CHECKSUM
-                buffer[6] = (byte)buffer[0];
-                for (ind = 1; ind < 6; ind++) buffer[6] ^= (byte)buffer[ind];
+                buffer[6] = buffer[0];
+                for (ind = 1; ind < 6; ind++) buffer[6] ^= buffer[ind];
 
                 clientStream.Flush();
                 clientStream.ReadTimeout = 5000;
@@ -3433,9 +3433,9 @@ namespace QUARIRIX
                 buffer[3] = LENGTH_RESPONSE;
                 buffer[4] = 0x91;
 
-                buffer[5] = (byte)buffer[0];
+                buffer[5] = buffer[0];
 
-                for (ind = 1; ind < 5; ind++) buffer[5] ^= (byte)buffer[ind];
+                for (ind = 1; ind < 5; ind++) buffer[5] ^= buffer[ind];
 
                 clientStream.Flush();
                 clientStream.ReadTimeout = 5000;
@@ -3478,11 +3478,11 @@ namespace QUARIRIX
 
             // CHECKSUM
             for (int i = 0; i < lenCRC - 1; i++)
-                CRC ^= (byte)bufferCRC[i];
+                CRC ^= bufferCRC[i];
 
             // CONTROLLO CHECKSUM
 
-            if (CRC == (byte)bufferCRC[lenCRC - 1] && bufferCRC[0] == 0xD0)
+            if (CRC == bufferCRC[lenCRC - 1] && bufferCRC[0] == 0xD0)
                 return true;
             else
                 return false;
@@ -3569,9 +3569,9 @@ namespace QUARIRIX
                 buffer[3] = LENGTH_RESPONSE;
                 buffer[4] = 0x93;
 
-                buffer[5] = (byte)buffer[0];
+                buffer[5] = buffer[0];
 
-                for (ind = 1; ind < 5; ind++) buffer[5] ^= (byte)buffer[ind];
+                for (ind = 1; ind < 5; ind++) buffer[5] ^= buffer[ind];
 
                 clientStream.Flush();
                 clientStream.ReadTimeout = 5000;
@@ -3609,9 +3609,9 @@ namespace QUARIRIX
                 buffer[3] = LENGTH_RESPONSE;
                 buffer[4] = 0x92;
 
-                buffer[5] = (byte)buffer[0];
+                buffer[5] = buffer[0];
 
-                for (ind = 1; ind < 5; ind++) buffer[5] ^= (byte)buffer[ind];
+                for (ind = 1; ind < 5; ind++) buffer[5] ^= buffer[ind];
 
                 clientStream.Flush();
                 clientStream.ReadTimeout = 5000;
@@ -3690,8 +3690,8 @@ namespace QUARIRIX
                 buffer[12] = invw.Byte0;
 
                 // CHECKSUM
-                buffer[13] = (byte)buffer[0];
-                for (ind = 1; ind < (LENGTH_SETTIMER - 1); ind++) buffer[13] ^= (byte)buffer[ind];
+                buffer[13] = buffer[0];
+                for (ind = 1; ind < (LENGTH_SETTIMER - 1); ind++) buffer[13] ^= buffer[ind];
 
                 clientStream.Flush();
                 clientStream.ReadTimeout = 5000;
