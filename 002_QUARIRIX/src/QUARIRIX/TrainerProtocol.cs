@@ -1377,7 +1377,7 @@ namespace QUARIRIX
             *buff++ = user_bu.WiFiChannel; // Dimensione = 1
             *buff++ = user_bu.AntProxSearch; // Dimensione = 1
 
-            inv_w.tmp = (Int16)user_bu.offsetFEC;
+            inv_w.tmp = user_bu.offsetFEC;
             *buff++ = inv_w.Byte0;
             *buff++ = inv_w.Byte1;
 
@@ -2063,7 +2063,7 @@ namespace QUARIRIX
             *buff++ = inv_dw.Byte3;
 
             // DATI
-            inv_w.tmp = (Int16)StatoFreno;
+            inv_w.tmp = StatoFreno;
             *buff++ = inv_w.Byte0;
             *buff++ = inv_w.Byte1;
 
@@ -2361,7 +2361,7 @@ namespace QUARIRIX
         /// </summary>
         unsafe public static bool send_USER_BU(byte* p)
         {
-            bool result = false;
+            bool result;
 
             if (MainForm.typeCONN == 3)
             {
@@ -2390,7 +2390,7 @@ namespace QUARIRIX
 
         unsafe public static bool send_MEM_STP(byte* p)
         {
-            bool result = false;
+            bool result;
 
             if (MainForm.typeCONN == 3)
             {
@@ -2445,7 +2445,7 @@ namespace QUARIRIX
 
         unsafe public static bool send_MEM_RUN(byte* p)
         {
-            bool result = false;
+            bool result;
 
             if (MainForm.typeCONN == 3)
             {
