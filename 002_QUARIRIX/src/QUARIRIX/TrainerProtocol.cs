@@ -1888,11 +1888,11 @@ namespace QUARIRIX
             }
 
 
-            for (int q = 0; q < LENGTH_INFOVER; q++)
-                setMEMDAT.AntEnabled[q] = *buff++;
+            for (i = 0; i < LENGTH_INFOVER; i++)
+                setMEMDAT.AntEnabled[i] = *buff++;
 
-            for (int e = 0; e < LENGTH_INFOVER; e++)
-                setMEMDAT.dummySetting[e] = *buff++;
+            for (i = 0; i < LENGTH_INFOVER; i++)
+                setMEMDAT.dummySetting[i] = *buff++;
 
 
 
