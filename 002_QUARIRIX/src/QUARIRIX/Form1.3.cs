@@ -317,7 +317,7 @@ namespace QUARIRIX
                                     else
                                     {
                                         saveFRENO(ptrTX);
-                                        bool bahu = TestEra.eradll.SendDataUser(TestEra.eradll.BoardHandle, ptrTX, 300000, 4);
+                                        TestEra.eradll.SendDataUser(TestEra.eradll.BoardHandle, ptrTX, 300000, 4);
                                     }
                                 }
                             }
@@ -346,7 +346,7 @@ namespace QUARIRIX
                                 {
                                     if (typeCONN == 3)
                                     {
-                                        bool ahu = TrainerProtocol.recv_userdata_2G(ptrRX);
+                                        TrainerProtocol.recv_userdata_2G(ptrRX);
                                         {
                                             TestEra.eradll.SviluppoRuota = TestEra.eradll.user.SviluppoRuota;
                                         }
@@ -355,8 +355,7 @@ namespace QUARIRIX
                                     {
                                         // SviluppoRuota is copied only when the read succeeded.
                                         // After a failed read, the previous value is kept.
-                                        bool ahu = TestEra.eradll.RecvDataUser(TestEra.eradll.BoardHandle, ptrRX, 0, sizeof(TestEra.eradll.userdata));
-                                        if (ahu)
+                                        if (TestEra.eradll.RecvDataUser(TestEra.eradll.BoardHandle, ptrRX, 0, sizeof(TestEra.eradll.userdata)))
                                         {
                                             TestEra.eradll.loadUSER(ptrRX);
 
@@ -366,8 +365,7 @@ namespace QUARIRIX
                                 }
                                 else
                                 {
-                                    bool ahu = TestEra.eradll.RecvDataUser(TestEra.eradll.BoardHandle, ptrRX, 0, 40);
-                                    if (ahu)
+                                    if (TestEra.eradll.RecvDataUser(TestEra.eradll.BoardHandle, ptrRX, 0, 40))
                                     {
                                         TestEra.eradll.loadUSER(ptrRX);
 
@@ -836,7 +834,7 @@ namespace QUARIRIX
                     // During a training run, the averaging count is 2 raised to the step's mediaV.
                     // For example, mediaV 3 gives 8 samples, which shows as "Max" below. A count
                     // of 3 is left without a label.
-                    if (fmode == 0) nMedie = (short)(Math.Pow(2.0, (int)trnData[indexALL].mediaV));
+                    if (fmode == 0) nMedie = (short)(Math.Pow(2.0, trnData[indexALL].mediaV));
                     else nMedie = nMedieG;
                 }
                 else
@@ -1290,8 +1288,7 @@ namespace QUARIRIX
                         // Torque is computed as 60·P / (2π·rpm). For example, 200 W at 90 rpm
                         // gives about 21.221 N·m. At zero cadence it is shown as "0" to avoid
                         // dividing by zero.
-                        float l = (60 * p) / (6.28318530f * c);
-                        label52.Text = l.ToString("####0.000");
+                        label52.Text = ((60 * p) / (6.28318530f * c)).ToString("####0.000");
                     }
                     else label52.Text = "0";
 
