@@ -15,7 +15,6 @@ namespace QUARIRIX
             // total, unless its vett_prog[1] holds text. That step's own tempo is still added
             // before the check.
             TempoTOT = 0;
-            int i = 0;
             for(int step = 0; step < nrig; step++)
             {
               if (trnData[step].tempo != -1)
@@ -30,8 +29,8 @@ namespace QUARIRIX
                                continue;
                             }
                          }
-                       // With i at 0, stepTOT is the index of the step that ended the count.
-                       stepTOT = step - i;
+                       // stepTOT is the index of the step that ended the count.
+                       stepTOT = step;
                        break;
                     }
                  }
