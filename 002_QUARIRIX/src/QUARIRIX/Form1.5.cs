@@ -334,8 +334,7 @@ namespace QUARIRIX
         /// </summary>
         private string pack(uint index)
         {
-            string buffer = "";
-            buffer = countA.ToString() + ";";
+            string buffer = countA.ToString() + ";";
             buffer = buffer + index.ToString() + ";";
             buffer = buffer + dAll[index].Potenza.ToString() + ";";
             buffer = buffer + dAll[index].Velocita.ToString("0.0") + ";";
@@ -527,7 +526,7 @@ namespace QUARIRIX
         public short Kmh2Watt(short idx, short kmh)
         {
 
-            float watt = 0;
+            float watt;
             short i;
 
             if (idx >= 10) return 0;
@@ -785,7 +784,7 @@ namespace QUARIRIX
 
                     // Bit 4 of byte 4 is tested. After more than 5 packets in a row without it,
                     // the port is closed and the returned value is 0.
-                    msgType = eradll.read_bit((byte)PolarBuffer[i + 4], 4);
+                    msgType = eradll.read_bit(PolarBuffer[i + 4], 4);
 
                     if (!msgType)
                         noCQ++;
@@ -940,7 +939,7 @@ namespace QUARIRIX
             dAll[countA].avgPotenza = dAll[0].iappW / countA;
 
             dAll[0].iappV = dAll[0].iappV + (float)eradll.user.Velocita;
-            dAll[countA].avgVelocita = (float)dAll[0].iappV / (float)countA / 10.0f;
+            dAll[countA].avgVelocita = dAll[0].iappV / (float)countA / 10.0f;
 
             dAll[0].iappR = dAll[0].iappR + dAll[countA].Rpm;
             dAll[countA].avgRpm = dAll[0].iappR / countA;
@@ -1046,8 +1045,7 @@ namespace QUARIRIX
             ctstream.Close();
 
             // convert back to a string
-            string buff = Convert.ToBase64String(ms.ToArray());
-            return buff;
+            return Convert.ToBase64String(ms.ToArray());
         }
 
         /// <summary>
@@ -1219,7 +1217,6 @@ namespace QUARIRIX
                         {
                             if (eradll.ver2[0] == "04")
                             {
-                                b = 0;
                                 if (TrainerProtocol.setMEMDAT.KEY_PowerStep > 1)
                                     b = (short)(eradll.user.StatoFreno + TrainerProtocol.setMEMDAT.KEY_PowerStep);
                                 else
