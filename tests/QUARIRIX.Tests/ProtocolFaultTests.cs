@@ -62,8 +62,8 @@ namespace QUARIRIX.Tests
             Era.GetField("AppFeatureLevel", All).SetValue(null, 3);
             Assert.Equal(12.5, giro(Era, "user", 12.5f), 2);
 
-            // and in RalvaLio's with appv1 3: 12.5 does not come back as 0.12
-            RalvaEra.GetField("appv1", All).SetValue(null, 3);
+            // and in RalvaLio's with AppFeatureLevel 3: 12.5 does not come back as 0.12
+            RalvaEra.GetField("AppFeatureLevel", All).SetValue(null, 3);
             Assert.Equal(12.5, giro(RalvaEra, "user", 12.5f), 2);
         }
 

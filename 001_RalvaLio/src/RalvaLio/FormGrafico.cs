@@ -228,7 +228,7 @@ namespace RalvaLio
         }
 
         // risposta di getAllenamenti (vecchio sito)
-        internal class Trn : eradll.Trn
+        internal class TrainingProgramList : eradll.TrainingProgramList
         {
         }
     }

@@ -114,7 +114,7 @@ namespace RalvaLio
                 }
                 if (frmG.opensaveLocale != -1)
                 {
-                    FormGrafico.Trn j = JsonConvert.DeserializeObject<FormGrafico.Trn>(allResult);
+                    FormGrafico.TrainingProgramList j = JsonConvert.DeserializeObject<FormGrafico.TrainingProgramList>(allResult);
                     int cAll = 0, cTst = 0;
                     for (int i = 0; i < j.data.Count; i++)
                     {
@@ -733,9 +733,9 @@ namespace RalvaLio
                             #region cancellazione file in secondo piano
                             try
                             {
-                                eradll.u = frmG.username_utente;
-                                eradll.p = frmG.password_utente;
-                                string url1 = eradll.urlMD + "/api/user/generate_auth_cookie/?username=" + eradll.u + "&password=" + eradll.p;
+                                eradll.AccountUser = frmG.username_utente;
+                                eradll.AccountPassword = frmG.password_utente;
+                                string url1 = eradll.urlMD + "/api/user/generate_auth_cookie/?username=" + eradll.AccountUser + "&password=" + eradll.AccountPassword;
                                 string result1 = eradll.HttpGet(url1);
                                 if (result1.Contains("\"status\":\"ok\""))
                                 {

@@ -45,7 +45,7 @@ namespace TestEra
         /// Selects the USER layout: at 3 or more, saveUSER and loadUSER add the 60-byte extended
         /// block.
         /// </summary>
-        public static int appv1;
+        public static int AppFeatureLevel;
         public static int AppBuildLevel;
         public static string login;
         public static string passw;
@@ -1238,7 +1238,7 @@ namespace TestEra
         public static bool newuserOK = false;
         public static bool oldSite = false;
         // login data
-        public static string u = String.Empty, p = String.Empty, id_utente = String.Empty, username_utente = String.Empty,file_selezionato_da_eseguire = String.Empty;
+        public static string AccountUser = String.Empty, AccountPassword = String.Empty, id_utente = String.Empty, username_utente = String.Empty,file_selezionato_da_eseguire = String.Empty;
         public static string id_all = String.Empty, nome_all = String.Empty, data_all = String.Empty, cookie_all = String.Empty;
         public static int syncAuto = 1;
         public static string verSoft = String.Empty;
@@ -1247,7 +1247,7 @@ namespace TestEra
         /// Json.NET target. Keys absent from the reply leave the property null, and success is kept
         /// as text.
         /// </summary>
-        public class Trn
+        public class TrainingProgramList
         {
             [Newtonsoft.Json.JsonProperty(PropertyName = "data")]
             public List<Record> data { get; set; }
@@ -2017,7 +2017,7 @@ namespace TestEra
         {
             // Packs the USER area field by field. The order of these calls, not the order of the
             // fields in userdata, fixes the layout. The base block is 40 bytes: six doublewords,
-            // two words, three doublewords. With appv1 at 3 or more another 60 bytes follow, 100
+            // two words, three doublewords. With AppFeatureLevel at 3 or more another 60 bytes follow, 100
             // in all. No bounds are checked, so buff must point to at least that many writable
             // bytes, such as a pinned USER_TX. buff is a copy, so the caller's pointer does not
             // move.
@@ -2036,10 +2036,10 @@ namespace TestEra
             PutDW(ref buff, user.Cadenza);
             PutDW(ref buff, user.timer);
 
-            // The extended block is written only when appv1 is 3 or more. Otherwise only the 40
+            // The extended block is written only when AppFeatureLevel is 3 or more. Otherwise only the 40
             // base bytes are touched. loadUSER applies the same test, so packing and unpacking
-            // with different appv1 values misplace every extended field.
-            if (appv1 >= 3)
+            // with different AppFeatureLevel values misplace every extended field.
+            if (AppFeatureLevel >= 3)
             {
                 PutDW(ref buff, user.timerP);
                 PutDW(ref buff, user.motore);
@@ -2073,7 +2073,7 @@ namespace TestEra
 
         public static unsafe void loadUSER(byte* buff)
         {
-            // Mirror of saveUSER. It reads 40 bytes, or 100 with appv1 at 3 or more, into the
+            // Mirror of saveUSER. It reads 40 bytes, or 100 with AppFeatureLevel at 3 or more, into the
             // static user. Fields outside that range keep their previous values.
             user.Velocita = GetDW(ref buff);
             user.Potenza = GetDW(ref buff);
@@ -2088,9 +2088,9 @@ namespace TestEra
             user.Cadenza = GetDW(ref buff);
             user.timer = GetDW(ref buff);
 
-            // Same appv1 gate as saveUSER. With appv1 below 3, the extended fields of user are
+            // Same AppFeatureLevel gate as saveUSER. With AppFeatureLevel below 3, the extended fields of user are
             // left as they were.
-            if (appv1 >= 3)
+            if (AppFeatureLevel >= 3)
             {
                 user.timerP = GetDW(ref buff);
                 user.motore = GetDW(ref buff);

@@ -58,7 +58,7 @@ namespace RalvaLio
         }
 
         // reply of getAllenamenti (old site)
-        internal class Trn : eradll.TrainingProgramList
+        internal class TrainingProgramList : eradll.TrainingProgramList
         {
         }
     }
@@ -80,8 +80,6 @@ namespace TestEra
     // what RalvaLio's dialog uses of its own eradll when it deletes a workout on the site
     partial class eradll
     {
-        public static string u = String.Empty, p = String.Empty;
-
         public class UtenteLogin
         {
             [JsonProperty(PropertyName = "user")]
