@@ -897,48 +897,48 @@ namespace QUARIRIX
                         {
                             // A field that is not a valid number sets its value to 0 instead of
                             // keeping the last reading.
-                            try { TestEra.eradll.user.Velocita = (uint)(Convert.ToUInt32(stmp.ToString())); }
+                            try { TestEra.eradll.user.Velocita = Convert.ToUInt32(stmp.ToString()); }
                             catch { TestEra.eradll.user.Velocita = 0; }
                         }
                         if (appoggio == 2)
                         {
-                            try { TestEra.eradll.user.Potenza = (uint)(Convert.ToUInt32(stmp.ToString())); }
+                            try { TestEra.eradll.user.Potenza = Convert.ToUInt32(stmp.ToString()); }
                             catch { TestEra.eradll.user.Potenza = 0; }
                         }
                         if (appoggio == 3)
                         {
-                            try { TestEra.eradll.user.Spazio = (uint)(Convert.ToUInt32(stmp.ToString())); }
+                            try { TestEra.eradll.user.Spazio = Convert.ToUInt32(stmp.ToString()); }
                             catch { TestEra.eradll.user.Spazio = 0; }
                         }
                         if (appoggio == 4)
                         {
-                            try { TestEra.eradll.user.Tempo = (uint)(Convert.ToUInt32(stmp.ToString())); }
+                            try { TestEra.eradll.user.Tempo = Convert.ToUInt32(stmp.ToString()); }
                             catch { TestEra.eradll.user.Tempo = 0; }
                         }
                         if (appoggio == 5)
                         {
-                            try { TestEra.eradll.user.SpazioTOT = (uint)(Convert.ToUInt32(stmp.ToString())); }
+                            try { TestEra.eradll.user.SpazioTOT = Convert.ToUInt32(stmp.ToString()); }
                             catch { TestEra.eradll.user.SpazioTOT = 0; }
                         }
                         if (appoggio == 6)
                         {
-                            try { TestEra.eradll.user.TempoTOT = (uint)(Convert.ToUInt32(stmp.ToString())); }
+                            try { TestEra.eradll.user.TempoTOT = Convert.ToUInt32(stmp.ToString()); }
                             catch { TestEra.eradll.user.TempoTOT = 0; }
                         }
                         if (appoggio == 7)
                         {
-                            try { TestEra.eradll.user.StatoFreno = (short)(Convert.ToInt16(stmp.ToString())); }
+                            try { TestEra.eradll.user.StatoFreno = Convert.ToInt16(stmp.ToString()); }
                             catch { TestEra.eradll.user.StatoFreno = 0; }
                         }
                         if (appoggio == 8)
                         {
-                            try { TestEra.eradll.user.SviluppoRuota = (ushort)(Convert.ToUInt16(stmp.ToString())); }
+                            try { TestEra.eradll.user.SviluppoRuota = Convert.ToUInt16(stmp.ToString()); }
                             catch { TestEra.eradll.user.SviluppoRuota = 0; }
                         }
 
                         if (appoggio == 10)
                         {
-                            try { TestEra.eradll.user.Cadenza = (uint)(Convert.ToUInt32(stmp.ToString())); }
+                            try { TestEra.eradll.user.Cadenza = Convert.ToUInt32(stmp.ToString()); }
                             catch { TestEra.eradll.user.Cadenza = 0; }
                         }
                         if (appoggio == 11)
