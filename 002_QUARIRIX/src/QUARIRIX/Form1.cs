@@ -639,9 +639,7 @@ namespace QUARIRIX
         {
             if ((watt > 0) && (rpm > 0))
             {
-                float tmp = (float)((((float)60.0 * watt) / (float)(6.2831855f * rpm)));
-
-                return tmp;
+                return ((float)60.0 * watt) / (6.2831855f * rpm);
             }
             else
                 return 0;
@@ -678,7 +676,7 @@ namespace QUARIRIX
                         // Levels count from 1; a level index of 0 is never looked up.
                         for (i = 1; i <= 30; i++)
                         {
-                            watt = Kmh2Watt30(i, (short)((float)(f * 10)));
+                            watt = Kmh2Watt30(i, (short)(f * 10));
                             if (watt >= potenza)
                             {
                                 Ris = i;
@@ -690,7 +688,7 @@ namespace QUARIRIX
                     {
                         for (i = 1; i <= 25; i++)
                         {
-                            watt = Kmh2Watt25(i, (short)((float)(f * 10)));
+                            watt = Kmh2Watt25(i, (short)(f * 10));
                             if (watt >= potenza)
                             {
                                 Ris = i;
@@ -703,7 +701,7 @@ namespace QUARIRIX
                 case "04":
                     for (i = 1; i <= 30; i++)
                     {
-                        watt = Kmh2Watt30J(i, (short)((float)(f * 10)));
+                        watt = Kmh2Watt30J(i, (short)(f * 10));
                         if (watt >= potenza)
                         {
                             Ris = i;
@@ -747,7 +745,7 @@ namespace QUARIRIX
                     {
                         for (i = 1; i <= 30; i++)
                         {
-                            watt = Kmh2Watt30(i, (short)((float)(f * 10)));
+                            watt = Kmh2Watt30(i, (short)(f * 10));
                             if (watt >= potenza)
                             {
                                 Ris = i;
@@ -759,7 +757,7 @@ namespace QUARIRIX
                     {
                         for (i = 1; i <= 25; i++)
                         {
-                            watt = Kmh2Watt25(i, (short)((float)(f * 10)));
+                            watt = Kmh2Watt25(i, (short)(f * 10));
                             if (watt >= potenza)
                             {
                                 Ris = i;
@@ -772,7 +770,7 @@ namespace QUARIRIX
                 case "04":
                     for (i = 1; i <= 30; i++)
                     {
-                        watt = Kmh2Watt30J(i, (short)((float)(f * 10)));
+                        watt = Kmh2Watt30J(i, (short)(f * 10));
                         if (watt >= potenza)
                         {
                             Ris = i;
@@ -819,9 +817,7 @@ namespace QUARIRIX
 
             // Table speeds are in tenths of km/h, hence the final /10; the interpolation needs the
             // two bracketing rows to have different powers.
-            float kmh = ((p0.Velocita + ((p1.Velocita - (float)p0.Velocita) / (float)(p1.Potenza - p0.Potenza) * (power - p0.Potenza))) / 10.0f);
-
-            return kmh;
+            return ((p0.Velocita + ((p1.Velocita - (float)p0.Velocita) / (float)(p1.Potenza - p0.Potenza) * (power - p0.Potenza))) / 10.0f);
         }
 
         /// <summary>
