@@ -635,7 +635,7 @@ namespace QUARIRIX
         /// gives 18000 / 565.49 = 31.83 N·m. Zero or negative input returns 0 rather than dividing
         /// by zero.
         /// </summary>
-        public float KmhToNewtonMetre(float watt, float rpm)
+        public float WattRpmToNewtonMetre(float watt, float rpm)
         {
             if ((watt > 0) && (rpm > 0))
             {
