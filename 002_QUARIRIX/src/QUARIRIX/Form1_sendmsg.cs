@@ -372,9 +372,7 @@ namespace QUARIRIX
         public unsafe bool connectWIFI(string serverIP, int PORTA)
         {
 
-            bool r = false;
-
-            r = TrainerProtocol.connectWIFI(serverIP, PORTA);
+            bool r = TrainerProtocol.connectWIFI(serverIP, PORTA);
 
             if (!r)
             {
