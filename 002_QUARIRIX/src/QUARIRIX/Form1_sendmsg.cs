@@ -447,27 +447,27 @@ namespace QUARIRIX
                     pictureBox5.Location = new System.Drawing.Point(pictureBox5.Location.X, 290);
                     label55.Visible = true;
 
-                    int a;
+                    int savedY;
 
-                    // a keeps label2's old Y so label28 can take it after the other two have
+                    // savedY keeps label2's old Y so label28 can take it after the other two have
                     // moved. The same three-way rotation is applied to the two label groups below.
-                    a = label2.Location.Y;
+                    savedY = label2.Location.Y;
                     label2.Location = new System.Drawing.Point(label2.Location.X, label4.Location.Y);
                     label4.Location = new System.Drawing.Point(label4.Location.X, label28.Location.Y);
-                    label28.Location = new System.Drawing.Point(label28.Location.X, a);
+                    label28.Location = new System.Drawing.Point(label28.Location.X, savedY);
                     label_newton.Location = label28.Location;
                     label_newton.Font = label28.Font;
 
-                    a = label11.Location.Y;
+                    savedY = label11.Location.Y;
                     label11.Location = new System.Drawing.Point(label11.Location.X, label8.Location.Y);
                     label8.Location = new System.Drawing.Point(label8.Location.X, label38.Location.Y);
-                    label38.Location = new System.Drawing.Point(label38.Location.X, a);
+                    label38.Location = new System.Drawing.Point(label38.Location.X, savedY);
                     label59.Location = label11.Location;
 
-                    a = label15.Location.Y;
+                    savedY = label15.Location.Y;
                     label15.Location = new System.Drawing.Point(label15.Location.X, label14.Location.Y);
                     label14.Location = new System.Drawing.Point(label14.Location.X, label39.Location.Y);
-                    label39.Location = new System.Drawing.Point(label39.Location.X, a);
+                    label39.Location = new System.Drawing.Point(label39.Location.X, savedY);
                 }
             }
             // The original positions are saved after the rearrangement, so later resizing scales
