@@ -611,7 +611,7 @@ namespace QUARIRIX
             // callbacks can reach the form from the first message.
             ConnectionForm = new FormCONN(this);
             TrainerProtocol.MainForm = this;
-            this._ctr = 1;
+            this.tablesLoaded = 1;
 
 
             for (int i = 0; i < 10; i++) tab[i].item = new itemtab[100];

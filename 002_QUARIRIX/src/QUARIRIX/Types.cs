@@ -95,7 +95,7 @@ namespace QUARIRIX
         /// <summary>Rows of the plan: trnData, testData and the 200-row step grid.</summary>
         public const int nrig = 200;
         /// <summary>1 once the constructor has loaded the tables.</summary>
-        int _ctr = 0;
+        int tablesLoaded = 0;
         /// <summary>Serial connection (typeCONN 2): true once the board has answered.</summary>
         bool initDone = false;
         char[] receiveBuffer = new char[256];
