@@ -635,13 +635,11 @@ namespace QUARIRIX
         /// gives 18000 / 565.49 = 31.83 N·m. Zero or negative input returns 0 rather than dividing
         /// by zero.
         /// </summary>
-        public float KmhToNewtonMetre(float watt, float rpm)
+        public float WattRpmToNewtonMetre(float watt, float rpm)
         {
             if ((watt > 0) && (rpm > 0))
             {
-                float tmp = (float)((((float)60.0 * watt) / (float)(6.2831855f * rpm)));
-
-                return tmp;
+                return ((float)60.0 * watt) / (6.2831855f * rpm);
             }
             else
                 return 0;
@@ -678,7 +676,7 @@ namespace QUARIRIX
                         // Levels count from 1; a level index of 0 is never looked up.
                         for (i = 1; i <= 30; i++)
                         {
-                            watt = Kmh2Watt30(i, (short)((float)(f * 10)));
+                            watt = Kmh2Watt30(i, (short)(f * 10));
                             if (watt >= potenza)
                             {
                                 Ris = i;
@@ -690,7 +688,7 @@ namespace QUARIRIX
                     {
                         for (i = 1; i <= 25; i++)
                         {
-                            watt = Kmh2Watt25(i, (short)((float)(f * 10)));
+                            watt = Kmh2Watt25(i, (short)(f * 10));
                             if (watt >= potenza)
                             {
                                 Ris = i;
@@ -703,7 +701,7 @@ namespace QUARIRIX
                 case "04":
                     for (i = 1; i <= 30; i++)
                     {
-                        watt = Kmh2Watt30J(i, (short)((float)(f * 10)));
+                        watt = Kmh2Watt30J(i, (short)(f * 10));
                         if (watt >= potenza)
                         {
                             Ris = i;
@@ -747,7 +745,7 @@ namespace QUARIRIX
                     {
                         for (i = 1; i <= 30; i++)
                         {
-                            watt = Kmh2Watt30(i, (short)((float)(f * 10)));
+                            watt = Kmh2Watt30(i, (short)(f * 10));
                             if (watt >= potenza)
                             {
                                 Ris = i;
@@ -759,7 +757,7 @@ namespace QUARIRIX
                     {
                         for (i = 1; i <= 25; i++)
                         {
-                            watt = Kmh2Watt25(i, (short)((float)(f * 10)));
+                            watt = Kmh2Watt25(i, (short)(f * 10));
                             if (watt >= potenza)
                             {
                                 Ris = i;
@@ -772,7 +770,7 @@ namespace QUARIRIX
                 case "04":
                     for (i = 1; i <= 30; i++)
                     {
-                        watt = Kmh2Watt30J(i, (short)((float)(f * 10)));
+                        watt = Kmh2Watt30J(i, (short)(f * 10));
                         if (watt >= potenza)
                         {
                             Ris = i;
@@ -819,9 +817,7 @@ namespace QUARIRIX
 
             // Table speeds are in tenths of km/h, hence the final /10; the interpolation needs the
             // two bracketing rows to have different powers.
-            float kmh = ((p0.Velocita + ((p1.Velocita - (float)p0.Velocita) / (float)(p1.Potenza - p0.Potenza) * (power - p0.Potenza))) / 10.0f);
-
-            return kmh;
+            return ((p0.Velocita + ((p1.Velocita - (float)p0.Velocita) / (float)(p1.Potenza - p0.Potenza) * (power - p0.Potenza))) / 10.0f);
         }
 
         /// <summary>
@@ -897,48 +893,48 @@ namespace QUARIRIX
                         {
                             // A field that is not a valid number sets its value to 0 instead of
                             // keeping the last reading.
-                            try { TestEra.eradll.user.Velocita = (uint)(Convert.ToUInt32(stmp.ToString())); }
+                            try { TestEra.eradll.user.Velocita = Convert.ToUInt32(stmp.ToString()); }
                             catch { TestEra.eradll.user.Velocita = 0; }
                         }
                         if (appoggio == 2)
                         {
-                            try { TestEra.eradll.user.Potenza = (uint)(Convert.ToUInt32(stmp.ToString())); }
+                            try { TestEra.eradll.user.Potenza = Convert.ToUInt32(stmp.ToString()); }
                             catch { TestEra.eradll.user.Potenza = 0; }
                         }
                         if (appoggio == 3)
                         {
-                            try { TestEra.eradll.user.Spazio = (uint)(Convert.ToUInt32(stmp.ToString())); }
+                            try { TestEra.eradll.user.Spazio = Convert.ToUInt32(stmp.ToString()); }
                             catch { TestEra.eradll.user.Spazio = 0; }
                         }
                         if (appoggio == 4)
                         {
-                            try { TestEra.eradll.user.Tempo = (uint)(Convert.ToUInt32(stmp.ToString())); }
+                            try { TestEra.eradll.user.Tempo = Convert.ToUInt32(stmp.ToString()); }
                             catch { TestEra.eradll.user.Tempo = 0; }
                         }
                         if (appoggio == 5)
                         {
-                            try { TestEra.eradll.user.SpazioTOT = (uint)(Convert.ToUInt32(stmp.ToString())); }
+                            try { TestEra.eradll.user.SpazioTOT = Convert.ToUInt32(stmp.ToString()); }
                             catch { TestEra.eradll.user.SpazioTOT = 0; }
                         }
                         if (appoggio == 6)
                         {
-                            try { TestEra.eradll.user.TempoTOT = (uint)(Convert.ToUInt32(stmp.ToString())); }
+                            try { TestEra.eradll.user.TempoTOT = Convert.ToUInt32(stmp.ToString()); }
                             catch { TestEra.eradll.user.TempoTOT = 0; }
                         }
                         if (appoggio == 7)
                         {
-                            try { TestEra.eradll.user.StatoFreno = (short)(Convert.ToInt16(stmp.ToString())); }
+                            try { TestEra.eradll.user.StatoFreno = Convert.ToInt16(stmp.ToString()); }
                             catch { TestEra.eradll.user.StatoFreno = 0; }
                         }
                         if (appoggio == 8)
                         {
-                            try { TestEra.eradll.user.SviluppoRuota = (ushort)(Convert.ToUInt16(stmp.ToString())); }
+                            try { TestEra.eradll.user.SviluppoRuota = Convert.ToUInt16(stmp.ToString()); }
                             catch { TestEra.eradll.user.SviluppoRuota = 0; }
                         }
 
                         if (appoggio == 10)
                         {
-                            try { TestEra.eradll.user.Cadenza = (uint)(Convert.ToUInt32(stmp.ToString())); }
+                            try { TestEra.eradll.user.Cadenza = Convert.ToUInt32(stmp.ToString()); }
                             catch { TestEra.eradll.user.Cadenza = 0; }
                         }
                         if (appoggio == 11)
