@@ -381,11 +381,11 @@ namespace QUARIRIX
             }
 
             byte[] qs = TrainerProtocol.Wifi_Command_InfoVer();
-            String infoReply = System.Text.Encoding.UTF8.GetString(qs, 0, qs.Length);
+            String test1111 = System.Text.Encoding.UTF8.GetString(qs, 0, qs.Length);
 
             // The version is read from the 9 chars at offset 5 of the info reply. The reply must
             // be at least 14 chars long or Substring throws.
-            eradll.ver = infoReply.Substring(5, 9);
+            eradll.ver = test1111.Substring(5, 9);
             eradll.ver2 = eradll.ver.Split('.');
             int.TryParse(eradll.ver2[0].Substring(0, 2), out eradll.AppFeatureLevel);
             int.TryParse(eradll.ver2[2].Substring(1, 2), out eradll.AppBuildLevel);
