@@ -289,9 +289,7 @@ namespace QUARIRIX
                     // throws; each line also needs at least nine ';' fields.
                     riga = file.ReadLine();
 
-                    string[] sottoriga = new string[10];
-
-                    sottoriga = riga.Split(';');
+                    string[] sottoriga = riga.Split(';');
 
                     // Unparseable numeric fields fall back to defaults: brake 0, time 0, mediaV 2;
                     // the text fields are copied as they are.
@@ -861,8 +859,7 @@ namespace QUARIRIX
             // members, not array items.
             string json = JsonConvert.SerializeObject(d, Newtonsoft.Json.Formatting.None, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
             
-            string resp = "";
-            resp = http_POST_json(theurl_json, json);
+            string resp = http_POST_json(theurl_json, json);
 
             // The reply must be JSON with status/error fields; an empty or non-JSON reply makes
             // DeserializeObject return null or throw, so upload_resp is not guaranteed non-null
