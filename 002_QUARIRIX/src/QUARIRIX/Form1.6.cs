@@ -556,7 +556,7 @@ namespace QUARIRIX
 
                         string userIDFromFileName = Settings.Default.USER_ID_CUSTOM_FILE_NAME;
 
-                        string emallenamentoDatFileSavedToDisk = "0";
+                        string uploaded = "0";
                         if (eradll.ver2[1] != "01")               //--Upload da menu file
                         {
                             if (eradll.login != string.Empty && eradll.passw != string.Empty)
@@ -575,7 +575,7 @@ namespace QUARIRIX
                                     if (!uploadF_new(countA, nameFile, pesoA.ToString("0.0") + ";" + nomeA + ";" + cognomeA + ";" + nascitaA.Ticks))
                                         System.Windows.Forms.MessageBox.Show("Error Upload File", "ERROR", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
                                     else
-                                        emallenamentoDatFileSavedToDisk = "1";
+                                        uploaded = "1";
                                     panel5.Visible = false;
                                 }
                                 else
@@ -583,7 +583,7 @@ namespace QUARIRIX
                                     if (!uploadF_new(countA, 0))
                                         System.Windows.Forms.MessageBox.Show("Error Upload File", "ERROR", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
                                     else
-                                        emallenamentoDatFileSavedToDisk = "1";
+                                        uploaded = "1";
                                     panel5.Visible = false;
                                 }
                             }
@@ -594,11 +594,11 @@ namespace QUARIRIX
                         // user/date strings.
                         if (eradll.id_utente == userIDFromFileName || Settings.Default.mod_user_version)
                         {
-                            insert_allenamento_eseguito_in_dgv(eradll.id_all, nameFile, nameFile, emallenamentoDatFileSavedToDisk);
+                            insert_allenamento_eseguito_in_dgv(eradll.id_all, nameFile, nameFile, uploaded);
                         }
                         else
                         {
-                            insert_allenamento_eseguito_in_dgv(eradll.id_all, user_string,  lnameFinale, emallenamentoDatFileSavedToDisk);
+                            insert_allenamento_eseguito_in_dgv(eradll.id_all, user_string,  lnameFinale, uploaded);
                         }
                     }
                 }
