@@ -281,9 +281,7 @@ namespace QUARIRIX
             string jsonPostData = JsonConvert.SerializeObject(postData2, Newtonsoft.Json.Formatting.None,
              new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
 
-            String responseString = "";
-
-             responseString = http_POST_json(
+            String responseString = http_POST_json(
              url_json, jsonPostData);
 
              eradll.upload_answer ua = JsonConvert.DeserializeObject<eradll.upload_answer>(responseString);
@@ -305,7 +303,6 @@ namespace QUARIRIX
 
         private bool insert_allenamento_eseguito_in_dgv(string id, string nomefile, string nomefiltrato, string upload)
         {
-            bool iret = false;
             int numrighe = 0;
 
             try
@@ -358,14 +355,11 @@ namespace QUARIRIX
             catch { }
 
             backup_datagrid(resultGrid);
-            iret = true;
-            return iret;
+            return true;
         }
 
         private bool insert_allenamento_eseguito_in_db(string id, string nomefile, string nomefiltrato, string upload)
         {
-            bool iret = false;
-
             try
             {
                 if (Directory.Exists(Path.GetDirectoryName(Application.ExecutablePath) + "\\data"))
@@ -403,9 +397,7 @@ namespace QUARIRIX
             database1DataSet.Tables["AllenamentiEseguiti"].Rows.Add(newRow);
             if (!aggiornaDB_all_eseguiti()) return false;
 
-            iret = true;
-
-            return iret;
+            return true;
  
         }
 
