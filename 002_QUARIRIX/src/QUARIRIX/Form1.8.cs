@@ -80,8 +80,8 @@ namespace QUARIRIX
 
             // groupBox1 and groupBox2 are placed in a chain after groupBox3 with a 13 px gap, so
             // the widths must be set before this.
-            groupBox1.Location  = new Point((int)(groupBox3.Location.X + groupBox3.Width + 13), groupBox1.Location.Y);
-            groupBox2.Location  = new Point((int)(groupBox1.Location.X + groupBox1.Width + 13), groupBox2.Location.Y);
+            groupBox1.Location  = new Point(groupBox3.Location.X + groupBox3.Width + 13, groupBox1.Location.Y);
+            groupBox2.Location  = new Point(groupBox1.Location.X + groupBox1.Width + 13, groupBox2.Location.Y);
 
             //carica Label
             int dimensioneFont      = (int)Math.Round(this.Height / 20.22f);
@@ -469,7 +469,7 @@ namespace QUARIRIX
             }
 
                 string line;
-                string[] seg = new string[3];
+                string[] seg;
                 StreamReader sRR;
                 StreamWriter sRW;
 
