@@ -734,9 +734,9 @@ namespace QUARIRIX
                         {
                             // The brake-mode command is written straight into the USER_TX buffer.
                             // It is pinned with fixed so the native call gets a stable address.
-                            fixed (byte* pDummy = &eradll.USER_TX[0])
+                            fixed (byte* ptrTX = &eradll.USER_TX[0])
                             {
-                                TrainerProtocol.sendMODOFRENO(pDummy, 0);
+                                TrainerProtocol.sendMODOFRENO(ptrTX, 0);
                             }
                         }
                         StatoFreno = 5;
