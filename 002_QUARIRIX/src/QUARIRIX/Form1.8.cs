@@ -580,20 +580,20 @@ namespace QUARIRIX
             int tmp_rpm, tmp_watt;
             if (!int.TryParse(label2.Text, out tmp_rpm)) tmp_rpm = 0;
             if (!int.TryParse(trnData[indexALL].vett_prog[5], out tmp_watt)) tmp_watt = 0;
-            bool tmp_bool = false;
+            bool controllo_attivo = false;
             // Early abandon of the step is only armed when the target (vett_prog[5]) is above 130
             // W, or when the s4.md flag file was found at load.
             if (tmp_watt > 130)
             {
-                tmp_bool = true;
+                controllo_attivo = true;
             }
             else
             {
-                tmp_bool = controllo_sotto_40_abilitato;
+                controllo_attivo = controllo_sotto_40_abilitato;
             }
             // Hysteresis: the check arms once cadence goes above 48 rpm and fires only when it
             // falls below 40, so a cadence near one threshold does not toggle it.
-            if (tmp_rpm > 48 && app_rpm_A == false && tmp_bool)
+            if (tmp_rpm > 48 && app_rpm_A == false && controllo_attivo)
             {
                 app_rpm_A = true;
             }
