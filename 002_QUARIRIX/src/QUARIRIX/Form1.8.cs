@@ -382,15 +382,15 @@ namespace QUARIRIX
         /// </summary>
         private void usaTabella()
         {
-            int tmp_w, tmp_w_n, tmp_rpm, tmp_perc, tmp_delta, tmp_rpm_next, tmp_time;
+            int tmp_w, tmp_w_n, tmp_rpm, tmp_perc, tmp_rpm_target, tmp_rpm_next, tmp_rpm_offset;
 
             if (!int.TryParse(label2.Text, out tmp_rpm)) tmp_rpm = 0;
-            if (!int.TryParse(trnData[indexALL].rpm, out tmp_delta)) tmp_delta = 0;
+            if (!int.TryParse(trnData[indexALL].rpm, out tmp_rpm_target)) tmp_rpm_target = 0;
             if (!int.TryParse(trnData[indexALL].watt, out tmp_w)) tmp_w = 0;
             tmp_w_n = tmp_w;            
             for (int i=0; i<vett_adatta_rpm.Length;i++)
             {
-                if (!int.TryParse(vett_adatta_rpm[i], out tmp_time)) tmp_time = 0;
+                if (!int.TryParse(vett_adatta_rpm[i], out tmp_rpm_offset)) tmp_rpm_offset = 0;
                 if (i < vett_adatta_rpm.Length - 1)
                 {
                     if (!int.TryParse(vett_adatta_rpm[i+1], out tmp_rpm_next)) tmp_rpm_next = 0;
@@ -403,14 +403,14 @@ namespace QUARIRIX
                 tmp_perc *= -1;
                 // For positive offsets every row the cadence reaches is applied with no break, so
                 // the last such row wins.
-                if (tmp_time > 0)
+                if (tmp_rpm_offset > 0)
                 {
-                    if (tmp_rpm >= tmp_delta + tmp_time)
+                    if (tmp_rpm >= tmp_rpm_target + tmp_rpm_offset)
                     {
                         tmp_w_n = (int)((tmp_w) - ((tmp_w / 100f) * tmp_perc));
                     }
                 }
-                else if (tmp_time == 0)
+                else if (tmp_rpm_offset == 0)
                 {
                     if (tmp_perc < 0)
                     {
@@ -419,11 +419,11 @@ namespace QUARIRIX
                     else
                     { }
                 }
-                else if (tmp_time < 0)
+                else if (tmp_rpm_offset < 0)
                 {
                     // For negative offsets, the first row whose limit the cadence is at or below
                     // is applied, and the loop stops there.
-                    if (tmp_rpm <= tmp_delta + tmp_time)
+                    if (tmp_rpm <= tmp_rpm_target + tmp_rpm_offset)
                     {
                         tmp_w_n = (int)((tmp_w) - ((tmp_w / 100f) * tmp_perc));
                         break;
