@@ -67,12 +67,12 @@ namespace QUARIRIX
             panel3.Location     = new Point(button11.Location.X, this.Height - (AddGBr7));
 
             //Group Box
-            float ridiuo        = (this.Width - (AddGB)) / rappGB;
-            groupBox1.Width     = (int)ridiuo;
-            groupBox3.Width     = (int)ridiuo;
+            float larghezzaGB        = (this.Width - (AddGB)) / rappGB;
+            groupBox1.Width     = (int)larghezzaGB;
+            groupBox3.Width     = (int)larghezzaGB;
 
-            float ridiuo2       = (this.Width - (AddGB)) / rappGB2;
-            groupBox2.Width     = (int)ridiuo2;
+            float larghezzaGB2       = (this.Width - (AddGB)) / rappGB2;
+            groupBox2.Width     = (int)larghezzaGB2;
 
             groupBox1.Height    = (panel8.Location.Y - groupBox1.Location.Y - 5);
             groupBox2.Height    = (panel8.Location.Y - groupBox2.Location.Y - 5);
