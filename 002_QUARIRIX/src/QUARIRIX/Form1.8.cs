@@ -67,11 +67,11 @@ namespace QUARIRIX
             panel3.Location     = new Point(button11.Location.X, this.Height - (AddGBr7));
 
             //Group Box
-            float larghezzaGB        = (this.Width - (AddGB)) / rappGB;
+            float larghezzaGB   = (this.Width - (AddGB)) / rappGB;
             groupBox1.Width     = (int)larghezzaGB;
             groupBox3.Width     = (int)larghezzaGB;
 
-            float larghezzaGB2       = (this.Width - (AddGB)) / rappGB2;
+            float larghezzaGB2  = (this.Width - (AddGB)) / rappGB2;
             groupBox2.Width     = (int)larghezzaGB2;
 
             groupBox1.Height    = (panel8.Location.Y - groupBox1.Location.Y - 5);
