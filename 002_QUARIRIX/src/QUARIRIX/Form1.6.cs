@@ -289,9 +289,7 @@ namespace QUARIRIX
                     // throws; each line also needs at least nine ';' fields.
                     riga = file.ReadLine();
 
-                    string[] sottoriga = new string[10];
-
-                    sottoriga = riga.Split(';');
+                    string[] sottoriga = riga.Split(';');
 
                     // Unparseable numeric fields fall back to defaults: brake 0, time 0, mediaV 2;
                     // the text fields are copied as they are.
@@ -558,7 +556,7 @@ namespace QUARIRIX
 
                         string userIDFromFileName = Settings.Default.USER_ID_CUSTOM_FILE_NAME;
 
-                        string emallenamentoDatFileSavedToDisk = "0";
+                        string uploaded = "0";
                         if (eradll.ver2[1] != "01")               //--Upload da menu file
                         {
                             if (eradll.login != string.Empty && eradll.passw != string.Empty)
@@ -577,7 +575,7 @@ namespace QUARIRIX
                                     if (!uploadF_new(countA, nameFile, pesoA.ToString("0.0") + ";" + nomeA + ";" + cognomeA + ";" + nascitaA.Ticks))
                                         System.Windows.Forms.MessageBox.Show("Error Upload File", "ERROR", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
                                     else
-                                        emallenamentoDatFileSavedToDisk = "1";
+                                        uploaded = "1";
                                     panel5.Visible = false;
                                 }
                                 else
@@ -585,7 +583,7 @@ namespace QUARIRIX
                                     if (!uploadF_new(countA, 0))
                                         System.Windows.Forms.MessageBox.Show("Error Upload File", "ERROR", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
                                     else
-                                        emallenamentoDatFileSavedToDisk = "1";
+                                        uploaded = "1";
                                     panel5.Visible = false;
                                 }
                             }
@@ -596,11 +594,11 @@ namespace QUARIRIX
                         // user/date strings.
                         if (eradll.id_utente == userIDFromFileName || Settings.Default.mod_user_version)
                         {
-                            insert_allenamento_eseguito_in_dgv(eradll.id_all, nameFile, nameFile, emallenamentoDatFileSavedToDisk);
+                            insert_allenamento_eseguito_in_dgv(eradll.id_all, nameFile, nameFile, uploaded);
                         }
                         else
                         {
-                            insert_allenamento_eseguito_in_dgv(eradll.id_all, user_string,  lnameFinale, emallenamentoDatFileSavedToDisk);
+                            insert_allenamento_eseguito_in_dgv(eradll.id_all, user_string,  lnameFinale, uploaded);
                         }
                     }
                 }
@@ -861,8 +859,7 @@ namespace QUARIRIX
             // members, not array items.
             string json = JsonConvert.SerializeObject(d, Newtonsoft.Json.Formatting.None, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
             
-            string resp = "";
-            resp = http_POST_json(theurl_json, json);
+            string resp = http_POST_json(theurl_json, json);
 
             // The reply must be JSON with status/error fields; an empty or non-JSON reply makes
             // DeserializeObject return null or throw, so upload_resp is not guaranteed non-null

@@ -67,12 +67,12 @@ namespace QUARIRIX
             panel3.Location     = new Point(button11.Location.X, this.Height - (AddGBr7));
 
             //Group Box
-            float ridiuo        = (this.Width - (AddGB)) / rappGB;
-            groupBox1.Width     = (int)ridiuo;
-            groupBox3.Width     = (int)ridiuo;
+            float larghezzaGB   = (this.Width - (AddGB)) / rappGB;
+            groupBox1.Width     = (int)larghezzaGB;
+            groupBox3.Width     = (int)larghezzaGB;
 
-            float ridiuo2       = (this.Width - (AddGB)) / rappGB2;
-            groupBox2.Width     = (int)ridiuo2;
+            float larghezzaGB2  = (this.Width - (AddGB)) / rappGB2;
+            groupBox2.Width     = (int)larghezzaGB2;
 
             groupBox1.Height    = (panel8.Location.Y - groupBox1.Location.Y - 5);
             groupBox2.Height    = (panel8.Location.Y - groupBox2.Location.Y - 5);
@@ -80,8 +80,8 @@ namespace QUARIRIX
 
             // groupBox1 and groupBox2 are placed in a chain after groupBox3 with a 13 px gap, so
             // the widths must be set before this.
-            groupBox1.Location  = new Point((int)(groupBox3.Location.X + groupBox3.Width + 13), groupBox1.Location.Y);
-            groupBox2.Location  = new Point((int)(groupBox1.Location.X + groupBox1.Width + 13), groupBox2.Location.Y);
+            groupBox1.Location  = new Point(groupBox3.Location.X + groupBox3.Width + 13, groupBox1.Location.Y);
+            groupBox2.Location  = new Point(groupBox1.Location.X + groupBox1.Width + 13, groupBox2.Location.Y);
 
             //carica Label
             int dimensioneFont      = (int)Math.Round(this.Height / 20.22f);
@@ -382,15 +382,15 @@ namespace QUARIRIX
         /// </summary>
         private void usaTabella()
         {
-            int tmp_w, tmp_w_n, tmp_rpm, tmp_perc, tmp_delta, tmp_rpm_next, tmp_time;
+            int tmp_w, tmp_w_n, tmp_rpm, tmp_perc, tmp_rpm_target, tmp_rpm_next, tmp_rpm_offset;
 
             if (!int.TryParse(label2.Text, out tmp_rpm)) tmp_rpm = 0;
-            if (!int.TryParse(trnData[indexALL].rpm, out tmp_delta)) tmp_delta = 0;
+            if (!int.TryParse(trnData[indexALL].rpm, out tmp_rpm_target)) tmp_rpm_target = 0;
             if (!int.TryParse(trnData[indexALL].watt, out tmp_w)) tmp_w = 0;
             tmp_w_n = tmp_w;            
             for (int i=0; i<vett_adatta_rpm.Length;i++)
             {
-                if (!int.TryParse(vett_adatta_rpm[i], out tmp_time)) tmp_time = 0;
+                if (!int.TryParse(vett_adatta_rpm[i], out tmp_rpm_offset)) tmp_rpm_offset = 0;
                 if (i < vett_adatta_rpm.Length - 1)
                 {
                     if (!int.TryParse(vett_adatta_rpm[i+1], out tmp_rpm_next)) tmp_rpm_next = 0;
@@ -403,14 +403,14 @@ namespace QUARIRIX
                 tmp_perc *= -1;
                 // For positive offsets every row the cadence reaches is applied with no break, so
                 // the last such row wins.
-                if (tmp_time > 0)
+                if (tmp_rpm_offset > 0)
                 {
-                    if (tmp_rpm >= tmp_delta + tmp_time)
+                    if (tmp_rpm >= tmp_rpm_target + tmp_rpm_offset)
                     {
                         tmp_w_n = (int)((tmp_w) - ((tmp_w / 100f) * tmp_perc));
                     }
                 }
-                else if (tmp_time == 0)
+                else if (tmp_rpm_offset == 0)
                 {
                     if (tmp_perc < 0)
                     {
@@ -419,11 +419,11 @@ namespace QUARIRIX
                     else
                     { }
                 }
-                else if (tmp_time < 0)
+                else if (tmp_rpm_offset < 0)
                 {
                     // For negative offsets, the first row whose limit the cadence is at or below
                     // is applied, and the loop stops there.
-                    if (tmp_rpm <= tmp_delta + tmp_time)
+                    if (tmp_rpm <= tmp_rpm_target + tmp_rpm_offset)
                     {
                         tmp_w_n = (int)((tmp_w) - ((tmp_w / 100f) * tmp_perc));
                         break;
@@ -469,7 +469,7 @@ namespace QUARIRIX
             }
 
                 string line;
-                string[] seg = new string[3];
+                string[] seg;
                 StreamReader sRR;
                 StreamWriter sRW;
 
@@ -580,20 +580,20 @@ namespace QUARIRIX
             int tmp_rpm, tmp_watt;
             if (!int.TryParse(label2.Text, out tmp_rpm)) tmp_rpm = 0;
             if (!int.TryParse(trnData[indexALL].vett_prog[5], out tmp_watt)) tmp_watt = 0;
-            bool tmp_bool = false;
+            bool controllo_attivo = false;
             // Early abandon of the step is only armed when the target (vett_prog[5]) is above 130
             // W, or when the s4.md flag file was found at load.
             if (tmp_watt > 130)
             {
-                tmp_bool = true;
+                controllo_attivo = true;
             }
             else
             {
-                tmp_bool = controllo_sotto_40_abilitato;
+                controllo_attivo = controllo_sotto_40_abilitato;
             }
             // Hysteresis: the check arms once cadence goes above 48 rpm and fires only when it
             // falls below 40, so a cadence near one threshold does not toggle it.
-            if (tmp_rpm > 48 && app_rpm_A == false && tmp_bool)
+            if (tmp_rpm > 48 && app_rpm_A == false && controllo_attivo)
             {
                 app_rpm_A = true;
             }
@@ -734,9 +734,9 @@ namespace QUARIRIX
                         {
                             // The brake-mode command is written straight into the USER_TX buffer.
                             // It is pinned with fixed so the native call gets a stable address.
-                            fixed (byte* pDummy = &eradll.USER_TX[0])
+                            fixed (byte* ptrTX = &eradll.USER_TX[0])
                             {
-                                TrainerProtocol.sendMODOFRENO(pDummy, 0);
+                                TrainerProtocol.sendMODOFRENO(ptrTX, 0);
                             }
                         }
                         StatoFreno = 5;
