@@ -31,16 +31,16 @@ namespace QUARIRIX
 
                 // Once hiit_sprint_freno_da_mettere is at least 1 it is reused as is, so the brake
                 // is computed from gear ratio and targets only once per step.
-                int sss = (hiit_sprint_freno_da_mettere < 1) ? HIITSprint.offset_freno + freno_torno_zero_new : hiit_sprint_freno_da_mettere;
-                hiit_sprint_freno_da_mettere = sss;
+                int freno_da_mettere = (hiit_sprint_freno_da_mettere < 1) ? HIITSprint.offset_freno + freno_torno_zero_new : hiit_sprint_freno_da_mettere;
+                hiit_sprint_freno_da_mettere = freno_da_mettere;
                 // An out-of-range brake leaves StatoFreno untouched and marks the row instead.
-                if (freno_torno_zero_new < 1 || sss < 0 || sss > maxF)
+                if (freno_torno_zero_new < 1 || freno_da_mettere < 0 || freno_da_mettere > maxF)
                 {
                     trnData[indexALL].desc = "RAPPORTO NON CORRETTO";
                     return;
                 }
                 modoFreno2 = 0;
-                StatoFreno = (short)sss;
+                StatoFreno = (short)freno_da_mettere;
 
                 VirtualRunStart();
                 #endregion
@@ -221,18 +221,18 @@ namespace QUARIRIX
                     else freno_torno_zero = calcola_freno(old_rapporto, (short)HIITSprint.rpm_riferimento, (short)HIITSprint.watt_da_fare);
                     // The same latched value is used here, so later gear ratio changes do not move
                     // the sprint brake until the step is reset.
-                    int sss = (hiit_sprint_freno_da_mettere < 1) ? offset_freno + freno_torno_zero : hiit_sprint_freno_da_mettere;
-					hiit_sprint_freno_da_mettere = sss;
+                    int freno_da_mettere = (hiit_sprint_freno_da_mettere < 1) ? offset_freno + freno_torno_zero : hiit_sprint_freno_da_mettere;
+					hiit_sprint_freno_da_mettere = freno_da_mettere;
 
 					// setto hiit_sprint_pre_freno_da_mettere
 					if (trnData[indexALL + 1].vett_prog[1].Contains("HIIT") && trnData[indexALL + 1].vett_prog[3] != null && trnData[indexALL + 1].vett_prog[3].Length > 0)
                     {
-                        int new_freno_from_new_riferimento;
-                        if (!int.TryParse(trnData[indexALL + 1].vett_prog[3], out new_freno_from_new_riferimento)) new_freno_from_new_riferimento = 0;
+                        int next_offset_freno;
+                        if (!int.TryParse(trnData[indexALL + 1].vett_prog[3], out next_offset_freno)) next_offset_freno = 0;
                         // The prepared brake is updated only after the first recovery has begun.
                         if (first_step_done)
                         {
-                            hiit_sprint_pre_freno_da_mettere = freno_torno_zero + new_freno_from_new_riferimento;
+                            hiit_sprint_pre_freno_da_mettere = freno_torno_zero + next_offset_freno;
                         }
 					}
                     else
@@ -242,14 +242,14 @@ namespace QUARIRIX
 
                     // On an invalid brake the previous StatoFreno is left in place and only the
                     // row description is changed.
-                    if (freno_torno_zero < 1 || sss < 0 || sss > maxF)
+                    if (freno_torno_zero < 1 || freno_da_mettere < 0 || freno_da_mettere > maxF)
                     {
                         trnData[indexALL].desc = "RAPPORTO NON CORRETTO";
                         return;
                     }
                     modoFreno2 = 0;
-                    StatoFreno = (short)sss;
-                    textBox1.Text = sss.ToString();
+                    StatoFreno = (short)freno_da_mettere;
+                    textBox1.Text = freno_da_mettere.ToString();
                     #endregion
                 }
                 #endregion
