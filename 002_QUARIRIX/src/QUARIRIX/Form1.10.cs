@@ -25,7 +25,7 @@ namespace QUARIRIX
             if ((t - pre_time_start) < pre_time)
             {
                 #region pre tempo
-                int freno_torno_zero_new = StatoFreno;
+                int freno_torno_zero_new;
                 if (HIITSprint.override_watt_riferimento > 0 && HIITSprint.override_rpm_riferimento > 0) freno_torno_zero_new = calcola_freno(old_rapporto, (short)HIITSprint.override_rpm_riferimento, (short)HIITSprint.override_watt_riferimento);
                 else freno_torno_zero_new = calcola_freno(old_rapporto, (short)HIITSprint.rpm_riferimento, (short)HIITSprint.watt_da_fare);
 
@@ -109,7 +109,7 @@ namespace QUARIRIX
                             StatoFreno = (short)HIITSprint.freno_recupero;
                             break;
                         case "W": // w
-                            modoFreno2 = (short)1;
+                            modoFreno2 = 1;
                             StatoFreno = (short)HIITSprint.watt_recupero;
                             break;
                     }
@@ -135,7 +135,7 @@ namespace QUARIRIX
                     {
 						// fine step
 						// salvo dati sprint
-						save_sprint(hiit_lista_ripetizioni, TestEra.eradll.username_utente + "_sprint_" + @DateTime.Now.ToShortDateString() + "_" + @DateTime.Now.Hour + "_" + @DateTime.Now.Minute + ".csv");
+						save_sprint(hiit_lista_ripetizioni, TestEra.eradll.username_utente + "_sprint_" + DateTime.Now.ToShortDateString() + "_" + DateTime.Now.Hour + "_" + DateTime.Now.Minute + ".csv");
 
 						// inizzializzo
 						hiit_sprint_step_index = 0;
@@ -153,7 +153,7 @@ namespace QUARIRIX
                     {
                         // comincio recupero
                         hiit_sprint_start_time = 0;
-                        hiit_sprint_recupero_start_time = (uint)t;
+                        hiit_sprint_recupero_start_time = t;
                         ripetizione_sprint s = new ripetizione_sprint();
                         // This tick's sample was added above, and the recovery branch that clears
                         // the lists is not taken here, so Average and Max never see an empty list.
@@ -191,7 +191,7 @@ namespace QUARIRIX
                         }
                         // The failure floor is soglia_fallimento percent of that reference; for
                         // example, a reference of 580 W with soglia_fallimento 90 gives 522 W.
-                        int watt_minimo = (int)(((float)hiit_sprint_watt_soglia_fallimento / 100f) * (float)HIITSprint.soglia_fallimento);
+                        int watt_minimo = (int)((hiit_sprint_watt_soglia_fallimento / 100f) * HIITSprint.soglia_fallimento);
                         hiit_sprint_soglia_fallimento_calcolata = watt_minimo;
                         // Failures are counted only from the fourth repetition on, because the
                         // first three set the reference they are measured against.
@@ -215,7 +215,7 @@ namespace QUARIRIX
                         }
                     }
 
-                    int freno_torno_zero = StatoFreno;
+                    int freno_torno_zero;
                     int offset_freno = HIITSprint.offset_freno;
                     if (HIITSprint.override_watt_riferimento > 0 && HIITSprint.override_rpm_riferimento > 0) freno_torno_zero = calcola_freno(old_rapporto, (short)HIITSprint.override_rpm_riferimento, (short)HIITSprint.override_watt_riferimento);
                     else freno_torno_zero = calcola_freno(old_rapporto, (short)HIITSprint.rpm_riferimento, (short)HIITSprint.watt_da_fare);
@@ -276,7 +276,7 @@ namespace QUARIRIX
                 trnData[indexALL].rpm = "STOP";
 
                 // primo giro
-                if (stop_start_time < 1) stop_start_time = (uint)t;
+                if (stop_start_time < 1) stop_start_time = t;
 
                 // se ho finito il tempo passo allo step successivo
                 if (((t - stop_start_time)) >= trnData[indexALL].tempo)
