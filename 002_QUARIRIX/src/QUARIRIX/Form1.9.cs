@@ -122,15 +122,15 @@ namespace QUARIRIX
             // Starts from the brake that the previous HIIT step prepared; 0 means compute a new
             // one.
             hiit_sprint_freno_da_mettere = hiit_sprint_pre_freno_da_mettere;
-            int start_time = 0;
+            int tempo_sprint = 0;
             // If the effort time is not a number, nothing more is set, hiit_sprint_inizializzato
             // stays false and no window opens.
-            if (!int.TryParse(trnData[indexALL].vett_prog[2], out start_time)) return;
+            if (!int.TryParse(trnData[indexALL].vett_prog[2], out tempo_sprint)) return;
             int offset_freno = 0;
             int.TryParse(trnData[indexALL].vett_prog[3], out offset_freno);
             int num_repetizioni = 0;
             int.TryParse(trnData[indexALL].vett_prog[4], out num_repetizioni);
-            this.HIITSprint.tempo = start_time;
+            this.HIITSprint.tempo = tempo_sprint;
             this.HIITSprint.offset_freno = offset_freno;
             this.HIITSprint.numero_ripetizioni = num_repetizioni;
 
@@ -212,12 +212,12 @@ namespace QUARIRIX
             this.first_step_done = false;
             this.HIITSprint = new sprint_hiit();
             hiit_sprint_freno_da_mettere = hiit_sprint_pre_freno_da_mettere;
-            int start_time = 0;
-            if (!int.TryParse(trnData[indexALL].vett_prog[2], out start_time)) return;
+            int tempo_sprint = 0;
+            if (!int.TryParse(trnData[indexALL].vett_prog[2], out tempo_sprint)) return;
             int offset_freno = 0;
             int num_repetizioni = 0;
             int.TryParse(trnData[indexALL].vett_prog[4], out num_repetizioni);
-            this.HIITSprint.tempo = start_time;
+            this.HIITSprint.tempo = tempo_sprint;
             this.HIITSprint.offset_freno = 0;
             this.HIITSprint.numero_ripetizioni = num_repetizioni;
             this.HIITSprint.offset_freno_ripetizione = new List<int>();
