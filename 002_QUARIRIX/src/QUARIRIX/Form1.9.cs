@@ -579,15 +579,14 @@ namespace QUARIRIX
             sw.WriteLine("Durata;Max Watt;Avg Watt;Max Rpm; Avg Rpm; Max Bpm; Avg Bpm");
             foreach (var r in lista)
             {
-                string toWrite = string.Join(";",
+                sw.WriteLine(string.Join(";",
                     (r.count * timer1.Interval / 1000f).ToString("0.0"),
                     r.max_watt,
                     r.avg_watt,
                     r.max_rpm,
                     r.avg_rpm,
                     r.max_bpm,
-                    r.avg_bpm);
-                sw.WriteLine(toWrite);
+                    r.avg_bpm));
             }
             sw.WriteLine("Max Wat TOT; Max RPM Tot; Max BPM TOT; Avg Watt TOT; Avg RPM TOT; Avg BPM Tot");
             // The totals cover every recorded dAll sample, not just the repetitions.
@@ -601,9 +600,8 @@ namespace QUARIRIX
                 int avgRpm = (int) prova.Average(x => x.Rpm);
                 int avgBpm = (int) prova.Average(x => x.heartrate);
 
-                string toWrite = string.Join(";",
-                    maxWatt, maxRpm, maxBpm, avgWatt, avgRpm, avgBpm);
-                sw.WriteLine(toWrite);
+                sw.WriteLine(string.Join(";",
+                    maxWatt, maxRpm, maxBpm, avgWatt, avgRpm, avgBpm));
             }
 
             sw.Close();
