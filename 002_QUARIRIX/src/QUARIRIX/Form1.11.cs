@@ -125,10 +125,10 @@ namespace QUARIRIX
 
                         // Gradient is passed in half-percent units. For example, 3.0 becomes 6,
                         // and 2.7 is truncated to 5.
-                        int tempojj = (int)(pendenza / 0.5); // trasformazione pendenza in intero
+                        int pendenza_intera = (int)(pendenza / 0.5); // trasformazione pendenza in intero
                         // Speed is derived from the user's base power and the gradient, using a
                         // fixed 75 for the mass argument of CalcolaVelocita.
-                        velocita = CalcolaVelocita(tsp, tempojj, 75, 0.01f, false); // m/s
+                        velocita = CalcolaVelocita(tsp, pendenza_intera, 75, 0.01f, false); // m/s
                         // The leg time in seconds is km×1000 divided by speed in m/s. For example,
                         // 2 km at 8 m/s gives 250 s. A zero speed produces an infinite float, and
                         // the cast to int then yields an undefined value.
@@ -395,18 +395,18 @@ namespace QUARIRIX
                         Bpm_tempovol = 0;
                     // Both ends of the rpm ramp are offsets applied to the user cadence. Slot 5
                     // gives the low end and slot 6 the high end.
-                    int RPM_a = Cadencerpm_def + Rpm_def_b;
-                    int BPM_a = Cadencerpm_def + Rpm_def_a;
-                    trnData[next_tx].vett_prog[2] = RPM_a.ToString();
-                    trnData[next_tx].vett_prog[3] = BPM_a.ToString();
+                    int RPM_basso = Cadencerpm_def + Rpm_def_b;
+                    int RPM_alto = Cadencerpm_def + Rpm_def_a;
+                    trnData[next_tx].vett_prog[2] = RPM_basso.ToString();
+                    trnData[next_tx].vett_prog[3] = RPM_alto.ToString();
 
                     // The time is set only when every factor is nonzero. It is the rpm span
                     // divided by the step size, using integer division, and then multiplied by the
                     // volume. For example, |100−80| / 3 × 10 gives 60.
-                    if (Bpm_tempid != 0 && RPM_a != 0 && BPM_a != 0 && Bpm_tempovol != 0)
+                    if (Bpm_tempid != 0 && RPM_basso != 0 && RPM_alto != 0 && Bpm_tempovol != 0)
                     {
-                        dataGridView1.Rows[next_tx].Cells["Tempo"].Value = (Math.Abs(BPM_a - RPM_a) / Bpm_tempid * Bpm_tempovol).ToString();
-                        dataGridView1.Rows[next_tx].Cells["Rpm"].Value = RPM_a.ToString();          // rpm base di passaggio
+                        dataGridView1.Rows[next_tx].Cells["Tempo"].Value = (Math.Abs(RPM_alto - RPM_basso) / Bpm_tempid * Bpm_tempovol).ToString();
+                        dataGridView1.Rows[next_tx].Cells["Rpm"].Value = RPM_basso.ToString();          // rpm base di passaggio
                     }
                     dataGridView1.Rows[next_tx].Cells["Descrizione"].Value = "PROG. RPM :" + trnData[next_tx].vett_prog[2] + " >" + trnData[next_tx].vett_prog[3];
 
@@ -803,13 +803,13 @@ namespace QUARIRIX
                         process1.StartInfo.Arguments = "IgraphMD " + PI_tipo_recupero.ToString() + " " + PI_soglia_recupero.ToString();
                     else if (PI_tipo_recupero == 0)
                     {
-                        int player2 = (int)(player.piccoHR / 100f * PI_soglia_recupero);
-                        process1.StartInfo.Arguments = "IgraphMD " + PI_tipo_recupero + " " + player2.ToString("0");
+                        int soglia = (int)(player.piccoHR / 100f * PI_soglia_recupero);
+                        process1.StartInfo.Arguments = "IgraphMD " + PI_tipo_recupero + " " + soglia.ToString("0");
                     }
                     else if (PI_tipo_recupero == 2)
                     {
-                        int player2 = (int)(player.piccoWatt / 100f * PI_soglia_recupero);
-                        process1.StartInfo.Arguments = "IgraphMD " + PI_tipo_recupero + " " + player2.ToString("0");
+                        int soglia = (int)(player.piccoWatt / 100f * PI_soglia_recupero);
+                        process1.StartInfo.Arguments = "IgraphMD " + PI_tipo_recupero + " " + soglia.ToString("0");
                     }
                     else
                     {
@@ -832,7 +832,7 @@ namespace QUARIRIX
         {
             try
             {
-                float ii = 0;
+                float pendenza_step = 0;
                 appoggio_nm = dati_gara.Split('@');
                 foreach (string editt in appoggio_nm)
                 {
@@ -853,10 +853,10 @@ namespace QUARIRIX
                     return false;
                 app_nm = appoggio_nm[indice_step_gara].Split('#');
                 float.TryParse(app_nm[0], out km_totali_step);
-                float.TryParse(app_nm[2], out ii);
+                float.TryParse(app_nm[2], out pendenza_step);
                 // The stored gradient is converted to half-percent units. For example, 3.5 becomes
                 // 7.
-                pendenza = (int)(ii / 0.5);  // sul treno c'è la moltipl x 2 quindi è pend*0,5 e non pend/0,5  come in modalità Rouvy
+                pendenza = (int)(pendenza_step / 0.5);  // sul treno c'è la moltipl x 2 quindi è pend*0,5 e non pend/0,5  come in modalità Rouvy
 
                 tempo_step = 0;
                 FormCronoNmGara form_m = new FormCronoNmGara(this, indice_step_gara, indexALL);
@@ -910,7 +910,7 @@ namespace QUARIRIX
                 salta_avanti(t);
 
             float Nm_l = 0;
-            int velocita_camp = 75;
+            int peso = 75;
             // Once per new second, the average of the speeds sampled in the last second is turned
             // into distance. For example, 8 m/s over 1 s adds 0.008 km.
             if (eradll.user.Tempo > appoggio_tempo && appoggio_giri_timer > 0)
@@ -928,9 +928,9 @@ namespace QUARIRIX
             // A rider weight above 15 replaces the default mass of 75 in the speed model.
             if (player.Peso > 15)
             {
-                velocita_camp = (int)player.Peso;
+                peso = (int)player.Peso;
             }
-            float velocita = CalcolaVelocita(player.Watt, pendenza_l, velocita_camp, 0.01f, false);
+            float velocita = CalcolaVelocita(player.Watt, pendenza_l, peso, 0.01f, false);
             velocita_istant = velocita;
             velocita_media_step_kmh = velocita * 3.6f;
             somma_velocita_step += velocita;
@@ -948,7 +948,7 @@ namespace QUARIRIX
 
                 indice_step_gara++;
                 indice_step_gara_curva++;
-                    float km_step = 0;
+                    float pendenza_step = 0;
                     // A piece without '#', such as the trailing empty piece, means there are no
                     // legs left. An index past the array end would throw here.
                     if (!appoggio_nm[indice_step_gara].Contains('#'))
@@ -961,8 +961,8 @@ namespace QUARIRIX
 
                     app_nm = appoggio_nm[indice_step_gara].Split('#');
                     float.TryParse(app_nm[0], out km_totali_step);
-                    float.TryParse(app_nm[2], out km_step);
-                    pendenza = (int)(km_step / 0.5);  // sul treno c'è la moltipl x 2 quindi è pend*0,5 e non pend/0,5  come in modalità Rouvy
+                    float.TryParse(app_nm[2], out pendenza_step);
+                    pendenza = (int)(pendenza_step / 0.5);  // sul treno c'è la moltipl x 2 quindi è pend*0,5 e non pend/0,5  come in modalità Rouvy
                 
 
             }
