@@ -579,11 +579,9 @@ namespace QUARIRIX
                 {
                 }
 
-                List<MS_dataS> picksDataFromTestList = new List<MS_dataS>();
-
                 // Reference RPM is the mean RPM of samples strictly between 65% and 80% of the
                 // peak; for example, a 500 W peak gives a band above 325 W and below 400 W.
-                picksDataFromTestList = lista.FindAll(c => c.Potenza > MS_watt_rif_65 && c.Potenza < MS_watt_rif_80);
+                List<MS_dataS> picksDataFromTestList = lista.FindAll(c => c.Potenza > MS_watt_rif_65 && c.Potenza < MS_watt_rif_80);
 
                 uint add_rpm_picco = 0;
                 foreach (MS_dataS mSdata in picksDataFromTestList)

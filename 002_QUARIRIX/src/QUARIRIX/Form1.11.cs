@@ -430,7 +430,7 @@ namespace QUARIRIX
                         else
                         {
                             if (TotPercentBPM != 0)
-                                dataGridView1.Rows[next_tx].Cells["BPM"].Value = (bpmMax * ((float)TotPercentBPM / 100f)).ToString("0");  // set BPM valore max %
+                                dataGridView1.Rows[next_tx].Cells["BPM"].Value = (bpmMax * (TotPercentBPM / 100f)).ToString("0");  // set BPM valore max %
                         }
                     }
 
@@ -915,7 +915,7 @@ namespace QUARIRIX
             // into distance. For example, 8 m/s over 1 s adds 0.008 km.
             if (eradll.user.Tempo > appoggio_tempo && appoggio_giri_timer > 0)
             {
-                appoggio_tempo = (uint)eradll.user.Tempo;
+                appoggio_tempo = eradll.user.Tempo;
                 velocita_media_step = somma_velocita_step / appoggio_giri_timer;            //m/s
                 float km_passati_step = (velocita_media_step * 1 / 1000);                   //Km
                 km_fatti_step += km_passati_step;
@@ -1000,7 +1000,7 @@ namespace QUARIRIX
 
             // The status string is "GARA#" followed by the leg, km/h, gradient, Nm and leg km,
             // then ';' and the program index.
-            trnData[indexALL].tipo_step = "GARA#" + indice_step_gara.ToString() + "#" + velocita_media_step_kmh.ToString("0.0") + "#" + pendenza_l.ToString() + "#" + Nm_step + "#" + km_totali_step + ";" + indexALL.ToString(); ;
+            trnData[indexALL].tipo_step = "GARA#" + indice_step_gara.ToString() + "#" + velocita_media_step_kmh.ToString("0.0") + "#" + pendenza_l.ToString() + "#" + Nm_step + "#" + km_totali_step + ";" + indexALL.ToString();
         }
 
         // aggiorna potenza in sostituzione sensore watt mentre la prog dove c'è
