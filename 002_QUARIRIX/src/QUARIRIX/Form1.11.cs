@@ -368,7 +368,7 @@ namespace QUARIRIX
                         float.TryParse(dataGridView1.Rows[next_tx].Cells["Rpm"].Value.ToString(), out Rpm);
                         // Watts are computed as 2π × rpm × Nm / 60. For example, 90 rpm at 20 Nm
                         // gives about 188 W.
-                        float watt_conv_Nm = 2 * (float)3.1415927 * Rpm * fwattM_Base / 60;
+                        float watt_conv_Nm = 2 * (float)Math.PI * Rpm * fwattM_Base / 60;
                         dataGridView1.Rows[next_tx].Cells["Watt"].Value = watt_conv_Nm.ToString("###0");
                         // "G" in slot 1 marks the row as processed by the torque program.
                         trnData[next_tx].vett_prog[1] = "G";
@@ -587,7 +587,7 @@ namespace QUARIRIX
                         // 150 W at 90 rpm gives about 15.92 Nm.
                         if (rRpMiniz > 0 && rWatt > 0)
                         {
-                            rNewton = 60 * rWatt / (2 * (float)3.1415927 * rRpMiniz);
+                            rNewton = 60 * rWatt / (2 * (float)Math.PI * rRpMiniz);
                             dataGridView1.Rows[next_tx].Cells["NewtonMetro"].Value = rNewton.ToString("####0.00");
                         }
                         dataGridView1.Rows[next_tx].Cells["Descrizione"].Value = "PROG. W :" + trnData[next_tx].vett_prog[2] + " >" + trnData[next_tx].vett_prog[3] + " " + trnData[next_tx].vett_prog[10];
@@ -661,18 +661,18 @@ namespace QUARIRIX
                         {
                             if (newton_charge > 0 && rpm_charge > 0)
                             {
-                                watt_charge = 2 * (float)3.1415927 * rpm_charge * newton_charge / 60;
+                                watt_charge = 2 * (float)Math.PI * rpm_charge * newton_charge / 60;
                                 dataGridView1.Rows[next_tx].Cells["Watt"].Value = watt_charge.ToString("####0");
                             }
                             else if (newton_charge > 0 && watt_charge > 0)
                             {
-                                rpm_charge = 60 * watt_charge / (2 * (float)3.1415927 * newton_charge);
+                                rpm_charge = 60 * watt_charge / (2 * (float)Math.PI * newton_charge);
                                 if (dataGridView1.Rows[next_tx].Cells["Rpm"].Value.ToString() != "libere")
                                     dataGridView1.Rows[next_tx].Cells["Rpm"].Value = rpm_charge.ToString("####0");
                             }
                             else if (rpm_charge > 0 && watt_charge > 0)
                             {
-                                newton_charge = 60 * watt_charge / (2 * (float)3.1415927 * rpm_charge);
+                                newton_charge = 60 * watt_charge / (2 * (float)Math.PI * rpm_charge);
                                 dataGridView1.Rows[next_tx].Cells["NewtonMetro"].Value = newton_charge.ToString("####0.00");
                             }
 
@@ -681,17 +681,17 @@ namespace QUARIRIX
                         {
                             if (rpm_charge > 0 && watt_charge > 0)
                             {
-                                newton_charge = 60 * watt_charge / (2 * (float)3.1415927 * rpm_charge);
+                                newton_charge = 60 * watt_charge / (2 * (float)Math.PI * rpm_charge);
                                 dataGridView1.Rows[next_tx].Cells["NewtonMetro"].Value = newton_charge.ToString("####0.00");
                             }
                             else if (newton_charge > 0 && rpm_charge > 0)
                             {
-                                watt_charge = 2 * (float)3.1415927 * rpm_charge * newton_charge / 60;
+                                watt_charge = 2 * (float)Math.PI * rpm_charge * newton_charge / 60;
                                 dataGridView1.Rows[next_tx].Cells["Watt"].Value = watt_charge.ToString("####0");
                             }
                             else if (newton_charge > 0 && watt_charge > 0)
                             {
-                                rpm_charge = 60 * watt_charge / (2 * (float)3.1415927 * newton_charge);
+                                rpm_charge = 60 * watt_charge / (2 * (float)Math.PI * newton_charge);
                                 if (dataGridView1.Rows[next_tx].Cells["Rpm"].Value.ToString() != "libere")
                                     dataGridView1.Rows[next_tx].Cells["Rpm"].Value = rpm_charge.ToString("####0");
                             }
@@ -982,7 +982,7 @@ namespace QUARIRIX
                 {
                     // Without the button mode, the brake watts come from the live rpm times the
                     // leg torque plus the button offset. For example, 90 rpm at 20 Nm gives 188 W.
-                    watt = (int)(2 * (float)3.1415927 * rpm * (Nm_l + Nm_tastini) / 60);
+                    watt = (int)(2 * (float)Math.PI * rpm * (Nm_l + Nm_tastini) / 60);
                 }
                 // On "04" hardware the raw watts are sent with modoFreno2 = 1. Other versions
                 // encode the watts as 5000 plus the watt value.
