@@ -320,9 +320,9 @@ namespace QUARIRIX
                 // The brake is latched: once hiit_sprint_freno_da_mettere is between 1 and maxF,
                 // new calcola_freno results are ignored and the first valid value is kept for the
                 // whole test.
-                int f = hiit_sprint_freno_da_mettere < 1 || hiit_sprint_freno_da_mettere > maxF ? HIITSprint.offset_freno + freno_finale : hiit_sprint_freno_da_mettere;
-                hiit_sprint_freno_da_mettere = f;
-                if (freno_finale < 1 || f < 0 || f > maxF)
+                int freno_da_mettere = hiit_sprint_freno_da_mettere < 1 || hiit_sprint_freno_da_mettere > maxF ? HIITSprint.offset_freno + freno_finale : hiit_sprint_freno_da_mettere;
+                hiit_sprint_freno_da_mettere = freno_da_mettere;
+                if (freno_finale < 1 || freno_da_mettere < 0 || freno_da_mettere > maxF)
                 {
                     trnData[indexALL].desc = "RAPPORTO NON CORRETTO";
                 }
@@ -330,7 +330,7 @@ namespace QUARIRIX
                 {
                     modoFreno2 = 0;
                     // The first repetition's offset, if any, is applied during the pre-time.
-                    StatoFreno = (short)(f + (HIITSprint.offset_freno_ripetizione.Count > 0 ? HIITSprint.offset_freno_ripetizione[0] : 0));
+                    StatoFreno = (short)(freno_da_mettere + (HIITSprint.offset_freno_ripetizione.Count > 0 ? HIITSprint.offset_freno_ripetizione[0] : 0));
                     VirtualRunStart();
                 }
             }
@@ -518,8 +518,8 @@ namespace QUARIRIX
                     int freno_finale = HIITSprint.override_watt_riferimento > 0 && HIITSprint.override_rpm_riferimento > 0
                                      ? calcola_freno(old_rapporto, (short)HIITSprint.override_rpm_riferimento, (short)HIITSprint.override_watt_riferimento)
                                      : calcola_freno(old_rapporto, (short)HIITSprint.rpm_riferimento, (short)HIITSprint.watt_da_fare);
-                    int f = hiit_sprint_freno_da_mettere < 1 || hiit_sprint_freno_da_mettere > maxF ? freno_finale : hiit_sprint_freno_da_mettere;
-                    hiit_sprint_freno_da_mettere = f;
+                    int freno_da_mettere = hiit_sprint_freno_da_mettere < 1 || hiit_sprint_freno_da_mettere > maxF ? freno_finale : hiit_sprint_freno_da_mettere;
+                    hiit_sprint_freno_da_mettere = freno_da_mettere;
 
                     // Reads the following program entry, so indexALL + 1 must exist. A following
                     // HIIT step with an offset gets its brake prepared here.
@@ -544,7 +544,7 @@ namespace QUARIRIX
 
                     // An out-of-range result leaves the brake at its last value and shows a
                     // message instead.
-                    if (freno_finale < 1 || f < 0 || f > maxF)
+                    if (freno_finale < 1 || freno_da_mettere < 0 || freno_da_mettere > maxF)
                     {
                         trnData[indexALL].desc = "RAPPORTO NON CORRETTO";
                     }
@@ -553,11 +553,11 @@ namespace QUARIRIX
                         modoFreno2 = 0;
                         // Past the end of the offset list, the bare latched brake is used.
                         if(HIITSprint.offset_freno_ripetizione.Count > 0 && hiit_sprint_step_index < HIITSprint.offset_freno_ripetizione.Count)
-                            StatoFreno = (short) (f + HIITSprint.offset_freno_ripetizione[hiit_sprint_step_index]);
+                            StatoFreno = (short) (freno_da_mettere + HIITSprint.offset_freno_ripetizione[hiit_sprint_step_index]);
                         else
-                            StatoFreno = (short) f;
+                            StatoFreno = (short) freno_da_mettere;
                         // Shows the latched brake without the repetition offset.
-                        textBox1.Text = f + "";
+                        textBox1.Text = freno_da_mettere + "";
                     }
 
                 }
