@@ -25,22 +25,22 @@ namespace QUARIRIX
             if ((t - pre_time_start) < pre_time)
             {
                 #region pre tempo
-                int freno_torno_zero_new = StatoFreno;
+                int freno_torno_zero_new;
                 if (HIITSprint.override_watt_riferimento > 0 && HIITSprint.override_rpm_riferimento > 0) freno_torno_zero_new = calcola_freno(old_rapporto, (short)HIITSprint.override_rpm_riferimento, (short)HIITSprint.override_watt_riferimento);
                 else freno_torno_zero_new = calcola_freno(old_rapporto, (short)HIITSprint.rpm_riferimento, (short)HIITSprint.watt_da_fare);
 
                 // Once hiit_sprint_freno_da_mettere is at least 1 it is reused as is, so the brake
                 // is computed from gear ratio and targets only once per step.
-                int sss = (hiit_sprint_freno_da_mettere < 1) ? HIITSprint.offset_freno + freno_torno_zero_new : hiit_sprint_freno_da_mettere;
-                hiit_sprint_freno_da_mettere = sss;
+                int freno_da_mettere = (hiit_sprint_freno_da_mettere < 1) ? HIITSprint.offset_freno + freno_torno_zero_new : hiit_sprint_freno_da_mettere;
+                hiit_sprint_freno_da_mettere = freno_da_mettere;
                 // An out-of-range brake leaves StatoFreno untouched and marks the row instead.
-                if (freno_torno_zero_new < 1 || sss < 0 || sss > maxF)
+                if (freno_torno_zero_new < 1 || freno_da_mettere < 0 || freno_da_mettere > maxF)
                 {
                     trnData[indexALL].desc = "RAPPORTO NON CORRETTO";
                     return;
                 }
                 modoFreno2 = 0;
-                StatoFreno = (short)sss;
+                StatoFreno = (short)freno_da_mettere;
 
                 VirtualRunStart();
                 #endregion
@@ -109,7 +109,7 @@ namespace QUARIRIX
                             StatoFreno = (short)HIITSprint.freno_recupero;
                             break;
                         case "W": // w
-                            modoFreno2 = (short)1;
+                            modoFreno2 = 1;
                             StatoFreno = (short)HIITSprint.watt_recupero;
                             break;
                     }
@@ -135,7 +135,7 @@ namespace QUARIRIX
                     {
 						// fine step
 						// salvo dati sprint
-						save_sprint(hiit_lista_ripetizioni, TestEra.eradll.username_utente + "_sprint_" + @DateTime.Now.ToShortDateString() + "_" + @DateTime.Now.Hour + "_" + @DateTime.Now.Minute + ".csv");
+						save_sprint(hiit_lista_ripetizioni, TestEra.eradll.username_utente + "_sprint_" + DateTime.Now.ToShortDateString() + "_" + DateTime.Now.Hour + "_" + DateTime.Now.Minute + ".csv");
 
 						// inizzializzo
 						hiit_sprint_step_index = 0;
@@ -153,7 +153,7 @@ namespace QUARIRIX
                     {
                         // comincio recupero
                         hiit_sprint_start_time = 0;
-                        hiit_sprint_recupero_start_time = (uint)t;
+                        hiit_sprint_recupero_start_time = t;
                         ripetizione_sprint s = new ripetizione_sprint();
                         // This tick's sample was added above, and the recovery branch that clears
                         // the lists is not taken here, so Average and Max never see an empty list.
@@ -191,7 +191,7 @@ namespace QUARIRIX
                         }
                         // The failure floor is soglia_fallimento percent of that reference; for
                         // example, a reference of 580 W with soglia_fallimento 90 gives 522 W.
-                        int watt_minimo = (int)(((float)hiit_sprint_watt_soglia_fallimento / 100f) * (float)HIITSprint.soglia_fallimento);
+                        int watt_minimo = (int)((hiit_sprint_watt_soglia_fallimento / 100f) * HIITSprint.soglia_fallimento);
                         hiit_sprint_soglia_fallimento_calcolata = watt_minimo;
                         // Failures are counted only from the fourth repetition on, because the
                         // first three set the reference they are measured against.
@@ -215,24 +215,24 @@ namespace QUARIRIX
                         }
                     }
 
-                    int freno_torno_zero = StatoFreno;
+                    int freno_torno_zero;
                     int offset_freno = HIITSprint.offset_freno;
                     if (HIITSprint.override_watt_riferimento > 0 && HIITSprint.override_rpm_riferimento > 0) freno_torno_zero = calcola_freno(old_rapporto, (short)HIITSprint.override_rpm_riferimento, (short)HIITSprint.override_watt_riferimento);
                     else freno_torno_zero = calcola_freno(old_rapporto, (short)HIITSprint.rpm_riferimento, (short)HIITSprint.watt_da_fare);
                     // The same latched value is used here, so later gear ratio changes do not move
                     // the sprint brake until the step is reset.
-                    int sss = (hiit_sprint_freno_da_mettere < 1) ? offset_freno + freno_torno_zero : hiit_sprint_freno_da_mettere;
-					hiit_sprint_freno_da_mettere = sss;
+                    int freno_da_mettere = (hiit_sprint_freno_da_mettere < 1) ? offset_freno + freno_torno_zero : hiit_sprint_freno_da_mettere;
+					hiit_sprint_freno_da_mettere = freno_da_mettere;
 
 					// setto hiit_sprint_pre_freno_da_mettere
 					if (trnData[indexALL + 1].vett_prog[1].Contains("HIIT") && trnData[indexALL + 1].vett_prog[3] != null && trnData[indexALL + 1].vett_prog[3].Length > 0)
                     {
-                        int new_freno_from_new_riferimento;
-                        if (!int.TryParse(trnData[indexALL + 1].vett_prog[3], out new_freno_from_new_riferimento)) new_freno_from_new_riferimento = 0;
+                        int next_offset_freno;
+                        if (!int.TryParse(trnData[indexALL + 1].vett_prog[3], out next_offset_freno)) next_offset_freno = 0;
                         // The prepared brake is updated only after the first recovery has begun.
                         if (first_step_done)
                         {
-                            hiit_sprint_pre_freno_da_mettere = freno_torno_zero + new_freno_from_new_riferimento;
+                            hiit_sprint_pre_freno_da_mettere = freno_torno_zero + next_offset_freno;
                         }
 					}
                     else
@@ -242,14 +242,14 @@ namespace QUARIRIX
 
                     // On an invalid brake the previous StatoFreno is left in place and only the
                     // row description is changed.
-                    if (freno_torno_zero < 1 || sss < 0 || sss > maxF)
+                    if (freno_torno_zero < 1 || freno_da_mettere < 0 || freno_da_mettere > maxF)
                     {
                         trnData[indexALL].desc = "RAPPORTO NON CORRETTO";
                         return;
                     }
                     modoFreno2 = 0;
-                    StatoFreno = (short)sss;
-                    textBox1.Text = sss.ToString();
+                    StatoFreno = (short)freno_da_mettere;
+                    textBox1.Text = freno_da_mettere.ToString();
                     #endregion
                 }
                 #endregion
@@ -276,7 +276,7 @@ namespace QUARIRIX
                 trnData[indexALL].rpm = "STOP";
 
                 // primo giro
-                if (stop_start_time < 1) stop_start_time = (uint)t;
+                if (stop_start_time < 1) stop_start_time = t;
 
                 // se ho finito il tempo passo allo step successivo
                 if (((t - stop_start_time)) >= trnData[indexALL].tempo)
@@ -579,11 +579,9 @@ namespace QUARIRIX
                 {
                 }
 
-                List<MS_dataS> picksDataFromTestList = new List<MS_dataS>();
-
                 // Reference RPM is the mean RPM of samples strictly between 65% and 80% of the
                 // peak; for example, a 500 W peak gives a band above 325 W and below 400 W.
-                picksDataFromTestList = lista.FindAll(c => c.Potenza > MS_watt_rif_65 && c.Potenza < MS_watt_rif_80);
+                List<MS_dataS> picksDataFromTestList = lista.FindAll(c => c.Potenza > MS_watt_rif_65 && c.Potenza < MS_watt_rif_80);
 
                 uint add_rpm_picco = 0;
                 foreach (MS_dataS mSdata in picksDataFromTestList)
