@@ -1,5 +1,5 @@
 // Stand-in for the trainer maker's web service, written from its callers only:
-// Form1.6.cs / Form1.7.cs (sign-in, workout upload, old /v1 upload), Form1.cs check_block_list,
+// Form1.SaveData.cs / Form1.Upload.cs (sign-in, workout upload, old /v1 upload), Form1.cs check_block_list,
 // FormPAll.cs UploadCSV, 001_RalvaLio/src/RalvaLio/FormOpenSaveFileALL.cs (lists, download, delete).
 //
 // It is an HTTP proxy on 127.0.0.1: the programs keep their fixed host names and reach it through

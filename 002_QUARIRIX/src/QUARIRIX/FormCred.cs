@@ -1,4 +1,4 @@
-// FormCred: the credentials dialog of QUARIRIX (CREDENZIALI, button8_Click_1 in Form1.7.cs), written
+// FormCred: the credentials dialog of QUARIRIX (CREDENZIALI, button8_Click_1 in Form1.Upload.cs), written
 // from what its callers read: the sign-in on the web service (/api/user/generate_auth_cookie)
 // with the account user and password, and the athlete's name, surname, weight and birth date.
 // On a successful sign-in it sets what the uploads and the lock check read: eradll.AccountUser,
