@@ -590,15 +590,15 @@ namespace QUARIRIX
             }
             sw.WriteLine("Max Wat TOT; Max RPM Tot; Max BPM TOT; Avg Watt TOT; Avg RPM TOT; Avg BPM Tot");
             // The totals cover every recorded dAll sample, not just the repetitions.
-            var prova = this.dAll.ToList().FindAll(x => x.Tempo > TimeSpan.Zero);
-            if (prova != null && prova.Count > 0)
+            var campioni = this.dAll.ToList().FindAll(x => x.Tempo > TimeSpan.Zero);
+            if (campioni != null && campioni.Count > 0)
             {
-                uint maxWatt = prova.Max(x => x.Potenza);
-                uint maxRpm = prova.Max(x => x.Rpm);
-                int maxBpm = prova.Max(x => x.heartrate);
-                int avgWatt = (int) prova.Average(x => x.Potenza);
-                int avgRpm = (int) prova.Average(x => x.Rpm);
-                int avgBpm = (int) prova.Average(x => x.heartrate);
+                uint maxWatt = campioni.Max(x => x.Potenza);
+                uint maxRpm = campioni.Max(x => x.Rpm);
+                int maxBpm = campioni.Max(x => x.heartrate);
+                int avgWatt = (int) campioni.Average(x => x.Potenza);
+                int avgRpm = (int) campioni.Average(x => x.Rpm);
+                int avgBpm = (int) campioni.Average(x => x.heartrate);
 
                 sw.WriteLine(string.Join(";",
                     maxWatt, maxRpm, maxBpm, avgWatt, avgRpm, avgBpm));
