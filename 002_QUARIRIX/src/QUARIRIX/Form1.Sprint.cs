@@ -170,8 +170,8 @@ namespace QUARIRIX
                 incremento_watt = 0,
                 watt_avanzamento = 0,
                 watt_da_fare = 0,
-                override_watt_recupero = 0,
-                override_rpm_recupero = 0;
+                override_watt_riferimento = 0,
+                override_rpm_riferimento = 0;
 
             int.TryParse(trnData[indexALL].vett_prog[8], out incremento_soglia);
             int.TryParse(trnData[indexALL].vett_prog[9], out incremento_watt);
@@ -189,10 +189,10 @@ namespace QUARIRIX
             if (trnData[indexALL].vett_prog[18].Contains("#"))
             {
                 string[] manual_output = trnData[indexALL].vett_prog[18].Split('#');
-                int.TryParse(manual_output[0], out override_watt_recupero);
-                int.TryParse(manual_output[1], out override_rpm_recupero);
-                this.HIITSprint.override_watt_riferimento = override_watt_recupero;
-                this.HIITSprint.override_rpm_riferimento = override_rpm_recupero;
+                int.TryParse(manual_output[0], out override_watt_riferimento);
+                int.TryParse(manual_output[1], out override_rpm_riferimento);
+                this.HIITSprint.override_watt_riferimento = override_watt_riferimento;
+                this.HIITSprint.override_rpm_riferimento = override_rpm_riferimento;
             }
 
             this.HIITSprint.descrizione = trnData[indexALL].vett_prog[13];
@@ -265,8 +265,8 @@ namespace QUARIRIX
                 incremento_watt = 0,
                 watt_avanzamento = 0,
                 watt_da_fare = 0,
-                override_watt_recupero = 0,
-                override_rpm_recupero = 0;
+                override_watt_riferimento = 0,
+                override_rpm_riferimento = 0;
 
             int.TryParse(trnData[indexALL].vett_prog[8], out incremento_soglia);
             int.TryParse(trnData[indexALL].vett_prog[9], out incremento_watt);
@@ -284,10 +284,10 @@ namespace QUARIRIX
             if (trnData[indexALL].vett_prog[18].Contains("#"))
             {
                 string[] manual_output = trnData[indexALL].vett_prog[18].Split('#');
-                int.TryParse(manual_output[0], out override_watt_recupero);
-                int.TryParse(manual_output[1], out override_rpm_recupero);
-                this.HIITSprint.override_watt_riferimento = override_watt_recupero;
-                this.HIITSprint.override_rpm_riferimento = override_rpm_recupero;
+                int.TryParse(manual_output[0], out override_watt_riferimento);
+                int.TryParse(manual_output[1], out override_rpm_riferimento);
+                this.HIITSprint.override_watt_riferimento = override_watt_riferimento;
+                this.HIITSprint.override_rpm_riferimento = override_rpm_riferimento;
             }
 
             this.HIITSprint.descrizione = trnData[indexALL].vett_prog[13];

@@ -437,7 +437,7 @@ namespace QUARIRIX
 
             try
             {
-                string imagenome = Path.GetFileName(nomefile);
+                string nome_file = Path.GetFileName(nomefile);
                 String req;
                 string answer;
                 string nomefilett = string.Empty;
@@ -445,7 +445,7 @@ namespace QUARIRIX
                 if (fmode == 1) { nomefilett = "T2"; est = ".tst"; }
                 else { nomefilett = "A2"; est = ".all"; }
 
-                req = urlMD + "/v1/?action=upload&file=" + nomefilett + "_" + imagenome + "&u=" + Uri.EscapeDataString(eradll.login ?? string.Empty) + "&p=" + Uri.EscapeDataString(eradll.passw ?? string.Empty);
+                req = urlMD + "/v1/?action=upload&file=" + nomefilett + "_" + nome_file + "&u=" + Uri.EscapeDataString(eradll.login ?? string.Empty) + "&p=" + Uri.EscapeDataString(eradll.passw ?? string.Empty);
                 answer = HttpGet(req);
                 if (answer.Contains("Accesso Negato"))
                 {
@@ -464,7 +464,7 @@ namespace QUARIRIX
 
 
                 nomefileWeb = Path.GetDirectoryName(Application.ExecutablePath) + "\\TEMP\\" + nomefilett + "_" +
-                                        Path.GetFileNameWithoutExtension(imagenome) + "_" + est;
+                                        Path.GetFileNameWithoutExtension(nome_file) + "_" + est;
 
                 Directory.CreateDirectory(Path.GetDirectoryName(Application.ExecutablePath) + "\\TEMP\\");
 
@@ -474,7 +474,7 @@ namespace QUARIRIX
 
 
                 Uri adr = new Uri(urlMD + "/v1/index.php?action=upload&file=" + nomefilett + "_" +
-                         imagenome + "_&u=" + Uri.EscapeDataString(eradll.login ?? string.Empty) + "&p=" + Uri.EscapeDataString(eradll.passw ?? string.Empty));
+                         nome_file + "_&u=" + Uri.EscapeDataString(eradll.login ?? string.Empty) + "&p=" + Uri.EscapeDataString(eradll.passw ?? string.Empty));
 
                 client.UploadFileAsync(adr, "POST", nomefileWeb);
 
