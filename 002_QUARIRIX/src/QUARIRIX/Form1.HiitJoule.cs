@@ -631,19 +631,19 @@ namespace QUARIRIX
                 uint avg_watt_ms = (uint)((float)add_watt_ms / lista.Count);
                 uint avg_rpm_ms = (uint)((float)add_rpm_ms / lista.Count);
 
-                uint devide_by = 0;
-                if (lenTrn >= 60 && lenTrn < 120) devide_by = 70;
-                else if (lenTrn >= 120 && lenTrn < 300) devide_by = 80;
-                else if (lenTrn >= 300 && lenTrn < 480) devide_by = 85;
-                else if (lenTrn >= 480 && lenTrn < 600) devide_by = 90;
-                else if (lenTrn >= 600 && lenTrn < 720) devide_by = 91;
-                else if (lenTrn >= 720 && lenTrn < 810) devide_by = 92;
-                else if (lenTrn >= 810 && lenTrn < 900) devide_by = 93;
-                else if (lenTrn >= 900 && lenTrn < 1050) devide_by = 94;
-                else if (lenTrn >= 1050 && lenTrn < 1200) devide_by = 96;
-                else if (lenTrn >= 1200 && lenTrn < 1500) devide_by = 98;
-                else if (lenTrn >= 1500 && lenTrn < 1800) devide_by = 99;
-                else if (lenTrn >= 1800) devide_by = 100;
+                uint percentuale = 0;
+                if (lenTrn >= 60 && lenTrn < 120) percentuale = 70;
+                else if (lenTrn >= 120 && lenTrn < 300) percentuale = 80;
+                else if (lenTrn >= 300 && lenTrn < 480) percentuale = 85;
+                else if (lenTrn >= 480 && lenTrn < 600) percentuale = 90;
+                else if (lenTrn >= 600 && lenTrn < 720) percentuale = 91;
+                else if (lenTrn >= 720 && lenTrn < 810) percentuale = 92;
+                else if (lenTrn >= 810 && lenTrn < 900) percentuale = 93;
+                else if (lenTrn >= 900 && lenTrn < 1050) percentuale = 94;
+                else if (lenTrn >= 1050 && lenTrn < 1200) percentuale = 96;
+                else if (lenTrn >= 1200 && lenTrn < 1500) percentuale = 98;
+                else if (lenTrn >= 1500 && lenTrn < 1800) percentuale = 99;
+                else if (lenTrn >= 1800) percentuale = 100;
                 else
                 {
                     // Under 60 the method returns here, and the references and labels keep their
@@ -653,7 +653,7 @@ namespace QUARIRIX
                 }
 
                 // For example, a length of 300 gives 85%, so 300 mean watts becomes 255.
-                MS_watt_rif = (uint)(((float)avg_watt_ms / 100) * devide_by);
+                MS_watt_rif = (uint)(((float)avg_watt_ms / 100) * percentuale);
                 MS_rpm_rif = avg_rpm_ms;
             }
 
